@@ -1,0 +1,65 @@
+using GPClient.Entity;
+using GPProtocol.Entity;
+using GarbeVo.Cloud.Common;
+using System;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Windows;
+using System.Windows.Data;
+
+namespace GarbeVo.Cloud.Converters
+{
+    /// <summary>
+    /// 设置和删除按钮可见性
+    /// </summary>
+    public class SetMemberNickDeleteConverter : IMultiValueConverter
+    {
+        /// <summary>
+        /// Filled on the first call and then reused. Later calls never look at the collection
+        /// again, so a change to the current user's role is not picked up.
+        /// </summary>
+        private ClientGroupMemberInfo selft;
+        public object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            var members = values[1] as ObservableCollection<ClientGroupMemberInfo>;
+            GroupMemberType memberType = (GroupMemberType)values[0];
+            if (selft == null)
+            {
+                selft = members.FirstOrDefault(x => x.UserID == ServerHelper.UserId);
+            }
+            // A master row never shows the buttons. A plain member sees none. The master sees them
+            // on every other row. A manager sees them only on rows that are neither master nor
+            // manager.
+            if (memberType == GroupMemberType.GroupMaster)
+            {
+                return Visibility.Collapsed;
+            }
+            else if (selft.MemberType == GroupMemberType.Member)
+            {
+                return Visibility.Collapsed;
+            }
+            else if (selft.MemberType == GroupMemberType.GroupMaster)
+            {
+                return Visibility.Visible;
+            }
+            else if (selft.MemberType == GroupMemberType.GroupManager)
+            {
+                if (memberType == GroupMemberType.GroupManager)
+                {
+                    return Visibility.Collapsed;
+                }
+                else
+                {
+                    return Visibility.Visible;
+                }
+            }
+            // Reached only when the current user's type is none of the three handled roles.
+            return null;
+        }
+
+        public object[] ConvertBack(object value, Type[] targetTypes, object parameter, System.Globalization.CultureInfo culture)
+        {
+            throw new NotImplementedException();
+        }
+    }
+}

@@ -1,0 +1,40 @@
+using DeskTopAPI;
+using GarbeVo.Cloud.AboutUC;
+using GarbeVo.Cloud.ClientForMac;
+using GarbeVo.Cloud.Common;
+using GarbeVo.Cloud.Controls;
+using GarbeVo.Cloud.GPNotifyObject;
+using GarbeVo.Cloud.GPNotifyObject.DataModels;
+using GarbeVo.Cloud.Interface;
+using GarbeVo.Cloud.Model;
+using GarbeVo.Cloud.Mvvm;
+using GarbeVo.Cloud.Mvvm.Command;
+using GarbeVo.Cloud.UserControls;
+using GarbeVo.Cloud.Utils;
+using GarbeVo.Cloud.WS;
+using GarbeVoInterface;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Interop;
+using System.Windows.Threading;
+using GarbeVo.Cloud.Common.Converters;
+using GPCommon;
+using GPProtocol;
+using GPProtocol.Entity;
+
+namespace GarbeVo.Cloud.ViewModelWindow
+{
+    /// <summary>
+    /// 主窗口VM
+    /// </summary>
+    public class MainWindowVM : ViewModelBase
+    {
+        /// <summary>
+        /// 构造函数
+        /// </summary>
+        public MainWindowVM()
+        {
+        }
+    }
+    
+}
