@@ -10,28 +10,6 @@ using System.Diagnostics;
 namespace GPClient
 {
     /// <summary>
-    /// Raised after every command whose result code was read, including heartbeats fired from the
-    /// timer thread, so subscribers may run off the caller's thread.
-    /// </summary>
-    delegate void CommandResultSubscription(ClientBase client, CommandCode cmd, ErrorCode retCode);
-    /// <summary>
-    /// 发送指令回调
-    /// </summary>
-    /// <remarks>
-    /// 发送指令发送头数据后回调
-    /// </remarks>
-    /// <param name="stream"></param>
-    delegate void SendCommandCallback(EncryptionStream stream);
-    /// <summary>
-    /// 发送指令回调结果
-    /// </summary>
-    /// <remarks>
-    /// 发送指令成功并收到数据后回调
-    /// </remarks>
-    /// <param name="stream"></param>
-    /// <param name="code"></param>
-    delegate void ReceiveResultCallback(EncryptionStream stream, ErrorCode code);
-    /// <summary>
     /// 客户端基类，实现了基本的指令发送、收发数据加解密和Dispose逻辑等，不建议自我实现...
     /// </summary>
     abstract class ClientBase : IDisposable

@@ -432,9 +432,9 @@ namespace GPClient {
 						try {
 							//获取同名文件列表并创建合适的名称
 							{
-								string fileName = Path.GetFileName(file);
-								string name = Path.GetFileNameWithoutExtension(fileName);
-								string extension = Path.GetExtension(fileName);
+								string fileName = System.IO.Path.GetFileName(file);
+								string name = System.IO.Path.GetFileNameWithoutExtension(fileName);
+								string extension = System.IO.Path.GetExtension(fileName);
 								// Name deduplication: "a.txt" becomes "a (1).txt", then "a
 								// (2).txt", rescanning the list after every rename until no entry
 								// matches.

@@ -111,7 +111,7 @@ namespace GPClient
                     // tFolder receives the new remote folder, and the recursion continues into it.
                     m_Client.RootDirectory.CreateFolder(dir.Name, folder, out tFolder);
                 }
-                CreateSubFolderAndUploadFiles(tFolder, Path.Combine(path, dir.Name));
+                CreateSubFolderAndUploadFiles(tFolder, System.IO.Path.Combine(path, dir.Name));
             }
             folder.UpdateFileList();
             FileInfo[] files = new DirectoryInfo(path).GetFiles();
@@ -149,7 +149,7 @@ namespace GPClient
             {
                 foreach (ClientFolderInfo f in folder.FolderList)
                 {
-                    string p = Path.Combine(path, f.Name);
+                    string p = System.IO.Path.Combine(path, f.Name);
                     // Remote names are joined onto a local path. Entries that would resolve
                     // outside path, such as "..", are skipped.
                     if (!IsWithinDirectory(path, p))
@@ -168,7 +168,7 @@ namespace GPClient
             {
                 foreach (ClientFileInfo file in folder.FileList)
                 {
-                    string localFile = Path.Combine(path, file.Name);
+                    string localFile = System.IO.Path.Combine(path, file.Name);
                     if (!IsWithinDirectory(path, localFile))
                     {
                         continue;
@@ -189,8 +189,8 @@ namespace GPClient
         /// </summary>
         private static bool IsWithinDirectory(string baseDir, string target)
         {
-            string root = Path.GetFullPath(baseDir).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
-            return Path.GetFullPath(target).StartsWith(root, StringComparison.OrdinalIgnoreCase);
+            string root = System.IO.Path.GetFullPath(baseDir).TrimEnd(System.IO.Path.DirectorySeparatorChar, System.IO.Path.AltDirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar;
+            return System.IO.Path.GetFullPath(target).StartsWith(root, StringComparison.OrdinalIgnoreCase);
         }
 
         void Watcher_Renamed(object sender, RenamedEventArgs e)
@@ -307,7 +307,7 @@ namespace GPClient
             bool isFile = File.Exists(e.FullPath);
             // Remote work happens only when the parent lookup returns null. An event inside a
             // folder that resolves remotely raises no upload.
-            DirectoryItem exists = GetDirItemByPath(false, Path.GetDirectoryName(e.FullPath));
+            DirectoryItem exists = GetDirItemByPath(false, System.IO.Path.GetDirectoryName(e.FullPath));
             if (exists == null)
             {
                 string[] dirs = e.FullPath.Substring(SyncPath.Length).Split(new char[] { '\\' }, StringSplitOptions.RemoveEmptyEntries);

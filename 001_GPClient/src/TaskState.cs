@@ -26,8 +26,23 @@ namespace GPClient
         Completed,
 
         /// <summary>
+        ///     同已经完成
+        /// </summary>
+        执行成功 = Completed,
+
+        /// <summary>
+        ///     同已经完成
+        /// </summary>
+        Success = Completed,
+
+        /// <summary>
         ///     执行失败
         /// </summary>
-        Failed
+        Failed,
+
+        /// <summary>
+        ///     同执行失败
+        /// </summary>
+        Error = Failed
     }
 }

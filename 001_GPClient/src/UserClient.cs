@@ -2923,6 +2923,35 @@ namespace GPClient
 		}
 		#endregion
 
+		#region 探测数据服务器状态
+		/// <summary>
+		/// 探测指定类型的数据服务器的状态和延迟
+		/// </summary>
+		/// <param name="typeID">服务器类型ID</param>
+		/// <param name="state">服务器状态，延迟为服务器回传的发送时间至今的毫秒数</param>
+		/// <returns></returns>
+		public ErrorCode GetDataServerStateByTypeID( long typeID, out DataServerStateInfo state )
+		{
+			DataServerTypeInfo typeInfo;
+			DataServerStateInfo info = null;
+			ErrorCode result = this.GetPrivateServerTypeInfo( typeID, out typeInfo );
+			if ( result == ErrorCode.Success )
+			{
+				using ( DataClient client = new DataClient( this, typeInfo ) )
+				{
+					result = client.GetDataServerState( DateTime.Now.Ticks,
+						delegate( long sendTime, DataServerState serverState )
+						{
+							info = new DataServerStateInfo() { ServerType = typeInfo, Delay = ( DateTime.Now.Ticks - sendTime ) / TimeSpan.TicksPerMillisecond, State = serverState };
+						} );
+				}
+			}
+
+			state = info;
+			return result;
+		}
+		#endregion
+
 		#region 获取域信息
 		#region 获取号码控制列表
 		 /// <summary>

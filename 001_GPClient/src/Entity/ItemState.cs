@@ -11,6 +11,11 @@ namespace GPClient.Entity
         None,
 
         /// <summary>
+        ///     同 None
+        /// </summary>
+        NormalState = None,
+
+        /// <summary>
         ///     正在被移动或者移动中
         /// </summary>
         Moving,
@@ -24,6 +29,11 @@ namespace GPClient.Entity
         ///     正在被下载
         /// </summary>
         Downloading,
+
+        /// <summary>
+        ///     正在传输，同正在被下载
+        /// </summary>
+        InDeliver = Downloading,
 
         /// <summary>
         ///     正在被上传

@@ -1,0 +1,9 @@
+namespace GPProtocol.Entity
+{
+    /// <summary>
+    ///     域的类型
+    /// </summary>
+    public enum DomainType : byte
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace GPClient.Entity
+{
+    /// <summary>
+    ///     好友
+    /// </summary>
+    public class ClientFriendInfo
+    {
+    }
+}
