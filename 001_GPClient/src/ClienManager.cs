@@ -989,72 +989,62 @@ namespace GPClient
 
         public ErrorCode SendUserMessage(long userID,MessageType type, long groupID, ushort encryptedMessageLength, byte[] encryptedMessage)
         {
-            ErrorCode result = ErrorCode.NoneError;
-            return result;
+            long messageID;
+            uint messageTime;
+            return m_Client.SendUserMessage(userID, type, groupID, encryptedMessageLength, encryptedMessage, 0, null, out messageID, out messageTime);
         }
 
         public ErrorCode SendFile(long userID, MessageType type, long groupID, ushort encryptedFileInfoLength, byte[] encryptedFileInfo,out long fileID)
         {
-            ErrorCode result = ErrorCode.NoneError;
-            fileID = 0;
-            return result;
+            return m_Client.SendFile(userID, type, groupID, encryptedFileInfoLength, encryptedFileInfo, out fileID);
         }
 
         public ErrorCode ReceiveFile(long userID, long fileID)
         {
-            ErrorCode result = ErrorCode.NoneError;
-            return result;
+            return m_Client.ReceiveFile(userID, fileID);
         }
 
         public ErrorCode RejectFile(long userID, long fileID)
         {
-            ErrorCode result = ErrorCode.NoneError;
-            return result;
+            return m_Client.RejectFile(userID, fileID);
         }
         /// <summary>
         /// 文件传输 - 发送
         /// </summary>
         public ErrorCode SendFileData(long userID, long fileID, long fileLength, byte[] fileData)
         {
-            ErrorCode result = ErrorCode.NoneError;
-            return result;
+            return m_Client.SendFileData(userID, fileID, fileLength, fileData);
         }
         /// <summary>
         /// 文件传输 - 发送 
         /// </summary>
         public ErrorCode SendFileData(long userID, long fileID, long fileLength, Stream fileStream)
         {
-            ErrorCode result = ErrorCode.NoneError;
-            return result;
+            return m_Client.SendFileData(userID, fileID, fileLength, fileStream);
         }
         /// <summary>
         /// 文件传输 - 接收
         /// </summary>
         public ErrorCode ReceiveFileData(long userID, long fileID, out byte[] fileData)
         {
-            ErrorCode result = ErrorCode.NoneError;
-            fileData = null;
-            return result;
+            return m_Client.ReceiveFileData(userID, fileID, out fileData);
         }
         /// <summary>
         /// 文件传输 - 接收
         /// </summary>
         public ErrorCode ReceiveFileData(long userID, long fileID, Stream outStream)
         {
-            ErrorCode result = ErrorCode.NoneError;
-            return result;
+            return m_Client.ReceiveFileData(userID, fileID, outStream);
         }
 
         public ErrorCode CancelSendFile(long userID, long fileID)
         {
-            ErrorCode result = ErrorCode.NoneError;
-            return result;
+            return m_Client.CancelSendFile(userID, fileID);
         }
 
         public ErrorCode CancelReceiveFile(long userID, long fileID)
         {
-            ErrorCode result = ErrorCode.NoneError;
-            return result;
+            return m_Client.CancelReceiveFile(userID, fileID);
         }
 
         /// <summary>
@@ -1062,16 +1052,14 @@ namespace GPClient
         /// </summary>
         public ErrorCode AddFriend(long userID, long friendGroupID, byte encryptedRemarkLength, byte[] encryptedRemark, ushort encryptedVerDataLength, byte[] encryptedVerData)
         {
-            ErrorCode result = ErrorCode.NoneError;
-            return result;
+            return m_Client.AddFriend(userID, friendGroupID, encryptedRemarkLength, encryptedRemark, encryptedVerDataLength, encryptedVerData);
         }
         /// <summary>
         /// 删除朋友
         /// </summary>
         public ErrorCode DeleteFriend(long userID)
         {
-            ErrorCode result = ErrorCode.NoneError;
-            return result;
+            return m_Client.DeleteFriend(userID);
         }
 
         /// <summary>
@@ -1079,49 +1067,62 @@ namespace GPClient
         /// </summary>
         public ErrorCode CreateFriendGroup(byte encryptedGroupNameLength, byte[] encryptedGroupName, out long friendGroupID)
         {
-            ErrorCode result = ErrorCode.NoneError;
-            friendGroupID = 0;
-            return result;
+            return m_Client.CreateFriendGroup(encryptedGroupNameLength, encryptedGroupName, out friendGroupID);
         }
         /// <summary>
         /// 删除朋友组
         /// </summary>
         public ErrorCode DeleteFriendGroup(long friendGroupID)
         {
-            ErrorCode result = ErrorCode.NoneError;
-            return result;
+            return m_Client.DeleteFriendGroup(friendGroupID);
         }
         /// <summary>
         /// 移动朋友
         /// </summary>
         public ErrorCode MoveFriend(long userID, long friendGroupID)
         {
-            ErrorCode result = ErrorCode.NoneError;
-            return result;
+            return m_Client.MoveFriend(userID, friendGroupID);
         }
         /// <summary>
         /// 接受请求
         /// </summary>
         public ErrorCode AcceptFriendRequest(long userID, long friendGroupID, byte encryptedRemarkLength, byte[] encryptedRemark)
         {
-            ErrorCode result = ErrorCode.NoneError;
-            return result;
+            return m_Client.AcceptFriendRequest(userID, friendGroupID, encryptedRemarkLength, encryptedRemark);
         }
         /// <summary>
         /// 拒绝请求
         /// </summary>
         public ErrorCode RejectFriendRequest(long userID, ushort encryptedGroundsLength, byte[] encryptedGrounds)
         {
-            ErrorCode result = ErrorCode.NoneError;
-            return result;
-         }
+            return m_Client.RejectFriendRequest(userID, encryptedGroundsLength, encryptedGrounds);
+        }
         /// <summary>
         /// 获取朋友列表
         /// </summary>
         public ErrorCode GetFriendList(out List<ClientFriendInfo> friendList)
         {
-            ErrorCode result  = ErrorCode.NoneError;
-            friendList =null;
+            List<EncryptedFriendInfo> list;
+            ErrorCode result = m_Client.GetFriendList(out list);
+            friendList = null;
+            if (result == ErrorCode.NoneError)
+            {
+                friendList = new List<ClientFriendInfo>(list.Count);
+                foreach (EncryptedFriendInfo info in list)
+                {
+                    friendList.Add(new ClientFriendInfo()
+                    {
+                        UserID = info.UserID,
+                        Nickname = info.Nickname,
+                        Description = info.Description,
+                        Gender = info.Gender,
+                        Age = info.Age,
+                        EMail = info.EMail,
+                        Remark = Encoding.UTF8.GetString(DecryptAesData(info.EncryptedRemark, info.EncryptedRemarkLength)),
+                        FriendGroupID = info.FriendGroupID
+                    });
+                }
+            }
             return result;
         }
         /// <summary>
@@ -1129,9 +1130,7 @@ namespace GPClient
         /// </summary>
         public ErrorCode GetFriendGroupList(out List<ClientFriendGroupInfo> friendGroupList)
         {
-            ErrorCode result = ErrorCode.NoneError;
-            friendGroupList = null;
-            return result;
+            return m_Client.GetFriendGroupList(out friendGroupList);
         }
 
         /// <summary>

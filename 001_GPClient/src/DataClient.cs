@@ -337,8 +337,7 @@ namespace GPClient
         {
             CommandCode cmd = CommandCode.WriteGroupFile;
 
-            // 40 = five 8-byte fields before the data. The full data array is written whatever
-            // length says, so data.Length must equal length.
+            // 40 = five 8-byte fields before the data.
             ErrorCode retCode = SendCommand(cmd, 40 + length, (stream) =>
             {
                 stream.Write(BitConverter.GetBytes(groupID), 0, sizeof(long));
@@ -346,7 +345,7 @@ namespace GPClient
                 stream.Write(BitConverter.GetBytes(fileHandle), 0, sizeof(long));
                 stream.Write(BitConverter.GetBytes(position), 0, sizeof(long));
                 stream.Write(BitConverter.GetBytes(length), 0, sizeof(long));
-                stream.Write(data, 0, data.Length);
+                stream.Write(data, 0, (int)length);
             }, null);
             return retCode;
         }

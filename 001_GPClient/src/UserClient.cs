@@ -672,7 +672,7 @@ namespace GPClient
 		public ErrorCode CreateDataMigrationInfo( long originalServerID, long targetServerID )
 		{
 			ErrorCode result = this.SendCommand( CommandCode.CreateDataMigrationInfoArg,
-				0,
+				16,
 				delegate( EncryptionStream stream )
 				{
 					stream.Write( BitConverter.GetBytes( originalServerID ), 0, 8 );
@@ -2313,7 +2313,7 @@ namespace GPClient
 					stream.Write( BitConverter.GetBytes( userID ), 0, 8 );
 					stream.Write( BitConverter.GetBytes( fileID ), 0, 8 );
 					stream.Write( BitConverter.GetBytes( fileLength ), 0, 8 );
-					stream.Write( fileData, 0, fileData.Length );
+					stream.Write( fileData, 0, (int)fileLength );
 				}, null );
 
 			return result;
@@ -3002,6 +3002,7 @@ namespace GPClient
 				name.Length+3+rangeList.Count*16,
 				delegate( EncryptionStream stream )
 				{
+					stream.WriteByte((byte)name.Length);
 					stream.Write(name,0,name.Length);
 					stream.Write(BitConverter.GetBytes((ushort)rangeList.Count),0,2);
 					foreach ( Range item in rangeList )
@@ -3058,6 +3059,7 @@ namespace GPClient
 				delegate( EncryptionStream stream )
 				{
 					stream.Write(BitConverter.GetBytes(groupID),0,8);
+					stream.WriteByte((byte)name.Length);
 					stream.Write(name,0,name.Length);
 					stream.Write(BitConverter.GetBytes((ushort)newList.Count),0,2);
 					foreach ( Range range in newList )
@@ -3448,7 +3450,7 @@ namespace GPClient
 
 			ErrorCode result = this.SendCommand( CommandCode.SetGroupInfoArg,
 				8 + 1 + groupNameData.Length + 2 + descriptionData.Length + 1 +
-					1 + questionData.Length,
+					1 + 1 + questionData.Length,
 				delegate( EncryptionStream stream )
 				{
 					stream.Write( BitConverter.GetBytes( groupInfo.GroupID ), 0, 8 );
@@ -3857,7 +3859,7 @@ namespace GPClient
 		public ErrorCode RefusedJoinGroup( long groupID, long userID, ushort groundsLength, byte[] grounds,bool reject )
 		{
 			ErrorCode result = this.SendCommand( CommandCode.RefusedJoinGroupArg,
-				8 + 8 + 2 + grounds.Length,
+				8 + 8 + 2 + grounds.Length + 1,
 				delegate( EncryptionStream stream )
 				{
 					stream.Write( BitConverter.GetBytes( groupID ), 0, 8 );
