@@ -31,34 +31,9 @@ namespace GPClient.Message
         {
             long id = br.ReadInt64();
             DateTime time = Function.UtcToLocalDateTime(br.ReadUInt32());
-            SystemMessageType type = (SystemMessageType)br.ReadByte();
-            BaseMessage message;
-            switch (type)
-            {
-                case SystemMessageType.GroupMessage:
-                    message = new GroupMessage();
-                    break;
-                case SystemMessageType.JoinGroup:
-                    message = new JoinGroup();
-                    break;
-                case SystemMessageType.AllowJoin:
-                    message = new AllowJoin();
-                    break;
-                case SystemMessageType.RefusedJoin:
-                    message = new RefusedJoin();
-                    break;
-                case SystemMessageType.ExpelledGroup:
-                    message = new ExpelledGroup();
-                    break;
-                case SystemMessageType.ExitGroup:
-                    message = new ExitGroup();
-                    break;
-                default:
-                    throw new InvalidDataException("未知的消息类型 " + type);
-            }
+            BaseMessage message = SystemMessageType.CreateMessage(br.ReadByte());
             message.MessageID = id;
             message.CreationTime = time;
-            message.MessageType = type;
             message.Read(br);
             return message;
         }
