@@ -3,8 +3,6 @@ using GPClient.Entity;
 using GPProtocol;
 using GarbeVo.Cloud.Mvvm;
 using GarbeVo.Cloud.Mvvm.Command;
-using GarbeVo.Cloud.Mvvm.Message;
-using GarbeVo.Cloud.Mvvm.Messenger;
 using GarbeVo.Cloud.ViewModelUC;
 using System;
 using System.Collections.Generic;
@@ -414,9 +412,13 @@ namespace GarbeVo.Cloud.Common
             {
                 _syncPath = value;
                 RaisePropertyChanged("SyncPath");
-                // Each assignment adds the four sync handlers again without removing the earlier
-                // ones. Setting this property twice makes every sync event run twice.
+                // The handlers are removed before they are added, so setting the path again does
+                // not make every sync event run twice.
                 ServerHelper.ClientManager.SyncDirectory.SyncPath = _syncPath;
+                ServerHelper.ClientManager.SyncDirectory.SyncUpload -= SyncDirectory_SyncUpload;
+                ServerHelper.ClientManager.SyncDirectory.SyncDownload -= SyncDirectory_SyncDownload;
+                ServerHelper.ClientManager.SyncDirectory.SyncDelete -= SyncDirectory_SyncDelete;
+                ServerHelper.ClientManager.SyncDirectory.SyncRename -= SyncDirectory_SyncRename;
                 ServerHelper.ClientManager.SyncDirectory.SyncUpload += SyncDirectory_SyncUpload;
                 ServerHelper.ClientManager.SyncDirectory.SyncDownload += SyncDirectory_SyncDownload;
                 ServerHelper.ClientManager.SyncDirectory.SyncDelete += SyncDirectory_SyncDelete;

@@ -14,7 +14,7 @@ namespace GarbeVo.Cloud.Common
         /// Returns null on any failure, such as a missing file or one that is not an image. The
         /// file is decoded and copied into a new Bitmap before scaling.
         /// </summary>
-        public static Bitmap CreatePreview(string file, int width, int heigth, bool stretch)
+        public static Bitmap CreatePreview(string file, int width, int heigth, bool stretch = false)
         {
             try
             {

@@ -138,7 +138,7 @@ namespace GarbeVo.Cloud.Common
         /// </summary>
         /// <param name="title">title</param>
         /// <param name="message">message</param>
-        public static CustomDialogResult MessageBoxDialog(string title, string message, MsgBoxBtn okCancle, bool isTip = false, bool showInTaskbar = false)
+        public static CustomDialogResult MessageBoxDialog(string title, string message, MsgBoxBtn okCancle = MsgBoxBtn.Ok, bool isTip = false, bool showInTaskbar = false)
         {
             OkCanleWindow okCancleWindow = new OkCanleWindow();
             okCancleWindow.Owner = Application.Current.MainWindow;

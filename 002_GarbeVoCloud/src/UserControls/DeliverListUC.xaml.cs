@@ -1,4 +1,6 @@
 using System;
+using System.Collections.ObjectModel;
+using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Controls;
@@ -60,6 +62,20 @@ namespace GarbeVo.Cloud.UserControls
         private void Image_Unloaded(object sender, RoutedEventArgs e)
         {
             load.Image_Unloaded(sender, e);
+        }
+
+        /// <summary>
+        /// Hands the list's selection to the view model for the "cancel selected" commands.
+        /// </summary>
+        private void ListView_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            ListView list = (ListView)sender;
+            DeliverListUcVM vm = (DeliverListUcVM)this.DataContext;
+            ObservableCollection<object> items = new ObservableCollection<object>(list.SelectedItems.Cast<object>());
+            if (list.ItemsSource == vm.UpLoadTaskList)
+                vm.UploadSelectedItems = items;
+            else
+                vm.DownloadSelectedItems = items;
         }
 
         private void ListView_MouseDoubleClick(object sender, MouseButtonEventArgs e)

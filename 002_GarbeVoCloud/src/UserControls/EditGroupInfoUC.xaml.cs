@@ -2,7 +2,6 @@ using System.Windows.Controls;
 using GarbeVo.Cloud.Model;
 using GarbeVo.Cloud.ViewModelUC;
 using GarbeVo.Cloud.Common;
-using GarbeVo.Cloud.ViewModel;
 using GPClient.Entity;
 
 namespace GarbeVo.Cloud.UserControls

@@ -3,8 +3,6 @@ using System.Windows.Markup;
 using System.Windows;
 using GarbeVo.Cloud.Common;
 using GarbeVo.Cloud.ViewModelUC;
-using GPClient.FileTransfer.WindowDataSource;
-using GarbeVo.Cloud.Pages;
 
 namespace GarbeVo.Cloud.UserControls
 {

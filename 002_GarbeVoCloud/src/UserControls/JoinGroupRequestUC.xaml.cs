@@ -4,7 +4,6 @@ using GarbeVo.Cloud.ViewModelUC;
 using GPClient.Message;
 namespace GarbeVo.Cloud.UserControls
 {
-    using GarbeVo.Cloud.Common.Log;
     /// <summary>
     /// JoinGroupRequestUC.xaml 的交互逻辑
     /// </summary>

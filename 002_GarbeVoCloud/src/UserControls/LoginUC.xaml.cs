@@ -5,7 +5,6 @@ using System.Windows.Threading;
 using GarbeVo.Cloud.Controls;
 using GarbeVo.Cloud.Common;
 using GarbeVo.Cloud.Model;
-using GarbeVo.Cloud.ViewModel;
 using GarbeVo.Cloud.ViewModelUC;
 
 namespace GarbeVo.Cloud.UserControls

@@ -5,8 +5,6 @@ using System.Windows.Media.Animation;
 using GarbeVo.Cloud.ViewModelUC;
 using GarbeVo.Cloud.Common;
 using GarbeVo.Cloud.UserControls.Disk;
-using GarbeVo.Cloud.Resource.Properties;
-using GarbeVo.Cloud.UserControls.GroupMainUCs;
 
 namespace GarbeVo.Cloud.UserControls
 {

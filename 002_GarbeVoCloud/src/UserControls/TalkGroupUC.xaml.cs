@@ -10,8 +10,6 @@ using GarbeVo.Cloud.Common;
 using GarbeVo.Cloud.ViewModelUC;
 using System.Windows.Threading;
 using GarbeVo.Cloud.Model;
-using GarbeVo.Cloud.Commands;
-using GarbeVo.Cloud.ViewModel;
 using GarbeVo.Cloud.Converters;
 
 namespace GarbeVo.Cloud.UserControls

@@ -1,10 +1,7 @@
-using GarbeVo.Cloud.ClientForMac;
 using GarbeVo.Cloud.Common;
-using GarbeVo.Cloud.GPNotifyObject;
 using GarbeVo.Cloud.Model;
 using GarbeVo.Cloud.Mvvm.Command;
 using GarbeVo.Cloud.UserControls;
-using GarbeVoInterface;
 using System;
 using System.Collections.ObjectModel;
 using System.Windows;
@@ -15,7 +12,6 @@ using System.Collections.Generic;
 using System.Linq;
 using GPClient.Entity;
 using GarbeVo.Cloud.Mvvm;
-using GarbeVo.Cloud.WS;
 
 namespace GarbeVo.Cloud.ViewModelUC
 {

@@ -1,5 +1,4 @@
 using GarbeVo.Cloud.Common;
-using GarbeVo.Cloud.GPNotifyObject;
 using GarbeVo.Cloud.Model;
 using GarbeVo.Cloud.Mvvm.Command;
 using System;

@@ -4,7 +4,6 @@ using GPClient.Entity;
 using GPProtocol.Entity;
 using GarbeVo.Cloud.Mvvm.Command;
 using GarbeVo.Cloud.Common;
-using GarbeVo.Cloud.PCView;
 using GarbeVo.Cloud.Mvvm;
 
 namespace GarbeVo.Cloud.ViewModelUC

@@ -7,7 +7,6 @@ using GPProtocol;
 using GPProtocol.Entity;
 using GarbeVo.Cloud.Common;
 using GarbeVo.Cloud.Mvvm.Command;
-using GarbeVo.Cloud.PCView;
 using System.Drawing;
 using System.Windows.Media.Imaging;
 

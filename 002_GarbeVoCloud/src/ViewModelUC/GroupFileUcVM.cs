@@ -13,7 +13,6 @@ using GarbeVo.Cloud.Common;
 using GarbeVo.Cloud.Model;
 using GarbeVo.Cloud.Mvvm;
 using GarbeVo.Cloud.Mvvm.Command;
-using GarbeVo.Cloud.PCView;
 
 namespace GarbeVo.Cloud.ViewModelUC
 {

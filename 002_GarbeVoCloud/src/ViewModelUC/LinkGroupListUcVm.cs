@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using GarbeVo.Cloud.Common;
-using GarbeVo.Cloud.Models;
 using GPClient.Entity;
 using GPProtocol.Entity;
 using GarbeVo.Cloud.UserControls;

@@ -4,7 +4,6 @@ using GPProtocol.Entity;
 using GarbeVo.Cloud.Common;
 using GarbeVo.Cloud.Mvvm.Command;
 using GarbeVo.Cloud.Mvvm;
-using GarbeVo.Cloud.Models;
 using GPClient.Entity;
 using System.Windows;
 using GarbeVo.Cloud.UserControls;

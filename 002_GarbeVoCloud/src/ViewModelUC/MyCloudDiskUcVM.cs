@@ -5,7 +5,6 @@ using GarbeVo.Cloud.Common;
 using GarbeVo.Cloud.Mvvm;
 using GarbeVo.Cloud.Mvvm.Command;
 using GarbeVo.Cloud.Mvvm.Messaging;
-using GarbeVo.Cloud.UserControls.UCSetting;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -26,18 +25,10 @@ using System.Threading;
 using GarbeVo.Cloud.Model;
 using GarbeVo.Cloud.UserControls.Disk;
 
-using System.Management;
-using System.DirectoryServices.AccountManagement;
 using Microsoft.Win32;
-using GarbeVo.Cloud.QRCode.ViewModels;
 using System.Data.SQLite;
 
-using GarbeVo.Cloud.Controls.Controls;
 using GarbeVo.Cloud.Controls;
-using GarbeVo.Cloud.UserControls.Infos;
-using GarbeVo.Cloud.Statistics.ViewModels;
-using GarbeVo.Cloud.Common.Message;
-using ContactList = GarbeVo.Cloud.Model.ContactList;
 
 namespace GarbeVo.Cloud.ViewModelUC
 {

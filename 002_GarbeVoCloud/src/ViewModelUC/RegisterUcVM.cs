@@ -1,6 +1,5 @@
 using GPProtocol;
 using GarbeVo.Cloud.Common;
-using GarbeVo.Cloud.Controls.Uc;
 using GarbeVo.Cloud.Mvvm.Command;
 using System;
 using System.ComponentModel;

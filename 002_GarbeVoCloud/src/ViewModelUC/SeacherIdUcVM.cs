@@ -3,7 +3,6 @@ using GPProtocol;
 using GarbeVo.Cloud.Mvvm.Command;
 using GarbeVo.Cloud.Common;
 using GPClient.Entity;
-using GarbeVo.Cloud.Controls.Uc;
 
 namespace GarbeVo.Cloud.ViewModelUC
 {

@@ -2,7 +2,6 @@ using GPClient.Entity;
 using GPProtocol;
 using GPProtocol.Entity;
 using GarbeVo.Cloud.Common;
-using GarbeVo.Cloud.Controls.Uc;
 using GarbeVo.Cloud.Model;
 using GarbeVo.Cloud.Mvvm.Command;
 using GarbeVo.Cloud.Tool;

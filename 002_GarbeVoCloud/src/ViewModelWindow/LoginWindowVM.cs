@@ -1,16 +1,9 @@
-using GarbeVo.Cloud.ClientForMac;
 using GarbeVo.Cloud.Common;
 using GarbeVo.Cloud.Controls;
-using GarbeVo.Cloud.GPNotifyObject;
-using GarbeVo.Cloud.GPNotifyObject.DataModels;
-using GarbeVo.Cloud.Interface;
 using GarbeVo.Cloud.Model;
 using GarbeVo.Cloud.Mvvm;
 using GarbeVo.Cloud.Mvvm.Command;
 using GarbeVo.Cloud.UserControls;
-using GarbeVo.Cloud.Utils;
-using GarbeVo.Cloud.WS;
-using GarbeVoInterface;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Interop;

@@ -1,9 +1,5 @@
-using GarbeVo.Cloud.AboutUC;
-using GarbeVo.Cloud.ClientForMac;
 using GarbeVo.Cloud.Common;
 using GarbeVo.Cloud.Controls;
-using GarbeVo.Cloud.GPNotifyObject;
-using GarbeVo.Cloud.GPNotifyObject.DataModels;
 using GarbeVo.Cloud.Mvvm;
 using GarbeVo.Cloud.Mvvm.Command;
 using System.Windows;

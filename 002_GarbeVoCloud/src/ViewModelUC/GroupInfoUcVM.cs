@@ -1,0 +1,31 @@
+using GPClient.Entity;
+using GarbeVo.Cloud.Common;
+using GarbeVo.Cloud.Mvvm.Command;
+
+namespace GarbeVo.Cloud.ViewModelUC
+{
+    /// <summary>
+    /// 群资料（群与联系人界面的功能见下一步）
+    /// </summary>
+    public class GroupInfoUcVM : CustomViewModel
+    {
+        private RelayCommand saveGroupInfoCommand;
+
+        public GroupInfoUcVM(ClientGroupInfo group)
+        {
+        }
+
+        /// <summary>
+        /// 保存群资料，由EditGroupInfoUcVM设置
+        /// </summary>
+        public RelayCommand SaveGroupInfoCommand
+        {
+            get { return saveGroupInfoCommand; }
+            set
+            {
+                saveGroupInfoCommand = value;
+                RaisePropertyChanged("SaveGroupInfoCommand");
+            }
+        }
+    }
+}
