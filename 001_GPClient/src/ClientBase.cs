@@ -228,11 +228,10 @@ namespace GPClient
 
                 using (NetworkStream nstream = new NetworkStream(socket))
                 {
-                    // No payload is written by this overload, but the header is only buffered and
-                    // nothing flushes it before Receive below.
                     BufferedStream bstream = new BufferedStream(nstream, 1440);
                     //发送日志头
                     bstream.Write(buf, 0, buf.Length);
+                    bstream.Flush();
 
                     //接收服务器结果码
                     byte[] codeBuffer = new byte[sizeof(ushort) + sizeof(long)];

@@ -708,7 +708,7 @@ namespace GPClient
 							info.NewServerID = br.ReadInt64();
 							info.ServerTypeID = br.ReadInt64();
 							uint ut = br.ReadUInt32();
-							DateTime creationTime = new DateTime( 1970, 1, 1, 0, 0, 0, DateTimeKind.Utc ).AddTicks(ut*10000000);
+							DateTime creationTime = new DateTime( 1970, 1, 1, 0, 0, 0, DateTimeKind.Utc ).AddTicks(ut*10000000L);
 							info.CreationTime = creationTime.ToLocalTime();
 							info.EncryptedDataLength = br.ReadUInt16();
 							info.EncryptedData = br.ReadBytes( (int)Function.GetAesDataLength( info.EncryptedDataLength ) );
@@ -1004,7 +1004,7 @@ namespace GPClient
 
 							info.FolderID = br.ReadInt64();
 							uint ut = br.ReadUInt32();
-							DateTime creationTime = new DateTime( 1970, 1, 1, 0, 0, 0, DateTimeKind.Utc ).AddTicks(ut*10000000);
+							DateTime creationTime = new DateTime( 1970, 1, 1, 0, 0, 0, DateTimeKind.Utc ).AddTicks(ut*10000000L);
 							info.CreationTime = creationTime.ToLocalTime();
 							info.ParentFolderID = br.ReadInt64();
 							int length = (int)br.ReadByte();
@@ -1228,7 +1228,7 @@ namespace GPClient
 			DateTime dt = DateTime.MinValue;
 
 			ErrorCode result = this.SendCommand( CommandCode.GetHeadPortraitChangeTimeArg,
-				0,
+				8,
 				delegate( EncryptionStream stream )
 				{
 					stream.Write( BitConverter.GetBytes( userID ), 0, 8 );
@@ -1554,7 +1554,7 @@ namespace GPClient
 							info.NewServerID = br.ReadInt64();
 							info.ServerTypeID = br.ReadInt64();
 							uint ut = br.ReadUInt32();
-							DateTime creationTime = new DateTime( 1970, 1, 1, 0, 0, 0, DateTimeKind.Utc ).AddTicks(ut*10000000);
+							DateTime creationTime = new DateTime( 1970, 1, 1, 0, 0, 0, DateTimeKind.Utc ).AddTicks(ut*10000000L);
 							info.CreationTime = creationTime.ToLocalTime();
 							info.EncryptedDataLength = br.ReadUInt16();
 							info.EncryptedData = br.ReadBytes( (int)Function.GetAesDataLength( info.EncryptedDataLength ) );
@@ -1924,7 +1924,7 @@ namespace GPClient
 		public ErrorCode UploadBug( byte[] bugInfo )
 		{
 			ErrorCode result = this.SendCommand( CommandCode.UploadBugArg,
-				8 + bugInfo.Length+2,
+				bugInfo.Length+2,
 				delegate( EncryptionStream stream )
 				{
 					stream.Write( BitConverter.GetBytes( (ushort)bugInfo.Length ), 0, 2 );
