@@ -35,5 +35,16 @@ namespace GPServer
             transaction.Undo.Add(() => user.PublicKey = old);
             return ErrorCode.Success;
         }
+
+        [Command(CommandCode.GET_USER_AESKEY_REQUEST, Access.Login, Server = PublicKeyServer)]
+        private ErrorCode GetUserPublicKey(Call call)
+        {
+            User user = TargetUser(call, call.RawReader.ReadInt64());
+            if (user == null || user.PublicKey == null) return ErrorCode.USER_ID_NOT_FIND;
+            call.RawReply = true;
+            call.Writer.Write((ushort)user.PublicKey.Length);
+            call.Writer.Write(user.PublicKey);
+            return ErrorCode.Success;
+        }
     }
 }
