@@ -3525,9 +3525,13 @@ namespace GPClient
 				},
 				delegate( EncryptionStream stream, ErrorCode code )
 				{
-					BinaryReader br = new BinaryReader( stream );
-					len = br.ReadUInt16();
-					data = br.ReadBytes( (int)Function.GetAesDataLength( len ) );
+					// 只有成功时才有公告（原先对任何结果码都读，被拒绝时抛出异常）
+					if ( code == ErrorCode.Success )
+					{
+						BinaryReader br = new BinaryReader( stream );
+						len = br.ReadUInt16();
+						data = br.ReadBytes( (int)Function.GetAesDataLength( len ) );
+					}
 				} );
 
 			groupBulletinLength = len;
