@@ -696,10 +696,11 @@ namespace GarbeVo.Cloud.Common
                             info.UserID = (long)drow["userId"];
                             info.UserNikeName = drow["userName"].ToString();
                             info.CreationTime = (DateTime)drow["time"];
+                            info.ID = (long)drow["id"];
                             long datalen = (long)drow["dataLength"];
                             byte[] datas;
-                            // Join requests go through the same group decryption as chat messages.
-                            ServerHelper.ClientManager.DecryptGroupAesData(info.GroupID, drow["data"] as byte[], (int)datalen, out datas);
+                            // The answer of a join request is encrypted with the group's RSA public key.
+                            ServerHelper.ClientManager.DecryptGroupRsaData(info.GroupID, drow["data"] as byte[], (int)datalen, out datas);
                             string str = System.Text.Encoding.UTF8.GetString(datas);
                             info.MessageStr = str;
                             dict.Add(info);

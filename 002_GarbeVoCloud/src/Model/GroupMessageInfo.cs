@@ -8,6 +8,11 @@ namespace GarbeVo.Cloud.Model
     public class GroupMessageInfo
     {
         /// <summary>
+        /// 本地数据库中的行号
+        /// </summary>
+        public long ID { get; set; }
+
+        /// <summary>
         /// 消息类型名，如 "GroupMessage"、"JoinGroup"
         /// </summary>
         public string SysMessageType { get; set; }

@@ -36,7 +36,7 @@ namespace GarbeVo.Cloud.ViewModelUC
             VerTypeCommand = new RelayCommand<string>(OnVerType);
             ServerTypeList=new ObservableCollection<object>();
             AddServerCommand=new RelayCommand(OnAddServerCommand);
-            ReMoverServerCommand=new RelayCommand<DataServerTypeInfo>(OnReMoverServer);
+            ReMoverServerCommand=new RelayCommand<object>(OnReMoverServer);
         }
 
 
@@ -58,7 +58,7 @@ namespace GarbeVo.Cloud.ViewModelUC
         /// <summary>
         /// 移除服务器command
         /// </summary>
-        public RelayCommand<DataServerTypeInfo> ReMoverServerCommand{ get; private set; }
+        public RelayCommand<object> ReMoverServerCommand{ get; private set; }
 
         /// <summary>
         /// 创建群
@@ -167,7 +167,7 @@ namespace GarbeVo.Cloud.ViewModelUC
                 }
             }
         }
-        private void OnReMoverServer(DataServerTypeInfo serverType)
+        private void OnReMoverServer(object serverType)
         {
             // Removing an entry that is not in the list does nothing.
             if (ServerTypeList.Contains(serverType))

@@ -137,6 +137,7 @@ namespace GarbeVo.Cloud.ViewModelUC
 
                     GroupDownloadTask task = ServerHelper.ClientManager.CreateGroupDownloadFileTask(file,path, userState);
                     task.PropertyChanged += task_PropertyChanged;
+                    ViewModelFactory.GetViewModel<GroupFileTransferUcVM>(true).GroupDownLoades.Add(task);
                 }
             }
         }
@@ -193,6 +194,7 @@ namespace GarbeVo.Cloud.ViewModelUC
                 {
                     GroupUploadTask task = ServerHelper.ClientManager.CreateGroupUploadFileTask(names[i], groupInfo.GroupID, new Object());
                     task.PropertyChanged += uploadTask_PropertyChanged;
+                    ViewModelFactory.GetViewModel<GroupFileTransferUcVM>(true).GroupUpLoades.Add(task);
                 }
             }
 
