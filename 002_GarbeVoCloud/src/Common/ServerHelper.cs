@@ -412,13 +412,14 @@ namespace GarbeVo.Cloud.Common
                                 Console.WriteLine(message.CreationTime.ToString() + "\t" + message.MessageID + "\t" + message.MessageType.ToString());
                                 if (message.MessageType == SystemMessageType.GroupMessageType)
                                 {
-                                    // Group chat messages are stored first and then raised. If no
-                                    // handler is attached, SystemMessageEvent is null and the
-                                    // throw lands in the catch, which skips the rest of that
-                                    // batch.
+                                    // Group chat messages are stored first and then raised to the
+                                    // open chats, if any.
                                     sqlHelper.InsertGroupMessage((GroupMessage)message);
                                     //消息通知
-                                    SystemMessageEvent((BaseGroupUserMessage)message);
+                                    if (SystemMessageEvent != null)
+                                    {
+                                        SystemMessageEvent((BaseGroupUserMessage)message);
+                                    }
                                 }
                                 if (message.MessageType == SystemMessageType.JoinGroup)
                                 {

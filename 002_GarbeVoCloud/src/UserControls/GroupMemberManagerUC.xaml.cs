@@ -30,11 +30,16 @@ namespace GarbeVo.Cloud.UserControls
             (img.Source as BitmapImage).StreamSource.Close();
         }
 
+        /// <summary>
+        /// 查看该成员的个人资料
+        /// </summary>
         private void Button_Click(object sender, RoutedEventArgs e)
         {
             Button btn = sender as Button;
             if (btn != null)
             {
+                ClientGroupMemberInfo member = (ClientGroupMemberInfo)btn.DataContext;
+                ShowHelper.ShowDialogUc<PersonalInformationUC>(member.GroupNikeName, new object[] { member.UserID, member.UserID.ToString() });
             }
         }
     }

@@ -5,7 +5,7 @@ using GarbeVo.Cloud.Mvvm.Command;
 namespace GarbeVo.Cloud.ViewModelUC
 {
     /// <summary>
-    /// 群资料（群与联系人界面的功能见下一步）
+    /// 群资料对话框；保存命令由EditGroupInfoUcVM设置
     /// </summary>
     public class GroupInfoUcVM : CustomViewModel
     {

@@ -125,10 +125,10 @@ namespace GarbeVo.Cloud.ViewModelUC
 
                 //获取群系统消息
                 ServerHelper.Server.GetSystemMessgae();
+                OnStarTalk();
             }));
 
             IsLoading = false;
-            OnStarTalk();
         }
 
         /// <summary>

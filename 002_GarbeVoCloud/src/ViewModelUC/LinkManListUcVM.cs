@@ -185,6 +185,7 @@ namespace GarbeVo.Cloud.ViewModelUC
 
         private void OnEditPersonalInformation()
         {
+            ShowHelper.ShowDialogUc<PersonalInformationUC>("个人资料", new object[] { ServerHelper.UserId, ServerHelper.UserId.ToString() });
         }
 
         /// <summary>
