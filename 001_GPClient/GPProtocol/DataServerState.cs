@@ -8,6 +8,11 @@ namespace GPProtocol
         /// <summary>
         ///     未知
         /// </summary>
-        Unknown
+        Unknown,
+
+        /// <summary>
+        ///     正常运行
+        /// </summary>
+        Normal
     }
 }

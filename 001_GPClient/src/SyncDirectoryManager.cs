@@ -222,7 +222,7 @@ namespace GPClient
         /// <returns></returns>
         private DirectoryItem GetDirItemByPath(bool isFile, string path)
         {
-            string[] dirs = path.Split(new char[] { '\\' }, StringSplitOptions.RemoveEmptyEntries);
+            string[] dirs = path.Split(new char[] { '\\', System.IO.Path.DirectorySeparatorChar }, StringSplitOptions.RemoveEmptyEntries);
             // An empty path gives no segments, and for a folder lookup it returns the sync root
             // itself.
             int count = dirs.Length - (isFile ? 1 : 0);
@@ -310,7 +310,7 @@ namespace GPClient
             DirectoryItem exists = GetDirItemByPath(false, System.IO.Path.GetDirectoryName(e.FullPath));
             if (exists == null)
             {
-                string[] dirs = e.FullPath.Substring(SyncPath.Length).Split(new char[] { '\\' }, StringSplitOptions.RemoveEmptyEntries);
+                string[] dirs = e.FullPath.Substring(SyncPath.Length).Split(new char[] { '\\', System.IO.Path.DirectorySeparatorChar }, StringSplitOptions.RemoveEmptyEntries);
                 int count = dirs.Length - (isFile ? 1 : 0);
                 ClientFolderInfo folder = m_Client.SyncDirectory;
                 for (int i = 0; i < count; i++)
