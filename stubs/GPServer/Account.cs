@@ -97,13 +97,16 @@ namespace GPServer
             ushort privateKeyLength = reader.ReadUInt16();
             byte[] privateKey = reader.ReadBytes(Function.GetAesDataLength(privateKeyLength));
             string verCode = Call.ReadString(reader);
-            Call.ReadString(reader);
+            string activationCode = Call.ReadString(reader);
             Transaction transaction = FindTransaction(call, reader.ReadInt64());
 
             Session session = call.Session;
             if (email != session.RegisterEmail || emailCode != session.EmailCode || !MatchCaptcha(session, verCode)) return ErrorCode.VERIFY_CODE_ERROR;
             if (FindUser(email) != null) return ErrorCode.EMAIL_HAS_EXIST;
             if (transaction == null) return ErrorCode.InvalidParameters;
+            // 凭激活码加入域
+            Domain domain = m_Domains.Find(d => d.ActivationCode == activationCode);
+            if (activationCode != "" && domain == null) return ErrorCode.ACTIVE_CODE_NOT_FIND;
             User user = new User
             {
                 ID = NextID(),
@@ -114,6 +117,7 @@ namespace GPServer
                 EncryptedKey = key,
                 PrivateKeyLength = privateKeyLength,
                 PrivateKey = privateKey,
+                DomainID = domain == null ? 0 : domain.ID,
                 Info = new BaseUserInfo { Nickname = "", Description = "", EMail = email }
             };
             m_Users.Add(user.ID, user);

@@ -1,4 +1,4 @@
-// 服务器的替身：代替客户端所连接的用户服务器和公钥服务器（数据服务器以后加入），只供开发和测试用。
+// 服务器的替身：代替客户端所连接的用户服务器、公钥服务器和数据服务器，只供开发和测试用。
 // 状态只保存在内存中，只在本机回环地址上监听。
 using System;
 using System.Collections.Generic;
@@ -72,12 +72,13 @@ namespace GPServer
         public event Action<string> Logged;
 
         /// <summary>
-        ///     开始监听用户服务器和公钥服务器，端口为 0 时取空闲端口
+        ///     开始监听用户服务器、公钥服务器和各数据服务器，端口为 0 时取空闲端口
         /// </summary>
-        public void Start(int userPort = 0, int publicKeyPort = 0)
+        public void Start(int userPort = 0, int publicKeyPort = 0, params int[] dataPorts)
         {
             Listen(UserServer, userPort, null);
             Listen(PublicKeyServer, publicKeyPort, null);
+            StartDataServers(dataPorts);
         }
 
         /// <summary>
