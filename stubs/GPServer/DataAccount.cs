@@ -65,7 +65,15 @@ namespace GPServer
         [Command(CommandCode.GetDataServerInfoListArg, Access.Login)]
         private ErrorCode GetDataServerInfoList(Call call)
         {
-            List<EncryptedServerInfo> list = call.Session.User.DataServers;
+            WriteServerInfos(call, call.Session.User.DataServers);
+            return ErrorCode.Success;
+        }
+
+        /// <summary>
+        ///     数据服务器信息列表（用户的或群的）：long 个数和各服务器信息
+        /// </summary>
+        private static void WriteServerInfos(Call call, List<EncryptedServerInfo> list)
+        {
             call.Writer.Write((long)list.Count);
             foreach (EncryptedServerInfo info in list)
             {
@@ -76,7 +84,6 @@ namespace GPServer
                 call.Writer.Write(info.EncryptedDataLength);
                 call.Writer.Write(info.EncryptedData);
             }
-            return ErrorCode.Success;
         }
 
         [Command(CommandCode.ModifyDataServerInfoArg, Access.Login)]

@@ -279,14 +279,14 @@ namespace GPServer
         }
 
         /// <summary>
-        ///     用户的空间：其各数据服务器账号的空间之和，已用为其存放的分片之和
+        ///     用户的空间：其各数据服务器账号的空间之和，已用为其存放的个人文件分片之和（群文件的算在群里）
         /// </summary>
         [Command(CommandCode.GetUsedSpaceArg, Access.Login)]
         private ErrorCode GetUsedSpace(Call call)
         {
             User user = call.Session.User;
             call.Writer.Write(user.DataServers.Sum(s => FindStore(s.ServerTypeID).Capacity));
-            call.Writer.Write(m_DataStores.Sum(s => s.Parts.Values.Where(p => p.User == user).Sum(p => (long)p.Data.Length)));
+            call.Writer.Write(m_DataStores.Sum(s => s.Parts.Values.Where(p => p.User == user && p.NameSpace != null).Sum(p => (long)p.Data.Length)));
             return ErrorCode.Success;
         }
 
