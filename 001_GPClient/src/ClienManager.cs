@@ -1835,6 +1835,8 @@ namespace GPClient
                                 {
                                     CreationTime = DateTime.Now,
                                     EncryptionKey = "",
+                                    GroupID = groupID,
+                                    UserID = UserID,
                                     FileID = fileID,
                                     Length = stream.Length,
                                     FileName = Path.GetFileName(file),
