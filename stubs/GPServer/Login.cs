@@ -94,6 +94,7 @@ namespace GPServer
             foreach (Session other in others) other.Kicked = true;
             session.User = user;
             session.Logged = true;
+            user.CanSendNotification = NotificationSenders.Exists(s => string.Equals(s, user.Email, StringComparison.OrdinalIgnoreCase));
             Log("{0} logged in", user.Email);
             return ErrorCode.Success;
         }

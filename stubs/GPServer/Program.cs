@@ -16,6 +16,7 @@ namespace GPServer
             using (Server server = new Server())
             {
                 server.Host = ConfigurationManager.AppSettings["Host"] ?? server.Host;
+                server.NotificationSenders.AddRange((ConfigurationManager.AppSettings["NotificationSenders"] ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries));
                 server.Logged += Console.WriteLine;
                 server.Start(userPort, publicKeyPort);
                 Console.WriteLine("user server 127.0.0.1:{0}, public-key server 127.0.0.1:{1}", server.UserPort, server.PublicKeyPort);
