@@ -19,6 +19,7 @@ namespace GPServer
             {
                 server.Host = ConfigurationManager.AppSettings["Host"] ?? server.Host;
                 server.ActivationCode = ConfigurationManager.AppSettings["ActivationCode"] ?? server.ActivationCode;
+                server.NotificationSenders.AddRange((ConfigurationManager.AppSettings["NotificationSenders"] ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries));
                 server.Logged += Console.WriteLine;
                 server.Start(userPort, publicKeyPort, dataPorts);
                 Console.WriteLine("user server 127.0.0.1:{0}, public-key server 127.0.0.1:{1}", server.UserPort, server.PublicKeyPort);
