@@ -77,7 +77,7 @@ namespace GPClient.Tests
             byte[] data = new byte[3 * 1024 * 1024 + 12345];
             new Random(5).NextBytes(data);
             using (ClienManager owner = fixture.LogIn(fixture.Account, fixture.Password))
-            using (ClienManager member = GroupTests.LogInMember(fixture))
+            using (ClienManager member = SecondAccount.LogIn(fixture))
             {
                 long groupID = CreateGroup(owner, "shared files");
                 ClientGroupFileInfo[] files;
@@ -125,7 +125,7 @@ namespace GPClient.Tests
         public void DeletedFileLeavesNoDataAndOnlyTheUploaderOrAManagerDeletes()
         {
             using (ClienManager owner = fixture.LogIn(fixture.Account, fixture.Password))
-            using (ClienManager member = GroupTests.LogInMember(fixture))
+            using (ClienManager member = SecondAccount.LogIn(fixture))
             {
                 long groupID = CreateGroup(owner, "doomed files");
                 GroupTests.Join(owner, member, groupID);

@@ -42,7 +42,7 @@ namespace GPClient.Tests
         public void GroupMessageReachesTheOtherMembersOnce()
         {
             using (ClienManager owner = fixture.LogIn(fixture.Account, fixture.Password))
-            using (ClienManager member = GroupTests.LogInMember(fixture))
+            using (ClienManager member = SecondAccount.LogIn(fixture))
             {
                 long groupID = GroupTests.CreateGroup(owner, "chat");
                 GroupTests.Join(owner, member, groupID);
@@ -68,7 +68,7 @@ namespace GPClient.Tests
         public void FetchedAndReceiptedMessagesStayInHistoryUntilDeleted()
         {
             using (ClienManager owner = fixture.LogIn(fixture.Account, fixture.Password))
-            using (ClienManager member = GroupTests.LogInMember(fixture))
+            using (ClienManager member = SecondAccount.LogIn(fixture))
             {
                 long groupID = GroupTests.CreateGroup(owner, "history");
                 GroupTests.Join(owner, member, groupID);

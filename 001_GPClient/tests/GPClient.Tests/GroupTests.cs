@@ -17,23 +17,12 @@ namespace GPClient.Tests
     [Collection("server")]
     public class GroupTests
     {
-        private const string MemberPassword = "member password";
         private static readonly byte[] Data = { 1, 2, 3 };
-        private static string s_Member;
         private readonly ServerFixture fixture;
 
         public GroupTests(ServerFixture fixture)
         {
             this.fixture = fixture;
-        }
-
-        /// <summary>
-        /// The second account, registered once: RSA key generation is slow under Mono.
-        /// </summary>
-        internal static ClienManager LogInMember(ServerFixture fixture)
-        {
-            if (s_Member == null) s_Member = fixture.Register(MemberPassword);
-            return fixture.LogIn(s_Member, MemberPassword);
         }
 
         internal static long CreateGroup(ClienManager owner, string name, params ClientServerInfo[] servers)
@@ -117,7 +106,7 @@ namespace GPClient.Tests
         public void OutsiderIsRefusedUntilAllowedThenReadsTheBulletin()
         {
             using (ClienManager owner = fixture.LogIn(fixture.Account, fixture.Password))
-            using (ClienManager member = LogInMember(fixture))
+            using (ClienManager member = SecondAccount.LogIn(fixture))
             {
                 long groupID = CreateGroup(owner, "club");
                 Assert.Equal(ErrorCode.Success, owner.ModifyGroupBulletin(groupID, "welcome"));
@@ -160,7 +149,7 @@ namespace GPClient.Tests
         public void RefusedApplicantReadsTheGroundsAndARejectedOneCannotApplyAgain()
         {
             using (ClienManager owner = fixture.LogIn(fixture.Account, fixture.Password))
-            using (ClienManager member = LogInMember(fixture))
+            using (ClienManager member = SecondAccount.LogIn(fixture))
             {
                 long groupID = CreateGroup(owner, "closed");
                 Assert.Equal(ErrorCode.Success, member.JoinGroup(groupID, "please"));
@@ -179,7 +168,7 @@ namespace GPClient.Tests
         public void MembersAreRankedNamedExpelledAndLeave()
         {
             using (ClienManager owner = fixture.LogIn(fixture.Account, fixture.Password))
-            using (ClienManager member = LogInMember(fixture))
+            using (ClienManager member = SecondAccount.LogIn(fixture))
             {
                 long groupID = CreateGroup(owner, "staff");
                 Join(owner, member, groupID);
@@ -208,7 +197,7 @@ namespace GPClient.Tests
         public void TransferredGroupIsDisbandedByItsNewMaster()
         {
             using (ClienManager owner = fixture.LogIn(fixture.Account, fixture.Password))
-            using (ClienManager member = LogInMember(fixture))
+            using (ClienManager member = SecondAccount.LogIn(fixture))
             {
                 long groupID = CreateGroup(owner, "handover");
                 Join(owner, member, groupID);
