@@ -404,7 +404,14 @@ namespace GPServer
         private ErrorCode ReadFile(Call call)
         {
             BinaryReader reader = call.Reader;
-            DataPart part = FindPart(call, Call.ReadString(reader), reader.ReadInt64(), reader.ReadInt64());
+            return ReadPart(call, FindPart(call, Call.ReadString(reader), reader.ReadInt64(), reader.ReadInt64()), reader);
+        }
+
+        /// <summary>
+        ///     读出请求所指的位置和长度，以分片中的这段数据应答
+        /// </summary>
+        private ErrorCode ReadPart(Call call, DataPart part, BinaryReader reader)
+        {
             long position = reader.ReadInt64();
             long length = reader.ReadInt64();
             if (!Verified(call)) return ErrorCode.NotLogged;

@@ -246,14 +246,7 @@ namespace GPServer
             BinaryReader reader = call.Reader;
             return AsMember(call, GroupMemberType.Member, (group, member) =>
             {
-                DataPart part = FindGroupPart(call, group, reader.ReadInt64(), reader.ReadInt64(), reader.ReadInt64());
-                long position = reader.ReadInt64();
-                long length = reader.ReadInt64();
-                if (!Verified(call)) return ErrorCode.NotLogged;
-                if (part == null) return ErrorCode.文件不存在;
-                if (position < 0 || length < 0 || position + length > part.Data.Length) return ErrorCode.InvalidParameters;
-                call.Writer.Write(part.Data, (int)position, (int)length);
-                return ErrorCode.Success;
+                return ReadPart(call, FindGroupPart(call, group, reader.ReadInt64(), reader.ReadInt64(), reader.ReadInt64()), reader);
             });
         }
 
