@@ -388,7 +388,14 @@ namespace GPServer
         private ErrorCode WriteFile(Call call)
         {
             BinaryReader reader = Unlocked(() => call.Reader);
-            DataPart part = FindPart(call, Call.ReadString(reader), reader.ReadInt64(), reader.ReadInt64());
+            return WritePart(call, FindPart(call, Call.ReadString(reader), reader.ReadInt64(), reader.ReadInt64()), reader);
+        }
+
+        /// <summary>
+        ///     读出请求所指的位置、长度和数据，写入分片
+        /// </summary>
+        private ErrorCode WritePart(Call call, DataPart part, BinaryReader reader)
+        {
             long position = reader.ReadInt64();
             long length = reader.ReadInt64();
             if (!Verified(call)) return ErrorCode.NotLogged;

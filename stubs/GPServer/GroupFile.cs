@@ -227,16 +227,7 @@ namespace GPServer
             BinaryReader reader = Unlocked(() => call.Reader);
             return AsMember(call, GroupMemberType.Member, (group, member) =>
             {
-                DataPart part = FindGroupPart(call, group, reader.ReadInt64(), member.User.ID, reader.ReadInt64());
-                long position = reader.ReadInt64();
-                long length = reader.ReadInt64();
-                if (!Verified(call)) return ErrorCode.NotLogged;
-                if (part == null) return ErrorCode.文件不存在;
-                if (position < 0 || length < 0 || position + length > part.Data.Length) return ErrorCode.InvalidParameters;
-                byte[] data = reader.ReadBytes((int)length);
-                if (data.Length != length) return ErrorCode.InvalidParameters;
-                data.CopyTo(part.Data, position);
-                return ErrorCode.Success;
+                return WritePart(call, FindGroupPart(call, group, reader.ReadInt64(), member.User.ID, reader.ReadInt64()), reader);
             });
         }
 
