@@ -24,7 +24,7 @@ namespace GarbeVo.Cloud.ViewModelUC
         private ObservableCollection<object> _serverTypeList;//多云选择列表
         private string _groupName;
         private int _groupTypeSelectedIndex = 0; 
-        private string _activationCode;
+        private string _activationCode = "";
         private string _groupDesc = "";
         private string _verificationDesc = "";
 

@@ -27,7 +27,7 @@ namespace GarbeVo.Cloud.ViewModelUC
         private bool adminVer;
         private bool adminVerQuestion;
         private bool rejectJoin;
-        private string verQuestion;
+        private string verQuestion = "";
         private int _groupTypeSelectedIndex = 0;
 
         public EditGroupInfoUcVM(ClientGroupInfo group)

@@ -14,6 +14,8 @@ namespace GarbeVo.Cloud.ViewModelUC
     public class LoginUcVm : CustomViewModel
     {
         private string id;
+        private string verCode = "";
+        private byte[] verImg;
 
         public LoginUcVm()
         {
@@ -30,6 +32,33 @@ namespace GarbeVo.Cloud.ViewModelUC
             {
                 id = value;
                 RaisePropertyChanged("Id");
+                VerImg = null;
+            }
+        }
+
+        /// <summary>
+        /// 验证码
+        /// </summary>
+        public string VerCode
+        {
+            get { return verCode; }
+            set
+            {
+                verCode = value;
+                RaisePropertyChanged("VerCode");
+            }
+        }
+
+        /// <summary>
+        /// 当前会话要求的验证码图片，不要求时为null
+        /// </summary>
+        public byte[] VerImg
+        {
+            get { return verImg; }
+            set
+            {
+                verImg = value;
+                RaisePropertyChanged("VerImg");
             }
         }
 
@@ -39,20 +68,35 @@ namespace GarbeVo.Cloud.ViewModelUC
         public RelayCommand<object> LoginCommand { get; private set; }
 
         /// <summary>
-        /// 建立会话并登录，成功时记下ServerHelper.UserId；img为服务器随会话返回的验证码图片
+        /// 建立会话并登录，成功时记下ServerHelper.UserId；img为服务器随会话或换图返回的验证码图片，同时显示在VerImg
         /// </summary>
         public ErrorCode LoginFun(string account, SecureString pwd, out byte[] img)
         {
-            ErrorCode code = ServerHelper.ClientManager.CreateLoginSession(account, out img);
-            if (code != ErrorCode.Success)
+            // 已显示验证码时沿用其会话，验证码随该会话的登录发送
+            byte[] shown = VerImg;
+            img = shown;
+            ErrorCode code;
+            if (shown == null)
             {
-                return code;
+                code = ServerHelper.ClientManager.CreateLoginSession(account, out img);
+                if (code != ErrorCode.Success)
+                {
+                    return code;
+                }
             }
-            code = ServerHelper.ClientManager.Login(pwd, "", Environment.MachineName, false);
+            code = ServerHelper.ClientManager.Login(pwd, VerCode, Environment.MachineName, false);
             if (code == ErrorCode.Success)
             {
                 ServerHelper.UserId = ServerHelper.ClientManager.UserID;
+                img = null;
             }
+            else if (shown != null)
+            {
+                // 显示的验证码已用过，换一张
+                ServerHelper.ClientManager.GetVerCode(out img);
+            }
+            VerImg = img != null && img.Length > 0 ? img : null;
+            VerCode = "";
             return code;
         }
 
