@@ -4,6 +4,7 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 using System.Text;
 using GPCommon;
 using GPProtocol;
@@ -84,10 +85,32 @@ namespace GPServer
             return ErrorCode.Success;
         }
 
+        /// <summary>
+        ///     邮箱验证码是注册请求的密钥，验证码不对时请求读不出；客户端这时也读错了事务号，撤不了这次的事务，
+        ///     所以验证码不对时撤销会话的事务
+        /// </summary>
         [Command(CommandCode.RegisterArg, Access.Session)]
         private ErrorCode Register(Call call)
         {
             BinaryReader reader = call.Reader;
+            ErrorCode code;
+            try
+            {
+                code = RegisterUser(call, reader);
+            }
+            catch (EndOfStreamException)
+            {
+                code = ErrorCode.VERIFY_CODE_ERROR;
+            }
+            if (code == ErrorCode.VERIFY_CODE_ERROR)
+            {
+                foreach (Transaction transaction in m_Transactions.Values.Where(t => t.Session == call.Session).ToList()) Revoke(transaction);
+            }
+            return code;
+        }
+
+        private ErrorCode RegisterUser(Call call, BinaryReader reader)
+        {
             string email = Call.ReadString(reader);
             string emailCode = Call.ReadString(reader);
             string password = Call.ReadString(reader);
@@ -316,8 +339,17 @@ namespace GPServer
             if (user.CertPasswordMD5 == null) return ErrorCode.PWD_ERROR_CODE;
             session.Key = new AesCodec(user.CertPasswordMD5);
             BinaryReader reader = call.Reader;
-            byte[] cert = reader.ReadBytes(reader.ReadUInt16());
-            if (Call.ReadString(reader) != user.CertPasswordMD5) return ErrorCode.PWD_ERROR_CODE;
+            byte[] cert;
+            try
+            {
+                cert = reader.ReadBytes(reader.ReadUInt16());
+                if (Call.ReadString(reader) != user.CertPasswordMD5) return ErrorCode.PWD_ERROR_CODE;
+            }
+            catch (EndOfStreamException)
+            {
+                // 证书密码是请求的密钥，密码不对时请求读不出
+                return ErrorCode.PWD_ERROR_CODE;
+            }
 
             BinaryReader plain = new BinaryReader(new MemoryStream(m_CertCodec.Decrypt(cert, 0, cert.Length)));
             if (plain.ReadInt64() != user.ID) return ErrorCode.USER_ID_NOT_FIND;

@@ -23,12 +23,13 @@ namespace GPServer
                 server.Logged += Console.WriteLine;
                 server.Start(userPort, publicKeyPort, dataPorts);
                 Console.WriteLine("user server 127.0.0.1:{0}, public-key server 127.0.0.1:{1}", server.UserPort, server.PublicKeyPort);
-                // 要验证的数据服务器类型的账号："账号 密码"
+                // 要验证的数据服务器类型的账号："账号 密码"；不给时该类型也免验证
                 string[] account = (ConfigurationManager.AppSettings["DataAccount"] ?? "").Split(' ');
                 foreach (DataStore store in server.DataStores)
                 {
                     Console.WriteLine("data server \"{0}\" (type {1}) 127.0.0.1:{2}", store.Name, store.TypeID, store.Listener.Port);
                     if (!store.IsFreeVerification && account.Length == 2) store.Accounts[account[0]] = account[1];
+                    else store.IsFreeVerification = true;
                 }
 
                 string line;

@@ -91,10 +91,15 @@ namespace GPServer
         {
             Transaction transaction = FindTransaction(call, call.Reader.ReadInt64());
             if (transaction == null) return ErrorCode.InvalidParameters;
+            Revoke(transaction);
+            return ErrorCode.Success;
+        }
+
+        private void Revoke(Transaction transaction)
+        {
             m_Transactions.Remove(transaction.ID);
             for (int i = transaction.Undo.Count - 1; i >= 0; i--) transaction.Undo[i]();
             Log("transaction {0} revoked", transaction.ID);
-            return ErrorCode.Success;
         }
     }
 }

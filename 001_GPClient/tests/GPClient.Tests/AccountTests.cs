@@ -241,10 +241,22 @@ namespace GPClient.Tests
             }
         }
 
+        /// <summary>
+        /// The e-mail code and the certificate password are the keys of their requests, so wrong
+        /// ones must be refused by their codes, not make the request unreadable.
+        /// </summary>
         [Fact]
-        public void ImportedCertificateSetsANewPassword()
+        public void WrongEmailCodeAndCertificatePasswordAreRefusedAndTheCertificateSetsANewPassword()
         {
-            string email = fixture.Register("forgotten");
+            string email = "certificate@example.com";
+            using (ClienManager manager = fixture.Connect())
+            {
+                byte[] image;
+                long userID;
+                Assert.Equal(ErrorCode.Success, manager.CreateRegisterSession(email, out image));
+                Assert.Equal(ErrorCode.VERIFY_CODE_ERROR, manager.Register("wrong", ServerFixture.Secure("forgotten"), "hint", "", "", out userID));
+                Assert.Equal(ErrorCode.Success, manager.Register(fixture.MailCode(email), ServerFixture.Secure("forgotten"), "hint", "", "", out userID));
+            }
             byte[] sample = EncryptWithDataKey(email, "forgotten");
             CertInfo cert;
             using (ClienManager manager = fixture.LogIn(email, "forgotten"))
@@ -259,6 +271,7 @@ namespace GPClient.Tests
             {
                 byte[] image;
                 Assert.Equal(ErrorCode.Success, manager.CreateLoginSession(email, out image));
+                Assert.Equal(ErrorCode.PWD_ERROR_CODE, manager.ImportCert(cert, ServerFixture.Secure("wrong"), ServerFixture.Secure("reset"), "hint"));
                 Assert.Equal(ErrorCode.Success, manager.ImportCert(cert, ServerFixture.Secure("cert password"), ServerFixture.Secure("reset"), "hint"));
                 Assert.True(manager.IsLogged);
                 Assert.Equal(Data, manager.DecryptAesData(sample, Data.Length));
