@@ -1950,7 +1950,8 @@ namespace GPClient
                                     }
                                     if (++writeIndex == index) writeIndex = 0;
                                 }
-                                if(task.TaskState==TaskState.Running)reset.WaitOne();//如果出现错误，或取消，那么不等待
+                                if (fileLength == 0) task.Progress = 100;//空文件没有要写的数据
+                                else if(task.TaskState==TaskState.Running)reset.WaitOne();//如果出现错误，或取消，那么不等待
                                 Debugger.Log(1, "", "所有写入均完成\r\n");
                                 if (task.Exception == null && task.Progress == 100 && task.TaskState == TaskState.Running)
                                 {
@@ -2158,6 +2159,7 @@ namespace GPClient
                                 }
                                 if (++readIndex == count) readIndex = 0;
                             }
+                            if (fileLength == 0) task.Progress = 100;//空文件没有要读的数据
                             if (task.Exception == null && task.Progress == 100 && task.TaskState == TaskState.Running)
                             {
                                 bufferStream.Flush();

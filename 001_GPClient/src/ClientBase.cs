@@ -81,13 +81,12 @@ namespace GPClient
         internal void Receive(Socket socket, byte[] buffer)
         {
             int length = 0;
-            do
+            while (length != buffer.Length)
             {
                 int receiveLen = socket.Receive(buffer, length, buffer.Length - length, SocketFlags.None);
                 if (receiveLen > 0) length += receiveLen;
                 else throw new SocketException();
             }
-            while (length != buffer.Length);
         }
 
         /// <summary>
@@ -97,13 +96,12 @@ namespace GPClient
         internal void Receive(Stream stream, byte[] buffer)
         {
             int length = 0;
-            do
+            while (length != buffer.Length)
             {
                 int receiveLen = stream.Read(buffer, length, buffer.Length - length);
                 if (receiveLen > 0) length += receiveLen;
                 else throw new SocketException();
             }
-            while (length != buffer.Length);
         }
 
         /// <summary>

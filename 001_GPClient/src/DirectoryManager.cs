@@ -233,8 +233,8 @@ namespace GPClient {
 							}
 						}
 						// Each file takes two steps out of 2n, scaled to 97 and offset by 3.
-						// Example with 4 files: file 0 gives 3 then 15, file 3 gives 75 then 87.
-						newProgress = (((i * 2 + 0) * 97) / (fileInfos.Length * 2)) + 3;
+						// Example with 4 files: file 0 gives 15 then 27, file 3 gives 87 then 100.
+						newProgress = (((i * 2 + 1) * 97) / (fileInfos.Length * 2)) + 3;
 						// Only raise progress so it never moves backwards.
 						if (newProgress > task.Progress) {
 							task.Progress = newProgress;
@@ -253,7 +253,7 @@ namespace GPClient {
 						if (task.ErrorCode != ErrorCode.Successful) {
 							throw new Exception("DeleteFileInfo Error");
 						}
-						newProgress = (((i * 2 + 1) * 97) / (fileInfos.Length * 2)) + 3;
+						newProgress = (((i * 2 + 2) * 97) / (fileInfos.Length * 2)) + 3;
 						if (newProgress > task.Progress) {
 							task.Progress = newProgress;
 						}

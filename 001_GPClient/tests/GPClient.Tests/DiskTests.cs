@@ -90,6 +90,7 @@ namespace GPClient.Tests
                 DeleteFolderTask task = root.CreateDeleteFolderTask(gone, null);
                 Assert.True(task.Wait(20000));
                 Assert.Equal(TaskState.Completed, task.TaskState);
+                Assert.Equal(100, task.Progress);
                 Assert.Equal(ErrorCode.Success, root.UpdateFolderList());
                 Assert.Empty(root.FolderList);
                 ClientFileInfo info;

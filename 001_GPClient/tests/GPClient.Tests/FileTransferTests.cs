@@ -45,6 +45,12 @@ namespace GPClient.Tests
                 Assert.Equal(ErrorCode.Success, receiver.ReceiveFileData(sender.UserID, fileID, out received));
                 Assert.Equal(data, received);
                 Assert.Equal(ErrorCode.文件不存在, receiver.ReceiveFileData(sender.UserID, fileID, out received));
+
+                fileID = SendFile(sender, receiver);
+                Assert.Equal(ErrorCode.Success, receiver.ReceiveFile(sender.UserID, fileID));
+                Assert.Equal(ErrorCode.Success, sender.SendFileData(receiver.UserID, fileID, 0, new byte[0]));
+                Assert.Equal(ErrorCode.Success, receiver.ReceiveFileData(sender.UserID, fileID, out received));
+                Assert.Empty(received);
                 sender.Logout();
                 receiver.Logout();
             }

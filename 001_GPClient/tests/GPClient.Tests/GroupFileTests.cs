@@ -118,6 +118,10 @@ namespace GPClient.Tests
                 Assert.Equal(ErrorCode.Success, owner.GetGroupFilePreview(file.FileID, groupID, out length, out encrypted));
                 Assert.Equal(ErrorCode.Success, owner.DecryptGroupAesData(groupID, encrypted, length, out encrypted));
                 Assert.Equal(preview, encrypted);
+
+                ClientGroupFileInfo empty = Upload(member, groupID, "empty.bin", new byte[0]);
+                Assert.Equal(TaskState.Completed, Download(owner, empty, "empty copy.bin").TaskState);
+                Assert.Empty(File.ReadAllBytes(Path.Combine(directory, "empty copy.bin")));
             }
         }
 
