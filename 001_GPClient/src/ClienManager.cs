@@ -606,7 +606,7 @@ namespace GPClient
             byte[] key = DecryptData(codec, m_Client.EncryptedKey, m_Client.EncryptedKeyLength);
             UnsafeAesCodec codec_new = new UnsafeAesCodec(newPwd);
             byte[] encryptedKey = EncryptData(codec_new, key);
-            ErrorCode result = m_Client.ChangePassword(MD5Convert.MD5String(pwd, true), MD5Convert.MD5String(newPwd, true), hint, encryptedKey, (byte)m_Client.EncryptedKey.Length);
+            ErrorCode result = m_Client.ChangePassword(MD5Convert.MD5String(pwd, true), MD5Convert.MD5String(newPwd, true), hint, encryptedKey, (byte)key.Length);
             return result;
         }
         internal ErrorCode CreateTransaction(long sum, out long transactionID)
@@ -1744,6 +1744,7 @@ namespace GPClient
             catch
             {
                 m_Client.RevokeTransaction(transactionID);
+                result = ErrorCode.Unknown;
             }
             return result;
         }
@@ -1912,12 +1913,12 @@ namespace GPClient
                                                                         {
                                                                             SendCount += sendLen;
                                                                             SendProcess = SendCount * 100 / fileLength;
+                                                                            if (SendProcess > task.Progress)
+                                                                            {
+                                                                                task.Progress = (int)SendProcess;
+                                                                            }
                                                                         }
                                                                         task.TransferLength = SendCount;
-                                                                        if (SendProcess != task.Progress)
-                                                                        {
-                                                                            task.Progress = (int)SendProcess;
-                                                                        }
                                                                     }
                                                                 }
                                                                 );
@@ -1925,7 +1926,10 @@ namespace GPClient
                                                             {
                                                                 throw new Exception("WriteGroupFile Error");
                                                             }
-                                                            SendCompletedCount += tempBufer.Count;
+                                                            lock (Lock)
+                                                            {
+                                                                SendCompletedCount += tempBufer.Count;
+                                                            }
                                                         }
                                                         catch(Exception ex)
                                                         {
@@ -2074,7 +2078,10 @@ namespace GPClient
                                                                     throw new OperationCanceledException();
                                                                 }
                                                                 int readLen = Math.Min(1024, (int)length - (n << 10));
-                                                                readStream.Read(data, n << 10, readLen);
+                                                                if (readStream.Read(data, n << 10, readLen) != readLen)
+                                                                {
+                                                                    throw new EndOfStreamException();
+                                                                }
                                                                 lock (Lock)
                                                                 {
                                                                     ReadCount += readLen;
@@ -2112,6 +2119,7 @@ namespace GPClient
                                                 Thread.Sleep(1);
                                             }
                                         }
+                                        reset.Set();//取消时也唤醒等待数据的主循环
                                     }
                                     ), i);
                             }
@@ -2137,7 +2145,7 @@ namespace GPClient
                                         while (cache.Count < need)
                                         {
                                             reset.WaitOne();
-                                            if (task.Exception != null) return;
+                                            if (task.Exception != null || task.TaskState != TaskState.Running) return;
                                         }
                                         Debugger.Log(1, "", DateTime.Now + "->开始拿数据,索引:" + readIndex + " 当前数据量:" + cache.Count + "\r\n");
                                         lock (cache)

@@ -399,9 +399,10 @@ namespace GPClient
 
         protected void StopKeepAlive()
         {
-            if (KeepAliveTimer != null)
+            Timer timer = KeepAliveTimer;
+            if (timer != null)
             {
-                KeepAliveTimer.Dispose();
+                timer.Dispose();
                 KeepAliveTimer = null;
             }
         }

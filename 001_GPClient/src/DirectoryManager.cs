@@ -115,7 +115,7 @@ namespace GPClient {
 		/// <returns>应答包的错误码</returns>
 		///</summary>
 		public ErrorCode DeleteFile(ClientFileInfo file) {
-			long transactionID;
+			long transactionID = 0;
 			ErrorCode error = ErrorCode.Unknown;
 			try {
 				//创建一个文件系统事务,使用API模式0
@@ -128,15 +128,13 @@ namespace GPClient {
 
 					//创建数据客户端
 					error = m_Client.UpdateDataClient(serverInfo);
-					// An early return here leaves the transaction open; no revoke is sent on this
-					// path.
-					if (error != ErrorCode.Successful) return error;
+					if (error != ErrorCode.Successful) throw new Exception("UpdateDataClient Error");
 					DataClient dataClient = m_Client.GetDataClientByServerTypeID(serverInfo.ServerType.TypeID);
 					if (dataClient == null) throw new Exception("client not exist");
 
 					//删除服务器中的文件
 					error = dataClient.DeleteFile("WP", serverInfo.ServerID, serverInfo.Handle, transactionID);
-					if (error != ErrorCode.Successful) return error;
+					if (error != ErrorCode.Successful) throw new Exception("DeleteFile Error");
 
 				}
 
@@ -153,6 +151,12 @@ namespace GPClient {
 
 			}
 			catch {
+				//出错时撤销文件系统事务，并且不返回成功
+				if (error == ErrorCode.Successful) error = ErrorCode.Unknown;
+				try {
+					m_Client.RevokeTransaction(transactionID);
+				}
+				catch { }
 			}
 			return error;
 		}
@@ -218,10 +222,8 @@ namespace GPClient {
 							}
 							//创建数据客户端
 							task.ErrorCode = m_Client.UpdateDataClient(serverInfo);
-							// This return skips the catch, so the transaction is not revoked and
-							// TaskState stays Running.
 							if (task.ErrorCode != ErrorCode.Successful) {
-								return;
+								throw new Exception("UpdateDataClient Error");
 							}
 							DataClient dataClient = m_Client.GetDataClientByServerTypeID(serverInfo.ServerType.TypeID);
 							if (dataClient == null) throw new Exception("client not exist");
@@ -598,11 +600,13 @@ namespace GPClient {
 																			// Progress is the percentage of all bytes sent
 																			// across servers, e.g. 3 MB of 12 MB gives 25.
 																			percent = (SendCount * 100) / fs.Length;
+																			// Raised under the lock, so a stale lower percent
+																			// never overwrites a later one.
+																			if (percent > task.Progress) {
+																				task.Progress = (int)percent;
+																			}
 																		}
 																		task.TransferLength = SendCount;
-																		if (percent != task.Progress) {
-																			task.Progress = (int)percent;
-																		}
 																	}
 																});
 																if (task.ErrorCode != ErrorCode.Successful) {
@@ -791,24 +795,28 @@ namespace GPClient {
 												length = Math.Min(2 * 1024 * 1024, length2 - position);
 												byte[] temp = new byte[length];
 												task.ErrorCode = dataClient.ReadFile("WP", serverInfo.ServerID, serverInfo.Handle, position, length, (stream, code) => {
+													//出错时没有数据可读
+													if (code != ErrorCode.Successful) return;
 													//接受指定字节
 													for (int j = 0; j << 10 < length; j++) {
 														if (task.TaskState == TaskState.Canceled) {
 															throw new OperationCanceledException();
 														}
 														int bufferSize = Math.Min(1024, (int)length - (j << 10));
-														stream.Read(temp, j << 10, bufferSize);
+														if (stream.Read(temp, j << 10, bufferSize) != bufferSize) {
+															throw new EndOfStreamException();
+														}
 														lock (Lock) {
 															ReadCount += bufferSize;
+															// Percent is computed from bytes read over all
+															// servers, so it reaches 100 only after every part
+															// is read; it is raised under the lock.
+															long percent = (ReadCount * 100) / filelength;
+															if (percent > task.Progress) {
+																task.Progress = (int)percent;
+															}
 														}
 														task.TransferLength = ReadCount;
-														// Percent is computed from bytes read over all
-														// servers, so it reaches 100 only after every part
-														// is read.
-														long percent = (ReadCount * 100) / filelength;
-														if (percent > task.Progress) {
-															task.Progress = (int)percent;
-														}
 													}
 												});
 												if (task.ErrorCode != ErrorCode.Successful) {
@@ -830,9 +838,9 @@ namespace GPClient {
 												}
 											}
 											catch (Exception ex) {
-												reset.Set();
 												task.TaskState = TaskState.Failed;
 												task.Exception = ex;
+												reset.Set();
 											}
 
 										}
@@ -840,6 +848,8 @@ namespace GPClient {
 											Thread.Sleep(1);
 										}
 									}
+									//取消时也唤醒等待数据的主循环
+									reset.Set();
 								}, i2);
 							}
 
@@ -878,9 +888,10 @@ namespace GPClient {
 											while (currentStreamBuffer.Count < needRead) {
 												//等待数据
 												reset.WaitOne();
-												// A reader failure sets Exception and signals,
-												// ending the wait here.
-												if (task.Exception != null) return;
+												// A reader failure sets Exception and signals, and a
+												// reader that stops on cancel signals too, ending the
+												// wait here.
+												if (task.Exception != null || task.TaskState != TaskState.Running) return;
 											}
 											Debugger.Log(1, "", DateTime.Now + "->开始拿数据,索引:" + currentIndex + " 当前数据量:" + currentStreamBuffer.Count + "\r\n");
 											lock (currentStreamBuffer) {

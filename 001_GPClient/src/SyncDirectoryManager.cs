@@ -279,11 +279,11 @@ namespace GPClient
             DirectoryItem dir = null;
             if (isFile)
             {
-                dir = GetDirItemByPath(false, localPath);
+                dir = GetDirItemByPath(true, localPath);
             }
             else if(isDir)
             {
-                dir = GetDirItemByPath(true, localPath);
+                dir = GetDirItemByPath(false, localPath);
             }
             else
             {

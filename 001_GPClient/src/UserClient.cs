@@ -3156,10 +3156,13 @@ namespace GPClient
 					null,
 					delegate( EncryptionStream stream, ErrorCode code )
 					{
-						byte[] buffer = new byte[16];
-						this.Receive( stream, buffer );
-						s = BitConverter.ToInt64( buffer, 0 );
-						u = BitConverter.ToInt64( buffer, 8 );
+						if ( code == ErrorCode.Success )
+						{
+							byte[] buffer = new byte[16];
+							this.Receive( stream, buffer );
+							s = BitConverter.ToInt64( buffer, 0 );
+							u = BitConverter.ToInt64( buffer, 8 );
+						}
 					} );
 
 				sum = s;

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Text;
 using GPClient.Entity;
 using GPProtocol;
+using GPServer;
 using Xunit;
 
 namespace GPClient.Tests
@@ -87,6 +88,19 @@ namespace GPClient.Tests
                 ClientFileInfo file = Storage.Upload(manager, gone, LocalFile("1.txt", new byte[100]));
                 Storage.Upload(manager, sub, LocalFile("2.txt", new byte[200]));
 
+                // A data server that refuses the login fails the task, which revokes its
+                // transaction.
+                DataStore checking = fixture.Server.DataStores[1];
+                checking.Accounts[manager.UserEmail] = "changed";
+                using (ClienManager again = fixture.LogIn(manager.UserEmail, "password"))
+                {
+                    DeleteFolderTask failed = again.RootDirectory.CreateDeleteFolderTask(gone, null);
+                    Assert.True(failed.Wait(20000));
+                    Assert.Equal(TaskState.Failed, failed.TaskState);
+                    checking.Accounts[manager.UserEmail] = Storage.DataPassword;
+                    root = again.RootDirectory;
+                }
+
                 DeleteFolderTask task = root.CreateDeleteFolderTask(gone, null);
                 Assert.True(task.Wait(20000));
                 Assert.Equal(TaskState.Completed, task.TaskState);
@@ -142,6 +156,8 @@ namespace GPClient.Tests
                     Assert.Equal(stream.ToArray(), preview);
                 }
                 manager.Logout();
+                // A refusal carries no sizes.
+                Assert.Equal(ErrorCode.NotLogged, manager.GetUsedSpace(out sum, out used));
             }
         }
 

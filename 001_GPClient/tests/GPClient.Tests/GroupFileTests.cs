@@ -146,12 +146,20 @@ namespace GPClient.Tests
                 Assert.Equal(TaskState.Failed, task.TaskState);
                 Assert.Equal(ErrorCode.该用户不是该组成员, task.ErrorCode);
 
-                Assert.Equal(ErrorCode.Success, owner.DeleteGroupFile(file));
-                Assert.Empty(Files(owner, groupID));
-                Assert.Empty(Parts(groupID));
-                long sum, used;
-                Assert.Equal(ErrorCode.Success, owner.GetGroupUsedSpace(groupID, out sum, out used));
-                Assert.Equal(0, used);
+                // A new login has no data clients until it loads the group's data servers: the
+                // delete fails and says so.
+                using (ClienManager again = fixture.LogIn(fixture.Account, fixture.Password))
+                {
+                    Assert.Equal(ErrorCode.Unknown, again.DeleteGroupFile(file));
+                    Assert.Equal(2, Parts(groupID).Length);
+                    Assert.Equal(ErrorCode.Success, again.UpdateGroupDataServerList(groupID));
+                    Assert.Equal(ErrorCode.Success, again.DeleteGroupFile(file));
+                    Assert.Empty(Files(again, groupID));
+                    Assert.Empty(Parts(groupID));
+                    long sum, used;
+                    Assert.Equal(ErrorCode.Success, again.GetGroupUsedSpace(groupID, out sum, out used));
+                    Assert.Equal(0, used);
+                }
             }
         }
     }
