@@ -108,15 +108,15 @@ namespace GarbeVo.Cloud.Common
             });
             UnLoadedCommand = new RelayCommand(OnUnLoaded);
             CloseCommand = new RelayCommand(OnCloseEvent);
-            // Every instance subscribes to the shared ClientManager and never unsubscribes. Each
-            // live view model therefore gets each command result, and the instances stay reachable
-            // from ClientManager.
+            // The handler is static and is removed before it is added, so the shared ClientManager
+            // holds it once and keeps no view model instance reachable.
+            ServerHelper.ClientManager.CommandResultEvent -= new CommandResultSubscription(ClientManager_CommandResultEvent);
             ServerHelper.ClientManager.CommandResultEvent += new CommandResultSubscription(ClientManager_CommandResultEvent);
         }
 
 
 
-        private void ClientManager_CommandResultEvent(object sender, CommandCode cmd, ErrorCode code)
+        private static void ClientManager_CommandResultEvent(object sender, CommandCode cmd, ErrorCode code)
         {
             switch (code)
             {
@@ -361,7 +361,7 @@ namespace GarbeVo.Cloud.Common
 
         /// <summary>
         /// These lists are static, so every view model instance shares them. They are read and
-        /// changed from both pool and dispatcher threads without a lock.
+        /// changed from both pool and dispatcher threads, always under lock (uploadList).
         /// </summary>
         protected static List<string> downloadList = new List<string>();
         protected static List<string> uploadList = new List<string>();
@@ -373,8 +373,9 @@ namespace GarbeVo.Cloud.Common
         /// </summary>
         static void NotifyStaticPropertyChanged(string propertyName)
         {
-            if (StaticPropertyChanged != null)
-                StaticPropertyChanged(null, new PropertyChangedEventArgs(propertyName));
+            System.EventHandler<PropertyChangedEventArgs> handler = StaticPropertyChanged;
+            if (handler != null)
+                handler(null, new PropertyChangedEventArgs(propertyName));
         }
         public static ClientUserInfo SelfInfo
         {
@@ -459,10 +460,12 @@ namespace GarbeVo.Cloud.Common
 
             if (item is ClientFileInfo)
             {
-                // Removes the key of the local file's current content. Once the local file is
-                // gone, ComputeMD5 returns an empty string, so the key is just the path. Any entry
-                // that was stored with a hash is then left in the list.
-                uploadList.Remove((path + ComputeMD5(path)));
+                // The local file is already gone, so its hash cannot be computed again. Every key
+                // of this path is removed instead: the path alone, or the path and a 32-digit MD5.
+                lock (uploadList)
+                {
+                    uploadList.RemoveAll(x => x == path || (x.Length == path.Length + 32 && x.StartsWith(path, StringComparison.Ordinal)));
+                }
 
 
                 ErrorCode ret = cloudDiskVM.RootManager.DeleteFile(item as ClientFileInfo);
@@ -501,15 +504,17 @@ namespace GarbeVo.Cloud.Common
                     var downLoadFIleInfo = new GarbeVo.Cloud.Model.DownLoadFileInfo();
                     downLoadFIleInfo.FileInfo = file as ClientFileInfo;
                     downLoadFIleInfo.LocalPath = ConstDefine.LocalFolderPath;
-                    // When the cloud view is at the top-level folder, the download server path
-                    // becomes that folder's sync subfolder; otherwise the cloud view's current
-                    // folder is used as-is.
-                    downLoadFIleInfo.ServerPath = cloudDiskVM.CurrentFolder.Path == "根目录" ? "根目录\\同步" : cloudDiskVM.CurrentFolder.Path;
+                    // The server path is the sync folder itself, so the file lands at its path below
+                    // the local sync folder, whatever folder the cloud view shows.
+                    downLoadFIleInfo.ServerPath = "根目录\\同步";
                     mainVM.DownloadFiles(ConstDefine.LocalFolderPath, new GarbeVo.Cloud.Model.DownLoadFileInfo[] { downLoadFIleInfo });
                     // The download key is the server path joined to the file length, with no
                     // separator. SyncDirectory_SyncUpload builds the same key from the folder
                     // listing, so a file that was just downloaded is not uploaded again.
-                    downloadList.Add(file.Path + file.Length);
+                    lock (uploadList)
+                    {
+                        downloadList.Add(file.Path + file.Length);
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -554,30 +559,48 @@ namespace GarbeVo.Cloud.Common
                     }
                 }
             }
-            foreach (var it in downloadList)
+            // The checks and the key added below run under one lock, so that two change events of
+            // the same file cannot both pass them. The MD5 is computed once, before the lock, so the
+            // lock is not held while the whole file is read.
+            string md5 = ComputeMD5(file);
+            lock (uploadList)
             {
-                if (it == item)
+                foreach (var it in downloadList)
                 {
-                    return;
+                    if (it == item)
+                    {
+                        // Once the download has written the whole file (the local length equals the
+                        // server length and the file can be read), its key gives way to the upload
+                        // key of that content, so a later edit of the file is uploaded.
+                        FileInfo local = new FileInfo(file);
+                        if (md5 != "" && local.Exists && item == ffinfo + local.Length)
+                        {
+                            downloadList.RemoveAll(x => x == item);
+                            if (!uploadList.Contains(file + md5))
+                            {
+                                uploadList.Add(file + md5);
+                            }
+                        }
+                        return;
+                    }
                 }
-            }
-            // The upload key is the local path joined to the MD5 hex of the content. A file that
-            // is saved again with new content gets a new key, so it passes this check and is
-            // uploaded. A file whose content has not changed is skipped.
-            for (int i = 0; i < uploadList.Count; i++)
-            {
-                string replacedFile = file + ComputeMD5(file);
-                if (uploadList[i] == replacedFile)
+                // The upload key is the local path joined to the MD5 hex of the content. A file that
+                // is saved again with new content gets a new key, so it passes this check and is
+                // uploaded. A file whose content has not changed is skipped.
+                for (int i = 0; i < uploadList.Count; i++)
                 {
-                    return;
+                    string replacedFile = file + md5;
+                    if (uploadList[i] == replacedFile)
+                    {
+                        return;
+                    }
                 }
-            }
-            // This adds the key before the upload is queued, so a second change event with the
-            // same content returns early. The MD5 is computed again for each use, which means the
-            // whole file is read each time.
-            if (!uploadList.Exists(x => x.Equals(file + ComputeMD5(file))))
-            {
-                uploadList.Add(file + ComputeMD5(file));
+                // This adds the key before the upload is queued, so a second change event with the
+                // same content returns early.
+                if (!uploadList.Exists(x => x.Equals(file + md5)))
+                {
+                    uploadList.Add(file + md5);
+                }
             }
             // The upload runs on the UI dispatcher. The duplicate checks above run on the calling
             // thread.
@@ -621,9 +644,12 @@ namespace GarbeVo.Cloud.Common
                 string[] items = Directory.GetFiles(ConstDefine.LocalFolderPath, "*.*", System.IO.SearchOption.AllDirectories);
                 foreach (var itemPath in items)
                 {
-                    if (!uploadList.Exists(x => x.Equals(itemPath + ComputeMD5(itemPath))))
+                    lock (uploadList)
                     {
-                        uploadList.Add(itemPath + ComputeMD5(itemPath));
+                        if (!uploadList.Exists(x => x.Equals(itemPath + ComputeMD5(itemPath))))
+                        {
+                            uploadList.Add(itemPath + ComputeMD5(itemPath));
+                        }
                     }
                 }
 

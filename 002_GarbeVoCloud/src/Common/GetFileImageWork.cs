@@ -146,9 +146,10 @@ namespace GarbeVo.Cloud.Common
                     {
                         SetSource(data);
                 }
-                // Only previews fetched from the server are stored locally, still encrypted,
-                // together with the version needed to decrypt them.
-                if (version != 0)
+                // Only previews fetched from the server that decrypt are stored locally, still
+                // encrypted, together with the version needed to decrypt them. One that fails is
+                // not stored, so a later lookup asks the server again.
+                if (version != 0 && data != null)
                 {
                     ServerHelper.sqlHelper.InsertFilePreviewImg(0, ServerHelper.ClientManager.UserID, FileId, localVersion, localData);
                 }

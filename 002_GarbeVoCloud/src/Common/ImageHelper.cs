@@ -18,6 +18,9 @@ namespace GarbeVo.Cloud.Common
 
         private static extern bool DeleteObject(IntPtr hObject);
 
+        [DllImport("user32.dll")]
+        private static extern bool DestroyIcon(IntPtr hIcon);
+
         /// <summary>
         /// 从Bitmap 生成 BitmapSource 对象
         /// </summary>
@@ -132,9 +135,20 @@ namespace GarbeVo.Cloud.Common
             {
                 // Returns null for a missing file. A file that is not a valid image makes the
                 // Bitmap constructor throw.
-                Bitmap b = new Bitmap(path);
-
-                return Icon.FromHandle(b.GetHicon());
+                using (Bitmap b = new Bitmap(path))
+                {
+                    // Icon.FromHandle does not own the handle, so the icon is cloned and the
+                    // handle from GetHicon is destroyed.
+                    IntPtr hIcon = b.GetHicon();
+                    try
+                    {
+                        return (Icon)Icon.FromHandle(hIcon).Clone();
+                    }
+                    finally
+                    {
+                        DestroyIcon(hIcon);
+                    }
+                }
             }
             else
             {
@@ -177,7 +191,8 @@ namespace GarbeVo.Cloud.Common
         /// <param name="maxPx"></param>
         public static Bitmap MakeThumbnail(string originalImagePath, double maxPx)
         {
-            // Image.FromFile keeps the file locked until the image is disposed in the finally.
+            // Image.FromFile keeps the file locked until the image is disposed, before the early
+            // return or in the finally.
             Image originalImage = Image.FromFile(originalImagePath);
 
             int towidth = 0;
@@ -190,6 +205,7 @@ namespace GarbeVo.Cloud.Common
             // copy.
             if (Math.Max(ow, oh) <= maxPx)
             {
+                originalImage.Dispose();
                 return null;
             }
             // The longest side is scaled to maxPx. Example: 1000x500 with maxPx 250 gives ratio

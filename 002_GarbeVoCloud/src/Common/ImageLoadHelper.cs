@@ -75,6 +75,8 @@ namespace GarbeVo.Cloud.Common
                             img.Dispatcher.Invoke(new Action(()=>{
                                 // A null result is not cached, so the next load tries again.
                                 bs = ImageHelper.BitmapToBitmapSource(b);
+                                if (b != null)
+                                    b.Dispose();
                                 if (bs != null)
                                 {
                                     ServerHelper.ImageCache[data.FilePath] = bs;
@@ -103,6 +105,8 @@ namespace GarbeVo.Cloud.Common
                             img.Dispatcher.Invoke(new Action(() =>
                             {
                                 bs = ImageHelper.BitmapToBitmapSource(b);
+                                if (b != null)
+                                    b.Dispose();
                                 if (bs != null)
                                 {
                                     ServerHelper.ImageCache[data.LocalFile.FullName] = bs;
@@ -139,6 +143,7 @@ namespace GarbeVo.Cloud.Common
                 long id;
                 if (binding.TryGetValue(img, out id))
                 {
+                    binding.Remove(img);
                     GetFileImageWork task;
                     ServerHelper.GetFileImageWorkThread.TryGetValue(id, out task);
                     // Removes the pending work for this file ID. Another Image showing the same

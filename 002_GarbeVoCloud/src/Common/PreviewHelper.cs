@@ -18,16 +18,20 @@ namespace GarbeVo.Cloud.Common
         {
             try
             {
-                Bitmap img = new Bitmap(Image.FromFile(file));
+                Bitmap img;
+                using (Image source = Image.FromFile(file))
+                    img = new Bitmap(source);
                 if (stretch)
                 {
                     // Stretch gives a square crop whose side is the smaller requested size, e.g.
                     // 120 by 80 gives 80 by 80.
-                    img = PreviewHelper.PreviewCenter(img, Math.Min(width, heigth));
+                    using (Bitmap copy = img)
+                        img = PreviewHelper.PreviewCenter(copy, Math.Min(width, heigth));
                 }
                 else
                 {
-                    img = PreviewHelper.Preview(img, width, heigth);
+                    using (Bitmap copy = img)
+                        img = PreviewHelper.Preview(copy, width, heigth);
                 }
                 return img;
             }
@@ -77,11 +81,13 @@ namespace GarbeVo.Cloud.Common
                             encoder.Save(stream);
                             if (stretch)
                             {
-                                img = PreviewHelper.PreviewCenter(new Bitmap(stream), Math.Min(width, heigth));
+                                using (Bitmap frame = new Bitmap(stream))
+                                    img = PreviewHelper.PreviewCenter(frame, Math.Min(width, heigth));
                             }
                             else
                             {
-                                img = PreviewHelper.Preview(new Bitmap(stream), width, heigth);
+                                using (Bitmap frame = new Bitmap(stream))
+                                    img = PreviewHelper.Preview(frame, width, heigth);
                             }
                         }
                         catch
@@ -113,6 +119,7 @@ namespace GarbeVo.Cloud.Common
                                 {
                                     (args as System.Threading.AutoResetEvent).Set();
                                 }
+                                player.Close();
                             }
                             catch
                             { }
@@ -139,6 +146,7 @@ namespace GarbeVo.Cloud.Common
                                 }, null);
                             else
                                 (args as System.Threading.AutoResetEvent).Set();
+                            player.Close();
                         }
                         catch
                         {
@@ -182,15 +190,15 @@ namespace GarbeVo.Cloud.Common
             {
                 double hr = image.Height / (double)size;
                 int width = (int)(image.Width / hr);
-                Bitmap zoomImg = new Bitmap(image, width, size);
-                return (Bitmap)zoomImg.Clone(new Rectangle((width - size) / 2/*left*/, 0/*top*/, size, size), image.PixelFormat);
+                using (Bitmap zoomImg = new Bitmap(image, width, size))
+                    return (Bitmap)zoomImg.Clone(new Rectangle((width - size) / 2/*left*/, 0/*top*/, size, size), image.PixelFormat);
             }
             else
             {
                 double hr = image.Width / (double)size;
-                int height = (int)(image.Height / hr);
-                Bitmap zoomImg = new Bitmap(image, size, height);
-                return (Bitmap)zoomImg.Clone(new Rectangle(0/*left*/, (height - size) / 2/*top*/, size, size), image.PixelFormat);
+                int height = (int)Math.Round(image.Height / hr);
+                using (Bitmap zoomImg = new Bitmap(image, size, height))
+                    return (Bitmap)zoomImg.Clone(new Rectangle(0/*left*/, (height - size) / 2/*top*/, size, size), image.PixelFormat);
             }
         }
 

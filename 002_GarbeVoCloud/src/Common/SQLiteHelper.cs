@@ -15,12 +15,12 @@ namespace GarbeVo.Cloud.Common
     public class SQLiteHelper
     {
         string _dbPath;
-        static SQLiteConnection connection;
+        SQLiteConnection connection;
         /// <summary>
-        /// Both fields are static, so every SQLiteHelper instance shares one connection and one
-        /// lock. Each new instance replaces both for all the others.
+        /// Each SQLiteHelper instance has its own connection and its own lock, so a new instance
+        /// changes neither for one already in use.
         /// </summary>
-        static System.Threading.ReaderWriterLockSlim Lock;//涉及读写为了线程安全
+        System.Threading.ReaderWriterLockSlim Lock;//涉及读写为了线程安全
 
         public SQLiteHelper(string dataSource)
         {
@@ -463,20 +463,23 @@ namespace GarbeVo.Cloud.Common
                 SQLiteCommand sql_cmd = new SQLiteCommand(connection);
                 string sql = "select imgLength,img from filePreviewTable where groupId=" + groupId + " and userId=" + userId + " and fileId=" + fileId;
                 sql_cmd.CommandText = sql;
-                SQLiteDataReader reader = sql_cmd.ExecuteReader();
-                // Only the first matching row is read. When several rows share the ids, which one
-                // comes first is not fixed by an ORDER BY.
-                if (reader.HasRows)
+                // The reader is closed as soon as the row is read, or when none is found.
+                using (SQLiteDataReader reader = sql_cmd.ExecuteReader())
                 {
-                    if (reader.Read())
+                    // Only the first matching row is read. When several rows share the ids, which one
+                    // comes first is not fixed by an ORDER BY.
+                    if (reader.HasRows)
                     {
-                        // len is the stored imgLength, which may differ from data.Length if the
-                        // two were written inconsistently.
-                        len = reader.GetInt32(0);
-                        // "as byte[]" yields null when img is NULL, and the method still returns
-                        // true in that case.
-                        data = reader.GetValue(1) as byte[];
-                        return true;
+                        if (reader.Read())
+                        {
+                            // len is the stored imgLength, which may differ from data.Length if the
+                            // two were written inconsistently.
+                            len = reader.GetInt32(0);
+                            // "as byte[]" yields null when img is NULL, and the method still returns
+                            // true in that case.
+                            data = reader.GetValue(1) as byte[];
+                            return true;
+                        }
                     }
                 }
                 // The out values are always assigned: 0 and null when no row is found.
@@ -501,15 +504,17 @@ namespace GarbeVo.Cloud.Common
                 SQLiteCommand sql_cmd = new SQLiteCommand(connection);
                 string sql = "select imgLength,img from filePreviewTable where fileId=" + fileId;
                 sql_cmd.CommandText = sql;
-                SQLiteDataReader reader = sql_cmd.ExecuteReader();
-                if (reader.HasRows)
+                using (SQLiteDataReader reader = sql_cmd.ExecuteReader())
                 {
-                    if (reader.Read())
+                    if (reader.HasRows)
                     {
-                        // len is the stored imgLength, not the size of the returned blob.
-                        len = reader.GetInt32(0);
-                        data = reader.GetValue(1) as byte[];
-                        return true;
+                        if (reader.Read())
+                        {
+                            // len is the stored imgLength, not the size of the returned blob.
+                            len = reader.GetInt32(0);
+                            data = reader.GetValue(1) as byte[];
+                            return true;
+                        }
                     }
                 }
                 len = 0;

@@ -103,6 +103,17 @@ namespace GarbeVo.Cloud.Common
             }
         }
         /// <summary>
+        /// 添加：末尾的下标在锁内读取
+        /// </summary>
+        /// <param name="item"></param>
+        public new void Add(T item)
+        {
+            lock (m_SyncRoot)
+            {
+                base.Add(item);
+            }
+        }
+        /// <summary>
         /// 插入 
         /// </summary>
         /// <param name="index"></param>
@@ -152,11 +163,12 @@ namespace GarbeVo.Cloud.Common
         /// </summary>
         protected virtual void OnCollectionChanged()
         {
-            if (CollectionChanged != null)
+            Action<object> handler = CollectionChanged;
+            if (handler != null)
             {
                 // The only argument passed is the collection itself. No details of the change are
                 // given.
-                CollectionChanged(this);
+                handler(this);
             }
         }
 
@@ -168,9 +180,10 @@ namespace GarbeVo.Cloud.Common
 
         protected virtual void OnPropertyChanged(PropertyChangedEventArgs e)
         {
-            if (PropertyChanged != null)
+            PropertyChangedEventHandler handler = PropertyChanged;
+            if (handler != null)
             {
-                PropertyChanged(this, e);
+                handler(this, e);
             }
         }
 
@@ -179,6 +192,17 @@ namespace GarbeVo.Cloud.Common
             OnPropertyChanged(new PropertyChangedEventArgs(propertyName));
         }
 
+        /// <summary>
+        /// 移除：元素的下标在锁内查找
+        /// </summary>
+        /// <param name="item"></param>
+        public new bool Remove(T item)
+        {
+            lock (m_SyncRoot)
+            {
+                return base.Remove(item);
+            }
+        }
         /// <summary>
         /// 移除指定元素
         /// </summary>

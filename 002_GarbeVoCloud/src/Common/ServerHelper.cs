@@ -416,9 +416,10 @@ namespace GarbeVo.Cloud.Common
                                     // open chats, if any.
                                     sqlHelper.InsertGroupMessage((GroupMessage)message);
                                     //消息通知
-                                    if (SystemMessageEvent != null)
+                                    SystemMessageEventHandle handler = SystemMessageEvent;
+                                    if (handler != null)
                                     {
-                                        SystemMessageEvent((BaseGroupUserMessage)message);
+                                        handler((BaseGroupUserMessage)message);
                                     }
                                 }
                                 if (message.MessageType == SystemMessageType.JoinGroup)
@@ -466,8 +467,9 @@ namespace GarbeVo.Cloud.Common
         /// </summary>
         public void GetHistoryMessage()
         {
-            // A one-shot history fetch with the same storage rules as the polling loop. Every
-            // exception is swallowed, so a failure returns with nothing stored.
+            // A one-shot history fetch with the same storage rules as the polling loop. An
+            // exception is logged like the polling loop's, and the messages after it are not
+            // stored.
             try
             {
                 BaseMessage[] messages = null;
@@ -483,7 +485,11 @@ namespace GarbeVo.Cloud.Common
                         {
                             sqlHelper.InsertGroupMessage((GroupMessage)message);
                             //消息通知
-                            SystemMessageEvent((BaseGroupUserMessage)message);
+                            SystemMessageEventHandle handler = SystemMessageEvent;
+                            if (handler != null)
+                            {
+                                handler((BaseGroupUserMessage)message);
+                            }
                         }
                         if (message.MessageType == SystemMessageType.JoinGroup)
                         {
@@ -511,9 +517,9 @@ namespace GarbeVo.Cloud.Common
                 }
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                Console.WriteLine(ex.ToString() + "\n");
             }
         }
         /// <summary>

@@ -24,9 +24,9 @@ namespace GarbeVo.Cloud.Common
                 lock (SyncObject)
                 {
                     if (IsDisposed) throw new ObjectDisposedException(this.ToString());
-                    // The key collection is a live view over the inner dictionary, so reading it
-                    // later happens without the lock.
-                    return new SortedDictionary<TKey, TWork>.KeyCollection(WorkDict);
+                    // The keys are taken from a copy made under the lock, like GetEnumerator, so
+                    // workers removing jobs later do not change them.
+                    return new SortedDictionary<TKey, TWork>(WorkDict).Keys;
                 }
             }
         }
@@ -37,7 +37,7 @@ namespace GarbeVo.Cloud.Common
                 lock (SyncObject)
                 {
                     if (IsDisposed) throw new ObjectDisposedException(this.ToString());
-                    return new SortedDictionary<TKey, TWork>.ValueCollection(WorkDict);
+                    return new SortedDictionary<TKey, TWork>(WorkDict).Values;
                 }
             }
         }
@@ -111,8 +111,7 @@ namespace GarbeVo.Cloud.Common
                 }
                 CurrentThread++;
                 // Each worker drains the queue and then blocks on the event. It keeps its pool
-                // thread until it is woken or the event is disposed, and the throw from WaitOne on
-                // a disposed event ends the loop.
+                // thread until it is woken; after Dispose the throw from Count ends the loop.
                 ThreadPool.QueueUserWorkItem(new WaitCallback(args =>
                 {
                     try
@@ -157,6 +156,9 @@ namespace GarbeVo.Cloud.Common
                     }
                     catch
                     {
+                        // Only Dispose gets here. The signal is passed on, so the next idle worker
+                        // wakes and exits as well.
+                        Reset.Set();
                     }
                     finally
                     {
@@ -294,9 +296,10 @@ namespace GarbeVo.Cloud.Common
         {
             lock (SyncObject)
             {
-                // Disposing the event makes idle workers fail in WaitOne and exit. Jobs already
-                // running are not waited for.
-                Reset.Dispose();
+                // Disposing the event would not wake a worker blocked in WaitOne, so one idle
+                // worker is woken instead; it finds the object disposed, exits and wakes the next.
+                // Jobs already running are not waited for.
+                Reset.Set();
                 WorkDict.Clear();
                 IsDisposed = true;
             }

@@ -29,11 +29,11 @@ namespace GarbeVo.Cloud.Converters
             else
             {
                 var members = values[1] as ObservableCollection<ClientGroupMemberInfo>;
-                var self = members.FirstOrDefault(x => x.UserID == ServerHelper.UserId);
-                // Throws when the current user is not in the member collection.
+                var self = members == null ? null : members.FirstOrDefault(x => x.UserID == ServerHelper.UserId);
+                // Hidden when the current user is not in the member collection.
                 if (self == null)
                 {
-                    throw new Exception("ddd");
+                    return Visibility.Collapsed;
                 }
                 if (self.MemberType == GroupMemberType.GroupMaster)
                 {

@@ -15,26 +15,27 @@ namespace GarbeVo.Cloud.Converters
     public class SetMemberNickDeleteConverter : IMultiValueConverter
     {
         /// <summary>
-        /// Filled on the first call and then reused. Later calls never look at the collection
-        /// again, so a change to the current user's role is not picked up.
+        /// Looked up again from the collection on every call, so a change to the current user's
+        /// role is picked up. Null when the current user is not in the collection.
         /// </summary>
         private ClientGroupMemberInfo selft;
         public object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             var members = values[1] as ObservableCollection<ClientGroupMemberInfo>;
             GroupMemberType memberType = (GroupMemberType)values[0];
-            if (selft == null)
+            selft = null;
+            if (members != null)
             {
                 selft = members.FirstOrDefault(x => x.UserID == ServerHelper.UserId);
             }
-            // A master row never shows the buttons. A plain member sees none. The master sees them
-            // on every other row. A manager sees them only on rows that are neither master nor
-            // manager.
+            // A master row never shows the buttons. A plain member, or a user not in the
+            // collection, sees none. The master sees them on every other row. A manager sees them
+            // only on rows that are neither master nor manager.
             if (memberType == GroupMemberType.GroupMaster)
             {
                 return Visibility.Collapsed;
             }
-            else if (selft.MemberType == GroupMemberType.Member)
+            else if (selft == null || selft.MemberType == GroupMemberType.Member)
             {
                 return Visibility.Collapsed;
             }

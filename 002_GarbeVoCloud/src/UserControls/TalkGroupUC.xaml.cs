@@ -23,8 +23,8 @@ namespace GarbeVo.Cloud.UserControls
         object TagGroup = null;
 
         /// <summary>
-        /// Every instance subscribes to the server's system messages and to the static send event.
-        /// Each of them triggers a full redraw.
+        /// Every instance subscribes to the server's system messages and to the static send event
+        /// until it is unloaded. Each of them triggers a full redraw.
         /// </summary>
         public TalkGroupUC(object group, string id)
         {
@@ -36,6 +36,11 @@ namespace GarbeVo.Cloud.UserControls
                 {
                     messageBox.Focus();
                     RefreshMessage();
+                };
+            this.Unloaded += (s, e) =>
+                {
+                    ServerHelper.Server.SystemMessageEvent -= Server_SystemMessageEvent;
+                    TalkGroupUcVM.GroupMessageSended -= TalkGroupUcVM_GroupMessageSended;
                 };
             ServerHelper.Server.SystemMessageEvent += new SystemMessageEventHandle(Server_SystemMessageEvent);
             TalkGroupUcVM.GroupMessageSended += TalkGroupUcVM_GroupMessageSended;

@@ -73,8 +73,8 @@ namespace GarbeVo.Cloud.ViewModelUC
                 ShowHelper.MessageBoxDialog("提示", "请至少选择" + 2 + "个云", MsgBoxBtn.Ok, false, false);
                 return;
             }
-            // Only null is rejected here; an empty or blank name goes on to the server call.
-            if (_groupName == null)
+            // A missing, empty or blank name is rejected here.
+            if (string.IsNullOrWhiteSpace(_groupName))
             {
                 ShowHelper.MessageBoxDialog("提示：", "请输入群组名称", MsgBoxBtn.Ok, false, false);
                 return;

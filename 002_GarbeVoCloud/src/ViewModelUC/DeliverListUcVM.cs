@@ -283,8 +283,8 @@ namespace GarbeVo.Cloud.ViewModelUC
         /// <param name="onlyThisTime"></param>
         public void DeleteDownLoadFinishTaskListFile(bool onlyThisTime)
         {
-            // File.Delete throws on a bad path or a locked file. That would stop the loop before
-            // the list is cleared, leaving the records in place.
+            // File.Delete throws on a bad path or a locked file. Such a file is left on disk and
+            // the loop goes on, so the list is still cleared.
             foreach (var task in FinishTaskList)
             {
                 // The direction is compared in upper case, so "down" and "Down" both match.
@@ -296,13 +296,13 @@ namespace GarbeVo.Cloud.ViewModelUC
                         // counts as an earlier login.
                         if (task.FinishTime > ConstDefine.LoginTime)
                         {
-                            File.Delete(task.FilePath);
+                            try { File.Delete(task.FilePath); } catch (Exception) { }
                         }
 
                     }
                     else
                     {
-                        File.Delete(task.FilePath);
+                        try { File.Delete(task.FilePath); } catch (Exception) { }
                     }
                 }
             }
@@ -496,9 +496,12 @@ namespace GarbeVo.Cloud.ViewModelUC
         {
             lock (ServerHelper.Server.DownloadQueue)
             {
-                // Clear removes the entries without calling Cancel on the tasks and without
-                // resetting their item state.
-                ServerHelper.Server.DownloadQueue.Clear();
+                // Each task is cancelled and its item state reset, as in the single-item cancel.
+                IList<object> OericeSellectedItems = new List<object>(ServerHelper.Server.DownloadQueue);
+                foreach (var obj in OericeSellectedItems)
+                {
+                    OnCancelDownload(obj);
+                }
             }
         }
 
@@ -588,7 +591,8 @@ namespace GarbeVo.Cloud.ViewModelUC
                 // record; a plain OK removes only the record.
                 if (reuslt == CheckBoxDialogResult.OKWithChecked)
                 {
-                    File.Delete(task.FilePath);
+                    // A locked file or a removed folder is left as it is; the record still goes.
+                    try { File.Delete(task.FilePath); } catch (Exception) { }
                     lock (ServerHelper.Server.TransferFinishList)
                     {
                         ServerHelper.Server.TransferFinishList.Remove(task);

@@ -18,6 +18,7 @@ namespace GarbeVo.Cloud.ViewModelUC
         private string oldGroupName;
         private string oldGroupDesc;
         private string oldGroupBulletin;
+        private string oldVerQuestion;
         private GroupType oldGroupType;
         private GroupVerType oldVerType;
         private string groupBulletin;
@@ -44,6 +45,7 @@ namespace GarbeVo.Cloud.ViewModelUC
             SetSelectedIndex(group.GroupType);
             oldGroupType = group.GroupType;
             oldVerType = group.GroupVerType;
+            oldVerQuestion = VerQuestion;
             vm.SaveGroupInfoCommand = new RelayCommand(SaveGroupInfo);
         }
         /// <summary>
@@ -60,6 +62,7 @@ namespace GarbeVo.Cloud.ViewModelUC
                     ShowHelper.MessageBoxDialog("提示：", "获取群公告失败", MsgBoxBtn.Ok);
                 }
                 GroupBulletin = bulletin;
+                oldGroupBulletin = bulletin;
             }
             catch (Exception ex)
             {
@@ -272,29 +275,48 @@ namespace GarbeVo.Cloud.ViewModelUC
         public RelayCommand SaveCommand { get; private set; }
         private void SaveGroupInfo()
         {
+            ErrorCode code = ErrorCode.Success;
             if (oldGroupName != GroupName)
             {
-                ErrorCode code = ServerHelper.ClientManager.ModifyGroupName(groupId, GroupName);
+                code = ServerHelper.ClientManager.ModifyGroupName(groupId, GroupName);
+                if (code == ErrorCode.Success)
+                    oldGroupName = GroupName;
             }
 
-            if (oldGroupDesc != GroupDesc)
+            if (code == ErrorCode.Success && oldGroupDesc != GroupDesc)
             {
-                ErrorCode code = ServerHelper.ClientManager.ModifyGroupDescription(groupId, GroupDesc);
+                code = ServerHelper.ClientManager.ModifyGroupDescription(groupId, GroupDesc);
+                if (code == ErrorCode.Success)
+                    oldGroupDesc = GroupDesc;
             }
 
-            if (GetSelectedGroupType() != oldGroupType)
+            if (code == ErrorCode.Success && GetSelectedGroupType() != oldGroupType)
             {
-                ErrorCode code = ServerHelper.ClientManager.ModifyGroupType(groupId, GetSelectedGroupType());
+                code = ServerHelper.ClientManager.ModifyGroupType(groupId, GetSelectedGroupType());
+                if (code == ErrorCode.Success)
+                    oldGroupType = GetSelectedGroupType();
             }
 
-            if (GetVerType() != oldVerType)
+            if (code == ErrorCode.Success && (GetVerType() != oldVerType || VerQuestion != oldVerQuestion))
             {
-                ErrorCode code = ServerHelper.ClientManager.ModifyGroupVerType(groupId, GetVerType(), VerQuestion);
+                code = ServerHelper.ClientManager.ModifyGroupVerType(groupId, GetVerType(), VerQuestion);
+                if (code == ErrorCode.Success)
+                {
+                    oldVerType = GetVerType();
+                    oldVerQuestion = VerQuestion;
+                }
             }
 
-            if (oldGroupBulletin != GroupBulletin)
+            if (code == ErrorCode.Success && oldGroupBulletin != GroupBulletin)
             {
-                ErrorCode code = ServerHelper.ClientManager.ModifyGroupBulletin(groupId, GroupBulletin);
+                code = ServerHelper.ClientManager.ModifyGroupBulletin(groupId, GroupBulletin);
+                if (code == ErrorCode.Success)
+                    oldGroupBulletin = GroupBulletin;
+            }
+
+            if (code != ErrorCode.Success)
+            {
+                ShowHelper.MessageBoxDialog("提示：", "保存群资料失败：" + EnumMapping.ErrorCodeToStr(code), MsgBoxBtn.Ok);
             }
         }
     }

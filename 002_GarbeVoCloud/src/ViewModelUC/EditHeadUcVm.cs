@@ -97,7 +97,7 @@ namespace GarbeVo.Cloud.ViewModelUC
             set
             {
                 historyHeaders = value;
-                RaisePropertyChanged("HeadSource");
+                RaisePropertyChanged("HistoryHeaders");
             }
         }
 
@@ -119,6 +119,8 @@ namespace GarbeVo.Cloud.ViewModelUC
                 {
                     ShowHelper.MessageBoxDialog("提示", "请选择一个正常图片作为头像", MsgBoxBtn.Ok);
                 }
+                if (headBitmap != null)
+                    headBitmap.Dispose();
             }
         }
 

@@ -52,6 +52,10 @@ namespace GarbeVo.Cloud.ViewModelUC
                     }
                 }
                 ErrorCode code = ServerHelper.ClientManager.GetGroupFileList(groupInfo.GroupID,DateTime.MinValue,DateTime.Now,0,1000,SelectType.ByCreationTime,true,out files);
+                if (code != ErrorCode.Success)
+                {
+                    Application.Current.Dispatcher.Invoke(new Action(() => ShowHelper.MessageBoxDialog("提示：", EnumMapping.ErrorCodeToStr(code), MsgBoxBtn.Ok)));
+                }
             }
             catch (Exception ex)
             {
@@ -126,7 +130,7 @@ namespace GarbeVo.Cloud.ViewModelUC
                 if (save.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                 {
                     Object userState = new Object();
-                    string path = save.SelectedPath + "\\" + file.FileName;
+                    string path = save.SelectedPath + "\\" + Path.GetFileName(file.FileName);
 
                     if (File.Exists(path))
                     {
@@ -173,11 +177,16 @@ namespace GarbeVo.Cloud.ViewModelUC
                     if (result == CustomDialogResult.OK)
                     {
                         ErrorCode code = ServerHelper.ClientManager.DeleteGroupFile(file);
+                        if (code != ErrorCode.Success)
+                        {
+                            ShowHelper.MessageBoxDialog("提示：", EnumMapping.ErrorCodeToStr(code), MsgBoxBtn.Ok);
+                        }
                         LoadFiles();
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {	
+                    ShowHelper.MessageBoxDialog("异常：", ex.Message, MsgBoxBtn.Ok);
                 }
             }
         }

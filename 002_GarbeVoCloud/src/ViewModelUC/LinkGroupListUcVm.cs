@@ -95,10 +95,9 @@ namespace GarbeVo.Cloud.ViewModelUC
         protected override void OnLoad()
         {
             IsLoading = true;
-            // The group fetch, avatar downloads and system-message request are queued on the UI
-            // dispatcher. When called from Update, they run on the UI thread rather than the
-            // worker thread.
-            System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+            // The group fetch, avatar downloads and system-message request run on the calling
+            // worker thread (the load command's pool thread or Update's thread). Only the list,
+            // the error dialog and the talk pane go to the UI dispatcher.
             {
                 List<ClientGroupInfo> groups;
                 ErrorCode res = ServerHelper.ClientManager.GetGroupList(out groups);
@@ -116,17 +115,17 @@ namespace GarbeVo.Cloud.ViewModelUC
 
                     // The collection is built only after the avatar requests are issued. On an
                     // error code it is left unchanged.
-                    GroupInfos = new ObservableCollection<ClientGroupInfo>(groups);
+                    System.Windows.Application.Current.Dispatcher.Invoke(new Action(() => GroupInfos = new ObservableCollection<ClientGroupInfo>(groups)));
                 }
                 else
                 {
-                    ShowHelper.MessageBoxDialog("错误", res.ToString(), MsgBoxBtn.Ok);
+                    System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(() => ShowHelper.MessageBoxDialog("错误", res.ToString(), MsgBoxBtn.Ok)));
                 }
 
                 //获取群系统消息
                 ServerHelper.Server.GetSystemMessgae();
-                OnStarTalk();
-            }));
+                System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(OnStarTalk));
+            }
 
             IsLoading = false;
         }
@@ -191,7 +190,11 @@ namespace GarbeVo.Cloud.ViewModelUC
 
         private void OnExitGroup()
         {
-            // The group name is read before any null check, so a group must be selected.
+            // With no group selected, this does nothing.
+            if (selectedGroup == null)
+            {
+                return;
+            }
             CustomDialogResult result = ShowHelper.MessageBoxDialog("提示", "您确定要退出“" + selectedGroup.GroupName + "”该群组吗？", MsgBoxBtn.OkCancel, true);
             if (result == CustomDialogResult.OK)
             {

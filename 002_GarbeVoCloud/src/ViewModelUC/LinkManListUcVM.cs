@@ -200,10 +200,9 @@ namespace GarbeVo.Cloud.ViewModelUC
 
         private void OnGroupPage(object args)
         {
-            // Only the friends and groups pages are set here. RecentlyPageVisibility keeps its
-            // current value.
             FriendPageVisibility = Visibility.Collapsed;
             GroupPageVisibility = Visibility.Visible;
+            RecentlyPageVisibility = Visibility.Collapsed;
         }
 
         private void OnRecentlyPage(object args)

@@ -241,6 +241,7 @@ namespace GarbeVo.Cloud.ViewModelUC
                 }
             }
             DirectoryItems = new ObservableCollection<DirectoryItem>(list);
+            DirectoryItems.CollectionChanged += DirectoryItems_CollectionChanged;
         }
 
         void OnDeleteFile()
@@ -303,12 +304,11 @@ namespace GarbeVo.Cloud.ViewModelUC
                 ErrorCode code = ErrorCode.InvalidParameters;
                 foreach (object file in SelectedFiles)
                 {
-                    // If the target folder is itself among the selected items, the whole worker
-                    // returns at this point. Items moved earlier in the loop stay moved, and the
-                    // list is not rebound and IsLoading is not reset.
+                    // The target folder itself cannot move into itself, so it is skipped and the
+                    // loop goes on with the next item.
                     if ((object)targetFolder == file)
                     {
-                        return;
+                        continue;
                     }
                     if (file is ClientFileInfo)
                     {
@@ -319,7 +319,7 @@ namespace GarbeVo.Cloud.ViewModelUC
                             // The local mirror under ConstDefine.LocalFolderPath is kept only for
                             // paths under "根目录\\同步". The server prefix is replaced by the local
                             // root, for example "根目录\\同步\\a" becomes "<LocalFolderPath>\\a".
-                            if (targetFolder.Path.StartsWith("根目录\\同步")&& ConstDefine.FolderSyncEnable)
+                            if (code == ErrorCode.Sucess && targetFolder.Path.StartsWith("根目录\\同步")&& ConstDefine.FolderSyncEnable)
                             {
                                 MainViewUcVM MainViewUcVM = ViewModelFactory.GetViewModel<MainViewUcVM>(true);
                                 MyCloudDiskUcVM vm = ViewModelFactory.GetViewModel<MyCloudDiskUcVM>(true);
@@ -327,22 +327,21 @@ namespace GarbeVo.Cloud.ViewModelUC
                                 infos[0] = new DownLoadFileInfo();
                                 infos[0].FileInfo = file as ClientFileInfo;
                                 infos[0].LocalPath = ConstDefine.LocalFolderPath;
-                                // When the open view is the root, the server path is taken as the
-                                // sync folder itself. Otherwise the current folder's path is used.
-                                infos[0].ServerPath = vm.CurrentFolder.Path == "根目录" ? "根目录\\同步" : vm.CurrentFolder.Path;
+                                // The file goes straight into the target's local folder.
+                                infos[0].ServerPath = targetFolder.Path;
                                 MainViewUcVM.DownloadFiles(targetFolder.Path.Replace("根目录\\同步",ConstDefine.LocalFolderPath), infos);
                             }
 
                             // Once the item has moved out of its old place, its former local copy
                             // under the sync folder is removed.
-                            if (path.StartsWith("根目录\\同步") && ConstDefine.FolderSyncEnable)
+                            if (code == ErrorCode.Sucess && path.StartsWith("根目录\\同步") && ConstDefine.FolderSyncEnable)
                             {
                                 File.Delete(path.Replace("根目录\\同步", ConstDefine.LocalFolderPath));
                             }
                         }
                         catch (Exception ex)
                         {
-                            ShowHelper.MessageBoxDialog("异常：", ex.Message, MsgBoxBtn.Ok, false, false);
+                            Application.Current.Dispatcher.Invoke(new Action(() => ShowHelper.MessageBoxDialog("异常：", ex.Message, MsgBoxBtn.Ok, false, false)));
                         }
                       
                     }
@@ -353,26 +352,35 @@ namespace GarbeVo.Cloud.ViewModelUC
                             string path = ((ClientFolderInfo)file).Path;
                             code = RootManager.MoveFolder((ClientFolderInfo)file, targetFolder, ((ClientFolderInfo)file).Name);
 
-                            if (targetFolder.Path.StartsWith("根目录\\同步") && ConstDefine.FolderSyncEnable)
+                            if (code == ErrorCode.Sucess && targetFolder.Path.StartsWith("根目录\\同步") && ConstDefine.FolderSyncEnable)
                             {
                                 MainViewUcVM MainViewUcVM = ViewModelFactory.GetViewModel<MainViewUcVM>(true);
                                 MyCloudDiskUcVM vm = ViewModelFactory.GetViewModel<MyCloudDiskUcVM>(true);
-                                DownLoadFileInfo[] infos = new DownLoadFileInfo[1];
-                                infos[0] = new DownLoadFileInfo();
-                                infos[0].FileInfo = (ClientFileInfo)file;
-                                infos[0].LocalPath = ConstDefine.LocalFolderPath;
-                                infos[0].ServerPath = vm.CurrentFolder.Path == "根目录" ? "根目录\\同步" : vm.CurrentFolder.Path;
-                                MainViewUcVM.DownloadFiles(targetFolder.Path.Replace("根目录\\同步", ConstDefine.LocalFolderPath), infos);
+                                // A folder is mirrored with every folder and file under it; each file
+                                // keeps its path below the target folder.
+                                List<DownLoadFileInfo> infos = new List<DownLoadFileInfo>();
+                                Stack<ClientFolderInfo> folders = new Stack<ClientFolderInfo>();
+                                folders.Push((ClientFolderInfo)file);
+                                while (folders.Count > 0)
+                                {
+                                    ClientFolderInfo folder = folders.Pop();
+                                    if (folder.FileList == null) folder.UpdateFileList();
+                                    if (folder.FolderList == null) folder.UpdateFolderList();
+                                    Directory.CreateDirectory(folder.Path.Replace("根目录\\同步", ConstDefine.LocalFolderPath));
+                                    foreach (ClientFolderInfo sub in folder.FolderList ?? new ClientFolderInfo[0]) folders.Push(sub);
+                                    foreach (ClientFileInfo item in folder.FileList ?? new ClientFileInfo[0]) infos.Add(new DownLoadFileInfo { FileInfo = item, LocalPath = ConstDefine.LocalFolderPath, ServerPath = targetFolder.Path });
+                                }
+                                MainViewUcVM.DownloadFiles(targetFolder.Path.Replace("根目录\\同步", ConstDefine.LocalFolderPath), infos.ToArray());
                             }
 
-                            if (path.StartsWith("根目录\\同步") && ConstDefine.FolderSyncEnable)
+                            if (code == ErrorCode.Sucess && path.StartsWith("根目录\\同步") && ConstDefine.FolderSyncEnable)
                             {
                                 Directory.Delete(path.Replace("根目录\\同步", ConstDefine.LocalFolderPath),true);
                             }
                         }
                         catch (Exception ex)
                         {
-                            ShowHelper.MessageBoxDialog("异常：", ex.Message, MsgBoxBtn.Ok, false, false);
+                            Application.Current.Dispatcher.Invoke(new Action(() => ShowHelper.MessageBoxDialog("异常：", ex.Message, MsgBoxBtn.Ok, false, false)));
                         }
                      }
                     // code keeps its value from the previous item when a move throws. So an item
@@ -607,11 +615,11 @@ namespace GarbeVo.Cloud.ViewModelUC
                     DirectoryItems.Add(item);
                 }
                 // Rebuilding the collection orders the folders by ID, so a folder with a negative
-                // ID sorts to the top. Assigning a new instance also detaches the
-                // CollectionChanged handler attached in OnLoad, so IsShowPng stops following later
-                // changes. Files are appended after the sort, so they keep server order below the
-                // folders.
+                // ID sorts to the top. The new instance gets the CollectionChanged handler again, so
+                // IsShowPng keeps following later changes. Files are appended after the sort, so
+                // they keep server order below the folders.
                 DirectoryItems = new ObservableCollection<DirectoryItem>(DirectoryItems.OrderBy(x => x.ID).ToList());
+                DirectoryItems.CollectionChanged += DirectoryItems_CollectionChanged;
                 foreach (ClientFileInfo item in CurrentFolder.FileList)
                 {
                     DirectoryItems.Add(item);

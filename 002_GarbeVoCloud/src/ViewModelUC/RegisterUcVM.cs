@@ -224,9 +224,8 @@ namespace GarbeVo.Cloud.ViewModelUC
         {
             byte[] imgByte;
             System.ComponentModel.BackgroundWorker worker = new System.ComponentModel.BackgroundWorker();
-            // Regex.IsMatch without anchors only requires an address-shaped substring somewhere,
-            // so text around a valid address still passes.
-            if (string.IsNullOrEmpty(_mailAddress) || !Regex.IsMatch(_mailAddress, @"\w+([-+.']\w+)*@\w+([-.]\w+)*\.\w+([-.]\w+)*"))
+            // The pattern is anchored, so the whole text must be the address.
+            if (string.IsNullOrEmpty(_mailAddress) || !Regex.IsMatch(_mailAddress, @"^\w+([-+.']\w+)*@\w+([-.]\w+)*\.\w+([-.]\w+)*$"))
             {
                 this.ErrorMessage = "邮箱地址不正确";
                 return ;
@@ -263,7 +262,7 @@ namespace GarbeVo.Cloud.ViewModelUC
         {
             pb = obj as System.Windows.Controls.PasswordBox;
             if (pb == null) return;
-            if (string.IsNullOrEmpty(_mailAddress) || !Regex.IsMatch(_mailAddress, @"\w+([-+.']\w+)*@\w+([-.]\w+)*\.\w+([-.]\w+)*"))
+            if (string.IsNullOrEmpty(_mailAddress) || !Regex.IsMatch(_mailAddress, @"^\w+([-+.']\w+)*@\w+([-.]\w+)*\.\w+([-.]\w+)*$"))
             {
                 this.ErrorMessage = "邮箱地址不正确";
                 return;
@@ -293,6 +292,8 @@ namespace GarbeVo.Cloud.ViewModelUC
                 this.ErrorMessage = "暗示信息不能为空";
                 return;
             }
+            // The worker thread may not touch the PasswordBox, so its SecurePassword is read here.
+            System.Security.SecureString pwd = pb.SecurePassword;
             BackgroundWorker worker = new BackgroundWorker();
             this.IsLoading = true;
             worker.DoWork += (se, e) => {
@@ -301,7 +302,7 @@ namespace GarbeVo.Cloud.ViewModelUC
                     long userId;
                     // The e-mail address itself is not passed here; the server is given the mailed
                     // code, password, hint and the two code fields.
-                    ErrorCode errCode = ServerHelper.ClientManager.Register(MailVerCode, pb.SecurePassword, Hint, VerCode, ActVerCode, out userId);
+                    ErrorCode errCode = ServerHelper.ClientManager.Register(MailVerCode, pwd, Hint, VerCode, ActVerCode, out userId);
                     if (errCode == ErrorCode.Success)
                     {
                         this.SuccessRegister = true;
@@ -312,7 +313,7 @@ namespace GarbeVo.Cloud.ViewModelUC
                     }
                     this.ErrorMessage = EnumMapping.ErrorCodeToStr(errCode);
                 }
-                catch{ }
+                catch (Exception ex) { this.ErrorMessage = ex.Message; }
                 finally
                 {
                     this.IsLoading = false;
@@ -323,15 +324,15 @@ namespace GarbeVo.Cloud.ViewModelUC
         }
 
         /// <summary>
-        /// Resets the form after use. pb is only set by OnRegister, so this relies on OnRegister
-        /// having run at least once.
+        /// Resets the form after use. pb is only set by OnRegister; before that there is no
+        /// password box to clear.
         /// </summary>
         public void ClearData()
         {
             this.MailAddress="";
             this.SuccessRegister=false;
             this.MailVerCode ="";
-            this.pb.SecurePassword.Clear();
+            if (this.pb != null) this.pb.Clear();
             this.Hint = "";
         }
     }

@@ -60,8 +60,10 @@ namespace GarbeVo.Cloud.ViewModelUC
         {
             // Non-numeric input is ignored and leaves the previous result shown; groupId keeps the
             // last successfully parsed value.
-            if (Int64.TryParse(id, out groupId))
+            long parsedId;
+            if (Int64.TryParse(id, out parsedId))
             {
+                groupId = parsedId;
                 Tip = false;
                 group = new ClientGroupInfo();
                 // On failure GroupInfo is left as it was, only IsExitsID changes.
