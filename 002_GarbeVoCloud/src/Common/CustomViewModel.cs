@@ -644,11 +644,13 @@ namespace GarbeVo.Cloud.Common
                 string[] items = Directory.GetFiles(ConstDefine.LocalFolderPath, "*.*", System.IO.SearchOption.AllDirectories);
                 foreach (var itemPath in items)
                 {
+                    // The file is read once, before the lock.
+                    string key = itemPath + ComputeMD5(itemPath);
                     lock (uploadList)
                     {
-                        if (!uploadList.Exists(x => x.Equals(itemPath + ComputeMD5(itemPath))))
+                        if (!uploadList.Exists(x => x.Equals(key)))
                         {
-                            uploadList.Add(itemPath + ComputeMD5(itemPath));
+                            uploadList.Add(key);
                         }
                     }
                 }

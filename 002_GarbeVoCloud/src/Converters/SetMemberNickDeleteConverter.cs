@@ -14,20 +14,13 @@ namespace GarbeVo.Cloud.Converters
     /// </summary>
     public class SetMemberNickDeleteConverter : IMultiValueConverter
     {
-        /// <summary>
-        /// Looked up again from the collection on every call, so a change to the current user's
-        /// role is picked up. Null when the current user is not in the collection.
-        /// </summary>
-        private ClientGroupMemberInfo selft;
         public object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             var members = values[1] as ObservableCollection<ClientGroupMemberInfo>;
             GroupMemberType memberType = (GroupMemberType)values[0];
-            selft = null;
-            if (members != null)
-            {
-                selft = members.FirstOrDefault(x => x.UserID == ServerHelper.UserId);
-            }
+            // Looked up on every call, so a change to the current user's role is picked up. Null
+            // when the current user is not in the collection.
+            var selft = members == null ? null : members.FirstOrDefault(x => x.UserID == ServerHelper.UserId);
             // A master row never shows the buttons. A plain member, or a user not in the
             // collection, sees none. The master sees them on every other row. A manager sees them
             // only on rows that are neither master nor manager.

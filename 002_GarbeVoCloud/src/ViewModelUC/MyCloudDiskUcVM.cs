@@ -322,7 +322,6 @@ namespace GarbeVo.Cloud.ViewModelUC
                             if (code == ErrorCode.Sucess && targetFolder.Path.StartsWith("根目录\\同步")&& ConstDefine.FolderSyncEnable)
                             {
                                 MainViewUcVM MainViewUcVM = ViewModelFactory.GetViewModel<MainViewUcVM>(true);
-                                MyCloudDiskUcVM vm = ViewModelFactory.GetViewModel<MyCloudDiskUcVM>(true);
                                 DownLoadFileInfo[] infos = new DownLoadFileInfo[1];
                                 infos[0] = new DownLoadFileInfo();
                                 infos[0].FileInfo = file as ClientFileInfo;
@@ -355,7 +354,6 @@ namespace GarbeVo.Cloud.ViewModelUC
                             if (code == ErrorCode.Sucess && targetFolder.Path.StartsWith("根目录\\同步") && ConstDefine.FolderSyncEnable)
                             {
                                 MainViewUcVM MainViewUcVM = ViewModelFactory.GetViewModel<MainViewUcVM>(true);
-                                MyCloudDiskUcVM vm = ViewModelFactory.GetViewModel<MyCloudDiskUcVM>(true);
                                 // A folder is mirrored with every folder and file under it; each file
                                 // keeps its path below the target folder.
                                 List<DownLoadFileInfo> infos = new List<DownLoadFileInfo>();
