@@ -1,6 +1,6 @@
 using System;
 using System.Configuration;
-using GarbeVo.Cloud.Mvvm;
+using GalaSoft.MvvmLight;
 
 namespace GarbeVo.Cloud.Common
 {

@@ -1,8 +1,8 @@
 using GPClient;
 using GPClient.Entity;
 using GPProtocol;
-using GarbeVo.Cloud.Mvvm;
-using GarbeVo.Cloud.Mvvm.Command;
+using GalaSoft.MvvmLight;
+using GalaSoft.MvvmLight.Command;
 using GarbeVo.Cloud.ViewModelUC;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-using GarbeVo.Cloud.Mvvm;
+using GalaSoft.MvvmLight;
 using System;
 using System.Collections.Generic;
 

@@ -1,6 +1,6 @@
 using GarbeVo.Cloud.Common;
 using GarbeVo.Cloud.Model;
-using GarbeVo.Cloud.Mvvm.Command;
+using GalaSoft.MvvmLight.Command;
 using GarbeVo.Cloud.UserControls;
 using System;
 using System.Collections.ObjectModel;
@@ -11,7 +11,7 @@ using GPProtocol.Entity;
 using System.Collections.Generic;
 using System.Linq;
 using GPClient.Entity;
-using GarbeVo.Cloud.Mvvm;
+using GalaSoft.MvvmLight;
 
 namespace GarbeVo.Cloud.ViewModelUC
 {

@@ -1,6 +1,6 @@
 using GarbeVo.Cloud.Common;
 using GarbeVo.Cloud.Model;
-using GarbeVo.Cloud.Mvvm.Command;
+using GalaSoft.MvvmLight.Command;
 using System;
 using System.Collections.ObjectModel;
 using System.IO;

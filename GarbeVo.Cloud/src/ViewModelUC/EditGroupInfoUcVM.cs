@@ -2,9 +2,9 @@ using System;
 using GPProtocol;
 using GPClient.Entity;
 using GPProtocol.Entity;
-using GarbeVo.Cloud.Mvvm.Command;
+using GalaSoft.MvvmLight.Command;
 using GarbeVo.Cloud.Common;
-using GarbeVo.Cloud.Mvvm;
+using GalaSoft.MvvmLight;
 
 namespace GarbeVo.Cloud.ViewModelUC
 {

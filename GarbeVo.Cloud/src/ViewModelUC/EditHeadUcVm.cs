@@ -6,7 +6,7 @@ using GPClient.Entity;
 using GPProtocol;
 using GPProtocol.Entity;
 using GarbeVo.Cloud.Common;
-using GarbeVo.Cloud.Mvvm.Command;
+using GalaSoft.MvvmLight.Command;
 using System.Drawing;
 using System.Windows.Media.Imaging;
 

@@ -1,5 +1,5 @@
 using GarbeVo.Cloud.Common;
-using GarbeVo.Cloud.Mvvm;
+using GalaSoft.MvvmLight;
 using System.Collections.ObjectModel;
 
 namespace GarbeVo.Cloud.ViewModelUC {

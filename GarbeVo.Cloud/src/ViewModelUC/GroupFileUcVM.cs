@@ -11,8 +11,8 @@ using GPProtocol;
 using GPProtocol.Entity;
 using GarbeVo.Cloud.Common;
 using GarbeVo.Cloud.Model;
-using GarbeVo.Cloud.Mvvm;
-using GarbeVo.Cloud.Mvvm.Command;
+using GalaSoft.MvvmLight;
+using GalaSoft.MvvmLight.Command;
 
 namespace GarbeVo.Cloud.ViewModelUC
 {

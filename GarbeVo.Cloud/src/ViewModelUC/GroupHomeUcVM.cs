@@ -2,7 +2,7 @@ using System.IO;
 using System.Windows.Media.Imaging;
 using GPClient.Entity;
 using GarbeVo.Cloud.Common;
-using GarbeVo.Cloud.Mvvm.Command;
+using GalaSoft.MvvmLight.Command;
 using GarbeVo.Cloud.UserControls;
 
 namespace GarbeVo.Cloud.ViewModelUC

@@ -1,6 +1,6 @@
 using GPClient.Entity;
 using GarbeVo.Cloud.Common;
-using GarbeVo.Cloud.Mvvm.Command;
+using GalaSoft.MvvmLight.Command;
 
 namespace GarbeVo.Cloud.ViewModelUC
 {

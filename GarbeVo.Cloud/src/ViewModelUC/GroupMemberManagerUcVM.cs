@@ -5,7 +5,7 @@ using GPClient.Entity;
 using GPProtocol;
 using GPProtocol.Entity;
 using GarbeVo.Cloud.Common;
-using GarbeVo.Cloud.Mvvm.Command;
+using GalaSoft.MvvmLight.Command;
 
 namespace GarbeVo.Cloud.ViewModelUC
 {

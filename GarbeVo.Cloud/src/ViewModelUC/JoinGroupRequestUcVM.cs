@@ -1,7 +1,7 @@
 using GPClient.Message;
 using GPProtocol;
 using GarbeVo.Cloud.Common;
-using GarbeVo.Cloud.Mvvm.Command;
+using GalaSoft.MvvmLight.Command;
 
 namespace GarbeVo.Cloud.ViewModelUC
 {

@@ -9,7 +9,7 @@ using System.Windows;
 using GarbeVo.Cloud.UserControls.Group;
 using GPProtocol;
 using System.Threading;
-using GarbeVo.Cloud.Mvvm.Command;
+using GalaSoft.MvvmLight.Command;
 
 namespace GarbeVo.Cloud.ViewModelUC
 {

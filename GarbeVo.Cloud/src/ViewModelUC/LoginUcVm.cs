@@ -4,7 +4,7 @@ using System.Security;
 using System.Windows.Controls;
 using GPProtocol;
 using GarbeVo.Cloud.Common;
-using GarbeVo.Cloud.Mvvm.Command;
+using GalaSoft.MvvmLight.Command;
 
 namespace GarbeVo.Cloud.ViewModelUC
 {

@@ -9,8 +9,8 @@ using GPClient.Entity;
 using GPProtocol;
 using GarbeVo.Cloud.Common;
 using GarbeVo.Cloud.Model;
-using GarbeVo.Cloud.Mvvm.Command;
-using GarbeVo.Cloud.Mvvm.Messaging;
+using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.Messaging;
 using GarbeVo.Cloud.Tool;
 using GarbeVo.Cloud.UserControls;
 

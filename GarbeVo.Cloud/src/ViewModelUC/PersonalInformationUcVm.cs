@@ -1,7 +1,7 @@
 using GPClient.Entity;
 using GPProtocol;
 using GarbeVo.Cloud.Common;
-using GarbeVo.Cloud.Mvvm.Command;
+using GalaSoft.MvvmLight.Command;
 using GarbeVo.Cloud.UserControls;
 
 namespace GarbeVo.Cloud.ViewModelUC

@@ -1,6 +1,6 @@
 using GPProtocol;
 using GarbeVo.Cloud.Common;
-using GarbeVo.Cloud.Mvvm.Command;
+using GalaSoft.MvvmLight.Command;
 using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;

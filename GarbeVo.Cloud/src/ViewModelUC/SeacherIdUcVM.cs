@@ -1,6 +1,6 @@
 using System;
 using GPProtocol;
-using GarbeVo.Cloud.Mvvm.Command;
+using GalaSoft.MvvmLight.Command;
 using GarbeVo.Cloud.Common;
 using GPClient.Entity;
 

@@ -3,7 +3,7 @@ using GPProtocol;
 using GPProtocol.Entity;
 using GarbeVo.Cloud.Common;
 using GarbeVo.Cloud.Model;
-using GarbeVo.Cloud.Mvvm.Command;
+using GalaSoft.MvvmLight.Command;
 using GarbeVo.Cloud.Tool;
 using System;
 using System.Collections;

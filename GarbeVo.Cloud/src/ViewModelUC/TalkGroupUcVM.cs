@@ -5,7 +5,7 @@ using GPClient.Message;
 using GPCommon;
 using GPProtocol;
 using GarbeVo.Cloud.Common;
-using GarbeVo.Cloud.Mvvm.Command;
+using GalaSoft.MvvmLight.Command;
 
 namespace GarbeVo.Cloud.ViewModelUC
 {

@@ -1,8 +1,8 @@
 using GarbeVo.Cloud.Common;
 using GarbeVo.Cloud.Controls;
 using GarbeVo.Cloud.Model;
-using GarbeVo.Cloud.Mvvm;
-using GarbeVo.Cloud.Mvvm.Command;
+using GalaSoft.MvvmLight;
+using GalaSoft.MvvmLight.Command;
 using GarbeVo.Cloud.UserControls;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,7 +1,7 @@
 using GarbeVo.Cloud.Common;
 using GarbeVo.Cloud.Controls;
-using GarbeVo.Cloud.Mvvm;
-using GarbeVo.Cloud.Mvvm.Command;
+using GalaSoft.MvvmLight;
+using GalaSoft.MvvmLight.Command;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Interop;

@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Threading;
 using System.Collections.Generic;
-using GarbeVo.Cloud.Mvvm;
+using GalaSoft.MvvmLight;
 
 namespace GarbeVo.Cloud.Common.DragDrop
 {
