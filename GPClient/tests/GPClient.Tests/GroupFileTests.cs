@@ -110,14 +110,14 @@ namespace GPClient.Tests
                 Assert.Equal(TaskState.Completed, Download(owner, file, "downloaded.bin").TaskState);
                 Assert.Equal(data, File.ReadAllBytes(Path.Combine(directory, "downloaded.bin")));
 
-                byte[] preview = Encoding.UTF8.GetBytes("a preview"), encrypted;
+                byte[] preview = Encoding.UTF8.GetBytes("a preview"), encrypted, decrypted;
                 ushort length;
                 Assert.Equal(ErrorCode.NonContent, owner.GetGroupFilePreview(file.FileID, groupID, out length, out encrypted));
                 Assert.Equal(ErrorCode.Success, member.EncryptGroupAesData(groupID, preview, out encrypted));
                 Assert.Equal(ErrorCode.Success, member.CreateGroupFilePreview(file.FileID, groupID, (ushort)preview.Length, encrypted));
                 Assert.Equal(ErrorCode.Success, owner.GetGroupFilePreview(file.FileID, groupID, out length, out encrypted));
-                Assert.Equal(ErrorCode.Success, owner.DecryptGroupAesData(groupID, encrypted, length, out encrypted));
-                Assert.Equal(preview, encrypted);
+                Assert.Equal(ErrorCode.Success, owner.DecryptGroupAesData(groupID, encrypted, length, out decrypted));
+                Assert.Equal(preview, decrypted);
 
                 ClientGroupFileInfo empty = Upload(member, groupID, "empty.bin", new byte[0]);
                 Assert.Equal(TaskState.Completed, Download(owner, empty, "empty copy.bin").TaskState);
