@@ -31,7 +31,7 @@ namespace GarbeVo.Cloud.UserControls
             this.homeRb.IsChecked = true;
         }
 
-        private void IcoRadioButton_Checked(object sender, RoutedEventArgs e)
+        private void infoRb_Checked(object sender, RoutedEventArgs e)
         {
             // Clearing first detaches the old page before the new one is constructed. Every tab
             // switch builds a fresh page keyed by the group ID.
@@ -39,19 +39,19 @@ namespace GarbeVo.Cloud.UserControls
             this.contentBd.Child = new EditGroupInfoUC(this.groupInfo, this.groupInfo.GroupID.ToString());
         }
 
-        private void IcoRadioButton_Checked_1(object sender, RoutedEventArgs e)
+        private void memberRb_Checked(object sender, RoutedEventArgs e)
         {
             this.contentBd.Child = null;
             this.contentBd.Child = new GroupMemberManagerUC(this.groupInfo, this.groupInfo.GroupID.ToString());
         }
 
-        private void IcoRadioButton_Checked_2(object sender, RoutedEventArgs e)
+        private void homeRb_Checked(object sender, RoutedEventArgs e)
         {
             this.contentBd.Child = null;
             this.contentBd.Child = new GroupHomeUC(this.groupInfo, this.groupInfo.GroupID.ToString());
         }
 
-        private void IcoRadioButton_Checked_3(object sender, RoutedEventArgs e)
+        private void fileRb_Checked(object sender, RoutedEventArgs e)
         {
             this.contentBd.Child = null;
             this.contentBd.Child = new GroupFileUC(this.groupInfo, this.groupInfo.GroupID.ToString());
