@@ -62,7 +62,7 @@ namespace GarbeVo.Cloud.UserControls
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void RadioButton_Checked(object sender, RoutedEventArgs e)
+        private void DeliverRadioButton_Checked(object sender, RoutedEventArgs e)
         {
             bdMain.Child = new DeliverListUC();
             upBtn.IsEnabled = false;
