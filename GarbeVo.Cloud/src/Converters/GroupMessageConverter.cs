@@ -15,9 +15,8 @@ namespace GarbeVo.Cloud.Converters
             {
                 var msg = value as GroupMessage;
                 byte[] encodeBytes = null;
-                // Decrypts with the AES key of the message's group. The stored length is cast to
-                // int.
-                ServerHelper.ClientManager.DecryptGroupAesData(msg.GroupID, msg.EncryptedMessage, (int)msg.EncryptedMessageLength, out encodeBytes);
+                // Decrypts with the AES key of the message's group.
+                ServerHelper.ClientManager.DecryptGroupAesData(msg.GroupID, msg.EncryptedMessage, msg.EncryptedMessageLength, out encodeBytes);
                 Console.WriteLine(msg.UserNikeName + "\t" + System.Text.Encoding.UTF8.GetString(encodeBytes) + "\t" + msg.GroupID + "\n");
                 // The decrypted bytes are read as UTF-8 text.
                 return System.Text.Encoding.UTF8.GetString(encodeBytes);
