@@ -9,26 +9,26 @@ namespace GarbeVo.Cloud.Converters
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             // The unboxing needs a boxed long. Any other type, or null, throws.
-            long intValue = (long)value;
-            if (intValue < 0)
+            long size = (long)value;
+            if (size < 0)
                 return "";
-            else if (intValue > 1024 * 1024)
+            else if (size > 1024 * 1024)
             {
-                if (intValue > 1024 * 1024 * 1024)
+                if (size > 1024 * 1024 * 1024)
                 {
                     // The L suffix makes this a long. In int arithmetic 1024^4 would overflow.
-                    if (intValue > 1024 * 1024 * 1024 * 1024L)
+                    if (size > 1024 * 1024 * 1024 * 1024L)
                     {
-                        return (intValue / 1024.0 / 1024.0 / 1024.0 / 1024.000).ToString("F") + " TB";
+                        return (size / 1024.0 / 1024.0 / 1024.0 / 1024.000).ToString("F") + " TB";
                     }
                     else
-                        return (intValue / 1024.0 / 1024.0 / 1024.0).ToString("F") + " GB";
+                        return (size / 1024.0 / 1024.0 / 1024.0).ToString("F") + " GB";
                 }
-                return (intValue / 1024.0 / 1024.0).ToString("F") + " MB";
+                return (size / 1024.0 / 1024.0).ToString("F") + " MB";
             }
             // Sizes up to exactly 1 MB stay in KB: 1536 gives "1.50 KB" and 1048576 gives "1024.00
             // KB". "F" prints two decimals in the current culture.
-            return (intValue / 1024.00).ToString("F") + " KB";
+            return (size / 1024.00).ToString("F") + " KB";
         }
 
 
