@@ -131,7 +131,7 @@ namespace GarbeVo.Cloud.UserControls
                     }
                     else
                     {
-                        Paragraph para1 = new Paragraph();
+                        Paragraph senderPara = new Paragraph();
                         Label nikeLb = new Label();
                         // The -36 top margin equals the 36-pixel avatar size below. Change them
                         // together.
@@ -155,22 +155,22 @@ namespace GarbeVo.Cloud.UserControls
                         // The header paragraph is always added before the bubble.
                         if (ServerHelper.UserId == info.UserID)
                         {
-                            para1.Inlines.Add(nikeLb);
-                            para1.Inlines.Add(img);
-                            para1.Style = this.FindResource("talk_PersionalInfo_my") as Style;
+                            senderPara.Inlines.Add(nikeLb);
+                            senderPara.Inlines.Add(img);
+                            senderPara.Style = this.FindResource("talk_PersionalInfo_my") as Style;
                             para.Style = this.FindResource("talk_MessageInfo_my") as Style;
                             messageLb.Style = this.FindResource("talk_lable_pop_right") as Style;
                         }
                         else
                         {
-                            para1.Inlines.Add(img);
-                            para1.Inlines.Add(nikeLb);
-                            para1.Style = this.FindResource("talk_PersionalInfo") as Style;
+                            senderPara.Inlines.Add(img);
+                            senderPara.Inlines.Add(nikeLb);
+                            senderPara.Style = this.FindResource("talk_PersionalInfo") as Style;
                             para.Style = this.FindResource("talk_MessageInfo") as Style;
                             messageLb.Style = this.FindResource("talk_lable_pop_left") as Style;
                         }
                         para.Inlines.Add(messageLb);
-                        talkList.Document.Blocks.Add(para1);
+                        talkList.Document.Blocks.Add(senderPara);
                         talkList.Document.Blocks.Add(para);
                     }
                 }
