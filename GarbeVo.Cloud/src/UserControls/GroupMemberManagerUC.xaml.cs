@@ -12,10 +12,10 @@ namespace GarbeVo.Cloud.UserControls
     /// </summary>
     public partial class GroupMemberManagerUC : UserControl
     {
-        public GroupMemberManagerUC(ClientGroupInfo data,string id)
+        public GroupMemberManagerUC(ClientGroupInfo group,string id)
         {
             InitializeComponent();
-            object[] constructionParameters = new object[] { data };
+            object[] constructionParameters = new object[] { group };
             GroupMemberManagerUcVM vm = ViewModelFactory.GetViewModel<GroupMemberManagerUcVM>(constructionParameters, id, true);
             this.DataContext = vm;
         }

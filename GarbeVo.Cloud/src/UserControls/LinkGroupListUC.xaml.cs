@@ -23,8 +23,8 @@ namespace GarbeVo.Cloud.UserControls
         /// </summary>
         private void ContextMenu_Opened(object sender, RoutedEventArgs e)
         {
-            ContextMenu m = sender as ContextMenu;
-            m.DataContext = this.DataContext;
+            ContextMenu menu = sender as ContextMenu;
+            menu.DataContext = this.DataContext;
         }
     }
 }

@@ -20,7 +20,7 @@ namespace GarbeVo.Cloud.UserControls
             this.DataContext = ViewModelFactory.GetViewModel<LoginUcVm>(true);
             // When the ID box already holds text, focus goes straight to the password box pb.
             // Otherwise it goes to tbId.
-            this.Loaded += (se, e) =>
+            this.Loaded += (s, e) =>
             {
                 if (string.IsNullOrEmpty(tbId.Text))
                 {
