@@ -82,7 +82,6 @@ namespace GarbeVo.Cloud.UserControls
         {
             try
             {
-                DeliverListUcVM vm = this.DataContext as DeliverListUcVM;
                 // This throws if nothing is selected or the item isn't a TaskFinish; the catch
                 // below shows the message instead.
                 string fileName = ((e.Source as ListView).SelectedItems[0] as TaskFinish).FilePath;
