@@ -14,12 +14,12 @@ namespace GarbeVo.Cloud.Converters
             if (value is GroupMessage)
             {
                 var msg = value as GroupMessage;
-                byte[] encodeBytes = null;
+                byte[] plainBytes = null;
                 // Decrypts with the AES key of the message's group.
-                ServerHelper.ClientManager.DecryptGroupAesData(msg.GroupID, msg.EncryptedMessage, msg.EncryptedMessageLength, out encodeBytes);
-                Console.WriteLine(msg.UserNikeName + "\t" + System.Text.Encoding.UTF8.GetString(encodeBytes) + "\t" + msg.GroupID + "\n");
+                ServerHelper.ClientManager.DecryptGroupAesData(msg.GroupID, msg.EncryptedMessage, msg.EncryptedMessageLength, out plainBytes);
+                Console.WriteLine(msg.UserNikeName + "\t" + System.Text.Encoding.UTF8.GetString(plainBytes) + "\t" + msg.GroupID + "\n");
                 // The decrypted bytes are read as UTF-8 text.
-                return System.Text.Encoding.UTF8.GetString(encodeBytes);
+                return System.Text.Encoding.UTF8.GetString(plainBytes);
                 
             }
             // Any value that is not a GroupMessage shows this fixed text.
