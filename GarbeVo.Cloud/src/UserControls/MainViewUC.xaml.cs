@@ -78,7 +78,7 @@ namespace GarbeVo.Cloud.UserControls
         /// </summary>
         private void cloudDiskRb_Checked(object sender, RoutedEventArgs e)
         {
-            bdMain.Child = new MyCloudDiskUC(false); ;
+            bdMain.Child = new MyCloudDiskUC(false);
             upBtn.IsEnabled = true;
             addBtn.IsEnabled = true;
         }
@@ -112,7 +112,7 @@ namespace GarbeVo.Cloud.UserControls
         /// </summary>
         private void cloudDiskRb_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            bdMain.Child = new MyCloudDiskUC(true); ;
+            bdMain.Child = new MyCloudDiskUC(true);
             upBtn.IsEnabled = true;
             addBtn.IsEnabled = true;
         }
