@@ -738,9 +738,9 @@ namespace GPClient {
 								if (dataClient == null) {
 									throw new Exception("ClientFileServerInfo Error");
 								}
-								long stream;
+								long partLength;
 
-								task.ErrorCode = dataClient.OpenFile("WP", serverInfo.ServerID, serverInfo.Handle, out stream);
+								task.ErrorCode = dataClient.OpenFile("WP", serverInfo.ServerID, serverInfo.Handle, out partLength);
 								if (task.ErrorCode != ErrorCode.Successful) {
 									task.Exception = new Exception("OpenFile Error");
 									task.TaskState = TaskState.Failed;
@@ -784,7 +784,7 @@ namespace GPClient {
 									long position = 0;
 									long length = 0;
 
-									long length2 = rand.GetPartSize(i3);
+									long partSize = rand.GetPartSize(i3);
 									while (task.TaskState == TaskState.Running) {
 										if (buffer.Count < 6 * 1024 * 1024) {
 											Debugger.Log(1, "", DateTime.Now + "->开始下载数据,索引:" + i3 + " 当前数据量:" + buffer.Count + "\r\n");
@@ -792,7 +792,7 @@ namespace GPClient {
 											try {
 												// The last read is shortened to what remains of this
 												// server's part, from GetPartSize.
-												length = Math.Min(2 * 1024 * 1024, length2 - position);
+												length = Math.Min(2 * 1024 * 1024, partSize - position);
 												byte[] temp = new byte[length];
 												task.ErrorCode = dataClient.ReadFile("WP", serverInfo.ServerID, serverInfo.Handle, position, length, (stream, code) => {
 													//出错时没有数据可读
@@ -831,7 +831,7 @@ namespace GPClient {
 												}
 												reset.Set();
 												//下载完成退出
-												if (position == length2) {
+												if (position == partSize) {
 
 													Debugger.Log(1, "", DateTime.Now + "->所有数据均下载完成,索引:" + serverIndex + " 当前数据量:" + buffer.Count + "\r\n");
 													return;
