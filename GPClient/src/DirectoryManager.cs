@@ -498,11 +498,11 @@ namespace GPClient {
 
 								//加密服务端列表
 								ushort serverListLength = (ushort)list.Count;
-								byte[] serverList2 = m_Client.EncryptAesData(list.ToArray());
+								byte[] encryptedServerList = m_Client.EncryptAesData(list.ToArray());
 
 								//发送创建文件信息命令
 								long newFileID;
-								task.ErrorCode = m_Client.CreateFileInfo("WP", folder.ID, nameLength, byteName, serverListLength, serverList2, transactionID, out newFileID);
+								task.ErrorCode = m_Client.CreateFileInfo("WP", folder.ID, nameLength, byteName, serverListLength, encryptedServerList, transactionID, out newFileID);
 								if (task.ErrorCode != ErrorCode.Successful) {
 									task.Exception = new Exception("CreateFileInfo Error");
 									task.TaskState = TaskState.Failed;
