@@ -776,18 +776,18 @@ namespace GPClient {
 								// One reader per server fetches up to 2 MB at a time and pauses
 								// while more than 6 MB is queued, bounding memory per server.
 								ThreadPool.QueueUserWorkItem(obj => {
-									int i3=(int)obj;
+									int index=(int)obj;
 
-									ClientFileServerInfo serverInfo = file.ServerInfoList[i3];
-									DataClient dataClient = clientList[i3];
-									List<byte> buffer = bufferList[i3];
+									ClientFileServerInfo serverInfo = file.ServerInfoList[index];
+									DataClient dataClient = clientList[index];
+									List<byte> buffer = bufferList[index];
 									long position = 0;
 									long length = 0;
 
-									long partSize = rand.GetPartSize(i3);
+									long partSize = rand.GetPartSize(index);
 									while (task.TaskState == TaskState.Running) {
 										if (buffer.Count < 6 * 1024 * 1024) {
-											Debugger.Log(1, "", DateTime.Now + "->开始下载数据,索引:" + i3 + " 当前数据量:" + buffer.Count + "\r\n");
+											Debugger.Log(1, "", DateTime.Now + "->开始下载数据,索引:" + index + " 当前数据量:" + buffer.Count + "\r\n");
 
 											try {
 												// The last read is shortened to what remains of this
