@@ -307,8 +307,8 @@ namespace GPClient
             bool isFile = File.Exists(e.FullPath);
             // Remote work happens only when the parent lookup returns null. An event inside a
             // folder that resolves remotely raises no upload.
-            DirectoryItem exists = GetDirItemByPath(false, System.IO.Path.GetDirectoryName(e.FullPath));
-            if (exists == null)
+            DirectoryItem parent = GetDirItemByPath(false, System.IO.Path.GetDirectoryName(e.FullPath));
+            if (parent == null)
             {
                 string[] dirs = e.FullPath.Substring(SyncPath.Length).Split(new char[] { '\\', System.IO.Path.DirectorySeparatorChar }, StringSplitOptions.RemoveEmptyEntries);
                 int count = dirs.Length - (isFile ? 1 : 0);
