@@ -91,7 +91,7 @@ namespace GPClient
             foreach (DirectoryInfo dir in dirs)
             {
                 bool handled = false;
-                ClientFolderInfo tFolder = null;
+                ClientFolderInfo subFolder = null;
 
                 if (folder.FolderList != null)
                 {
@@ -99,7 +99,7 @@ namespace GPClient
                     {
                         if (dir.Name == f.Name)
                         {
-                            tFolder = f;
+                            subFolder = f;
                             handled = true;
                             break;
                         }
@@ -108,10 +108,10 @@ namespace GPClient
                 if (!handled)
                 {
                     Debugger.Log(1, "", "创建文件夹,=" + dir.Name + "\r\n");
-                    // tFolder receives the new remote folder, and the recursion continues into it.
-                    m_Client.RootDirectory.CreateFolder(dir.Name, folder, out tFolder);
+                    // subFolder receives the new remote folder, and the recursion continues into it.
+                    m_Client.RootDirectory.CreateFolder(dir.Name, folder, out subFolder);
                 }
-                CreateSubFolderAndUploadFiles(tFolder, System.IO.Path.Combine(path, dir.Name));
+                CreateSubFolderAndUploadFiles(subFolder, System.IO.Path.Combine(path, dir.Name));
             }
             folder.UpdateFileList();
             FileInfo[] files = new DirectoryInfo(path).GetFiles();
