@@ -149,18 +149,18 @@ namespace GPClient
             {
                 foreach (ClientFolderInfo f in folder.FolderList)
                 {
-                    string p = System.IO.Path.Combine(path, f.Name);
+                    string localFolder = System.IO.Path.Combine(path, f.Name);
                     // Remote names are joined onto a local path. Entries that would resolve
                     // outside path, such as "..", are skipped.
-                    if (!IsWithinDirectory(path, p))
+                    if (!IsWithinDirectory(path, localFolder))
                     {
                         continue;
                     }
-                    if (!Directory.Exists(p))
+                    if (!Directory.Exists(localFolder))
                     {
-                        Directory.CreateDirectory(p);
+                        Directory.CreateDirectory(localFolder);
                     }
-                    CreateSubFolderAndDownloadFiles(f, p);
+                    CreateSubFolderAndDownloadFiles(f, localFolder);
                 }
             }
             folder.UpdateFileList();
