@@ -20,7 +20,7 @@ namespace GPClient
         public static void Main()
         {
             //测试随机碎片编码
-            Random random = new Random(123); ;
+            Random random = new Random(123);
             for (int i = 0; i < 100; i++)
             {
                 Console.Write(random.Next(1, 4));
