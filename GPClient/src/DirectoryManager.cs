@@ -498,11 +498,11 @@ namespace GPClient {
 
 								//加密服务端列表
 								ushort serverListLength = (ushort)list.Count;
-								byte[] serverList2 = m_Client.EncryptAesData(list.ToArray());
+								byte[] encryptedServerList = m_Client.EncryptAesData(list.ToArray());
 
 								//发送创建文件信息命令
 								long newFileID;
-								task.ErrorCode = m_Client.CreateFileInfo("WP", folder.ID, nameLength, byteName, serverListLength, serverList2, transactionID, out newFileID);
+								task.ErrorCode = m_Client.CreateFileInfo("WP", folder.ID, nameLength, byteName, serverListLength, encryptedServerList, transactionID, out newFileID);
 								if (task.ErrorCode != ErrorCode.Successful) {
 									task.Exception = new Exception("CreateFileInfo Error");
 									task.TaskState = TaskState.Failed;
@@ -738,9 +738,9 @@ namespace GPClient {
 								if (dataClient == null) {
 									throw new Exception("ClientFileServerInfo Error");
 								}
-								long stream;
+								long partLength;
 
-								task.ErrorCode = dataClient.OpenFile("WP", serverInfo.ServerID, serverInfo.Handle, out stream);
+								task.ErrorCode = dataClient.OpenFile("WP", serverInfo.ServerID, serverInfo.Handle, out partLength);
 								if (task.ErrorCode != ErrorCode.Successful) {
 									task.Exception = new Exception("OpenFile Error");
 									task.TaskState = TaskState.Failed;
@@ -776,23 +776,23 @@ namespace GPClient {
 								// One reader per server fetches up to 2 MB at a time and pauses
 								// while more than 6 MB is queued, bounding memory per server.
 								ThreadPool.QueueUserWorkItem(obj => {
-									int i3=(int)obj;
+									int index=(int)obj;
 
-									ClientFileServerInfo serverInfo = file.ServerInfoList[i3];
-									DataClient dataClient = clientList[i3];
-									List<byte> buffer = bufferList[i3];
+									ClientFileServerInfo serverInfo = file.ServerInfoList[index];
+									DataClient dataClient = clientList[index];
+									List<byte> buffer = bufferList[index];
 									long position = 0;
 									long length = 0;
 
-									long length2 = rand.GetPartSize(i3);
+									long partSize = rand.GetPartSize(index);
 									while (task.TaskState == TaskState.Running) {
 										if (buffer.Count < 6 * 1024 * 1024) {
-											Debugger.Log(1, "", DateTime.Now + "->开始下载数据,索引:" + i3 + " 当前数据量:" + buffer.Count + "\r\n");
+											Debugger.Log(1, "", DateTime.Now + "->开始下载数据,索引:" + index + " 当前数据量:" + buffer.Count + "\r\n");
 
 											try {
 												// The last read is shortened to what remains of this
 												// server's part, from GetPartSize.
-												length = Math.Min(2 * 1024 * 1024, length2 - position);
+												length = Math.Min(2 * 1024 * 1024, partSize - position);
 												byte[] temp = new byte[length];
 												task.ErrorCode = dataClient.ReadFile("WP", serverInfo.ServerID, serverInfo.Handle, position, length, (stream, code) => {
 													//出错时没有数据可读
@@ -831,7 +831,7 @@ namespace GPClient {
 												}
 												reset.Set();
 												//下载完成退出
-												if (position == length2) {
+												if (position == partSize) {
 
 													Debugger.Log(1, "", DateTime.Now + "->所有数据均下载完成,索引:" + serverIndex + " 当前数据量:" + buffer.Count + "\r\n");
 													return;

@@ -91,7 +91,7 @@ namespace GPClient
             foreach (DirectoryInfo dir in dirs)
             {
                 bool handled = false;
-                ClientFolderInfo tFolder = null;
+                ClientFolderInfo subFolder = null;
 
                 if (folder.FolderList != null)
                 {
@@ -99,7 +99,7 @@ namespace GPClient
                     {
                         if (dir.Name == f.Name)
                         {
-                            tFolder = f;
+                            subFolder = f;
                             handled = true;
                             break;
                         }
@@ -108,10 +108,10 @@ namespace GPClient
                 if (!handled)
                 {
                     Debugger.Log(1, "", "创建文件夹,=" + dir.Name + "\r\n");
-                    // tFolder receives the new remote folder, and the recursion continues into it.
-                    m_Client.RootDirectory.CreateFolder(dir.Name, folder, out tFolder);
+                    // subFolder receives the new remote folder, and the recursion continues into it.
+                    m_Client.RootDirectory.CreateFolder(dir.Name, folder, out subFolder);
                 }
-                CreateSubFolderAndUploadFiles(tFolder, System.IO.Path.Combine(path, dir.Name));
+                CreateSubFolderAndUploadFiles(subFolder, System.IO.Path.Combine(path, dir.Name));
             }
             folder.UpdateFileList();
             FileInfo[] files = new DirectoryInfo(path).GetFiles();
@@ -149,18 +149,18 @@ namespace GPClient
             {
                 foreach (ClientFolderInfo f in folder.FolderList)
                 {
-                    string p = System.IO.Path.Combine(path, f.Name);
+                    string localFolder = System.IO.Path.Combine(path, f.Name);
                     // Remote names are joined onto a local path. Entries that would resolve
                     // outside path, such as "..", are skipped.
-                    if (!IsWithinDirectory(path, p))
+                    if (!IsWithinDirectory(path, localFolder))
                     {
                         continue;
                     }
-                    if (!Directory.Exists(p))
+                    if (!Directory.Exists(localFolder))
                     {
-                        Directory.CreateDirectory(p);
+                        Directory.CreateDirectory(localFolder);
                     }
-                    CreateSubFolderAndDownloadFiles(f, p);
+                    CreateSubFolderAndDownloadFiles(f, localFolder);
                 }
             }
             folder.UpdateFileList();
@@ -307,8 +307,8 @@ namespace GPClient
             bool isFile = File.Exists(e.FullPath);
             // Remote work happens only when the parent lookup returns null. An event inside a
             // folder that resolves remotely raises no upload.
-            DirectoryItem exists = GetDirItemByPath(false, System.IO.Path.GetDirectoryName(e.FullPath));
-            if (exists == null)
+            DirectoryItem parent = GetDirItemByPath(false, System.IO.Path.GetDirectoryName(e.FullPath));
+            if (parent == null)
             {
                 string[] dirs = e.FullPath.Substring(SyncPath.Length).Split(new char[] { '\\', System.IO.Path.DirectorySeparatorChar }, StringSplitOptions.RemoveEmptyEntries);
                 int count = dirs.Length - (isFile ? 1 : 0);
