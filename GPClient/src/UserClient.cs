@@ -3528,7 +3528,7 @@ namespace GPClient
 				},
 				delegate( EncryptionStream stream, ErrorCode code )
 				{
-					// 只有成功时才有公告（原先对任何结果码都读，被拒绝时抛出异常）
+					// 只有成功时才有公告
 					if ( code == ErrorCode.Success )
 					{
 						BinaryReader br = new BinaryReader( stream );
