@@ -332,7 +332,7 @@ namespace GPClient
 						BinaryReader br = new BinaryReader( stream );
 
 						this.EncryptedPrivateKeyLength = br.ReadUInt16();
-						this.EncryptedPrivateKey = br.ReadBytes( (int)GPCommon.Function.GetRsaDataLength( this.EncryptedPrivateKeyLength ) );
+						this.EncryptedPrivateKey = br.ReadBytes( GPCommon.Function.GetRsaDataLength( this.EncryptedPrivateKeyLength ) );
 					}
 					else
 					{
@@ -470,7 +470,7 @@ namespace GPClient
 					stream.Write( pwdData, 0, pwdData.Length );
 					stream.WriteByte( (byte)hintData.Length );
 					stream.Write( hintData, 0, hintData.Length );
-					stream.WriteByte( (byte)encryptionKeyLength );
+					stream.WriteByte( encryptionKeyLength );
 					stream.Write( encryptionKey, 0, encryptionKey.Length );
 					stream.Write( BitConverter.GetBytes( encryptionPrivateKeyLength ), 0, 2 );
 					stream.Write( encryptionPrivateKey, 0, encryptionPrivateKey.Length );
@@ -3350,10 +3350,10 @@ namespace GPClient
 						key = new GPClient.Entity.ClientGroupKey();
 						key.EncryptedKeyLength = br.ReadUInt16();
 						key.EncryptedKey =
-							br.ReadBytes( (int)Function.GetRsaDataLength( key.EncryptedKeyLength ) );
+							br.ReadBytes( Function.GetRsaDataLength( key.EncryptedKeyLength ) );
 						key.EncryptedPrivateKeyLength = br.ReadUInt16();
 						key.EncryptedPrivateKey =
-							br.ReadBytes( (int)Function.GetRsaDataLength( key.EncryptedPrivateKeyLength ) );
+							br.ReadBytes( Function.GetRsaDataLength( key.EncryptedPrivateKeyLength ) );
 					}
 				} );
 
