@@ -708,7 +708,7 @@ namespace GPClient
 							info.NewServerID = br.ReadInt64();
 							info.ServerTypeID = br.ReadInt64();
 							uint ut = br.ReadUInt32();
-							DateTime creationTime = new DateTime( 1970, 1, 1, 0, 0, 0, DateTimeKind.Utc ).AddTicks(ut*10000000L);
+							DateTime creationTime = new DateTime( 1970, 1, 1, 0, 0, 0, DateTimeKind.Utc ).AddTicks(ut*TimeSpan.TicksPerSecond);
 							info.CreationTime = creationTime.ToLocalTime();
 							info.EncryptedDataLength = br.ReadUInt16();
 							info.EncryptedData = br.ReadBytes( (int)Function.GetAesDataLength( info.EncryptedDataLength ) );
@@ -1004,7 +1004,7 @@ namespace GPClient
 
 							info.FolderID = br.ReadInt64();
 							uint ut = br.ReadUInt32();
-							DateTime creationTime = new DateTime( 1970, 1, 1, 0, 0, 0, DateTimeKind.Utc ).AddTicks(ut*10000000L);
+							DateTime creationTime = new DateTime( 1970, 1, 1, 0, 0, 0, DateTimeKind.Utc ).AddTicks(ut*TimeSpan.TicksPerSecond);
 							info.CreationTime = creationTime.ToLocalTime();
 							info.ParentFolderID = br.ReadInt64();
 							int length = (int)br.ReadByte();
@@ -1554,7 +1554,7 @@ namespace GPClient
 							info.NewServerID = br.ReadInt64();
 							info.ServerTypeID = br.ReadInt64();
 							uint ut = br.ReadUInt32();
-							DateTime creationTime = new DateTime( 1970, 1, 1, 0, 0, 0, DateTimeKind.Utc ).AddTicks(ut*10000000L);
+							DateTime creationTime = new DateTime( 1970, 1, 1, 0, 0, 0, DateTimeKind.Utc ).AddTicks(ut*TimeSpan.TicksPerSecond);
 							info.CreationTime = creationTime.ToLocalTime();
 							info.EncryptedDataLength = br.ReadUInt16();
 							info.EncryptedData = br.ReadBytes( (int)Function.GetAesDataLength( info.EncryptedDataLength ) );
