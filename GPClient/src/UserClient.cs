@@ -216,8 +216,8 @@ namespace GPClient
 					{
 						BinaryReader br = new BinaryReader( stream.BaseStream );
 
-						byte[] test = new byte[2];
-						this.Receive( stream.BaseStream, test );
+						byte[] skippedBytes = new byte[2];
+						this.Receive( stream.BaseStream, skippedBytes );
 						ushort type = br.ReadUInt16();
 						ushort length = br.ReadUInt16();
 						if ( length != 0 )
@@ -615,8 +615,8 @@ namespace GPClient
 		/// <returns>成功：ErrorCode.Success;失败：返回相应的错误代码</returns>
 		public ErrorCode SubmitTransaction( long transactionID, out long completed, out long unfinished )
 		{
-			long cpted = 0;
-			long unfsd = 0;
+			long completedCount = 0;
+			long unfinishedCount = 0;
 
 			ErrorCode result = this.SendCommand( CommandCode.SubmitTransactionArg,
 				8,
@@ -630,13 +630,13 @@ namespace GPClient
 					{
 						byte[] buffer = new byte[16];
 						this.Receive( stream, buffer );
-						cpted = BitConverter.ToInt64( buffer, 0 );
-						unfsd = BitConverter.ToInt64( buffer, 8 );
+						completedCount = BitConverter.ToInt64( buffer, 0 );
+						unfinishedCount = BitConverter.ToInt64( buffer, 8 );
 					}
 				} );
 
-			completed = cpted;
-			unfinished = unfsd;
+			completed = completedCount;
+			unfinished = unfinishedCount;
 			return result;
 		}
 		#endregion
@@ -1142,8 +1142,8 @@ namespace GPClient
 						info.Description = Encoding.UTF8.GetString( br.ReadBytes( descripLength ) );
 						info.Gender = (Gender)br.ReadByte();
 						info.Age = br.ReadByte();
-						int EMailLength = (int)br.ReadByte();
-						info.EMail = Encoding.UTF8.GetString( br.ReadBytes( EMailLength ) );
+						int emailLength = (int)br.ReadByte();
+						info.EMail = Encoding.UTF8.GetString( br.ReadBytes( emailLength ) );
 					}
 				} );
 
@@ -1783,7 +1783,7 @@ namespace GPClient
 			byte[] oriEmailVerCodeData = Encoding.UTF8.GetBytes( oriEmailVerCode );
 			byte[] newEmailVerCodeData = Encoding.UTF8.GetBytes( newEmailVerCode );
 
-			string temp = this.modifyEmail;
+			string newEmail = this.modifyEmail;
 
 			ErrorCode result = this.SendCommand( CommandCode.ModifyBindingEmailArg,
 				oriEmailVerCodeData.Length + 1 + newEmailVerCodeData.Length + 1,
@@ -1797,7 +1797,7 @@ namespace GPClient
 
 			if ( result == ErrorCode.Success )
 			{
-				this.UserEmail = temp;
+				this.UserEmail = newEmail;
 			}
 
 			return result;
@@ -2758,9 +2758,9 @@ namespace GPClient
 							GPProtocol.Entity.NotificationInfo info = new NotificationInfo();
 							info.Title = Encoding.UTF8.GetString( br.ReadBytes( br.ReadByte() ) );
 							info.Message = Encoding.UTF8.GetString( br.ReadBytes( br.ReadUInt16() ) );
-							int memountOfGroup = br.ReadUInt16();
-							info.GroupList = new List<NotificationGroup>( memountOfGroup );
-							for ( int j = 0; j < memountOfGroup; j++ )
+							int amountOfGroup = br.ReadUInt16();
+							info.GroupList = new List<NotificationGroup>( amountOfGroup );
+							for ( int j = 0; j < amountOfGroup; j++ )
 							{
 								GPProtocol.Entity.NotificationGroup group = new NotificationGroup();
 								group.GroupName = Encoding.UTF8.GetString( br.ReadBytes( br.ReadByte() ) );
@@ -3148,8 +3148,8 @@ namespace GPClient
 
 			try
 			{
-				long s = 0;
-				long u = 0;
+				long totalSpace = 0;
+				long usedSpace = 0;
 
 				result = this.SendCommand( CommandCode.GetUsedSpaceArg,
 					0,
@@ -3160,13 +3160,13 @@ namespace GPClient
 						{
 							byte[] buffer = new byte[16];
 							this.Receive( stream, buffer );
-							s = BitConverter.ToInt64( buffer, 0 );
-							u = BitConverter.ToInt64( buffer, 8 );
+							totalSpace = BitConverter.ToInt64( buffer, 0 );
+							usedSpace = BitConverter.ToInt64( buffer, 8 );
 						}
 					} );
 
-				sum = s;
-				used = u;
+				sum = totalSpace;
+				used = usedSpace;
 			}
 			catch ( Exception )
 			{
