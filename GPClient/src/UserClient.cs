@@ -1212,8 +1212,7 @@ namespace GPClient
 		/// <returns>成功：ErrorCode.Success;失败：操作结果</returns>
 		public ErrorCode GetHeadPortrait( PreviewType type, out byte[] headPortrait )
 		{
-			ErrorCode result = this.GetHeadPortrait( 0, type, out headPortrait );
-			return result;
+			return this.GetHeadPortrait( 0, type, out headPortrait );
 		}
 		#endregion
 		#region 获取个人头像更改时间
@@ -1255,8 +1254,7 @@ namespace GPClient
 		/// <returns>成功：ErrorCode.Success;失败：操作结果</returns>
 		public ErrorCode GetHeadPortraitChangeTime( out DateTime dateTime )
 		{
-			ErrorCode result = this.GetHeadPortraitChangeTime( 0, out dateTime );
-			return result;
+			return this.GetHeadPortraitChangeTime( 0, out dateTime );
 		}
 		#endregion
 		#region 创建数据迁移
@@ -2097,8 +2095,7 @@ namespace GPClient
 				this.IsSessionCreated = false;
 				this.IsLogged = false;
 				this.StopKeepAlive();
-				ErrorCode result = this.SendCommand( CommandCode.CancelQRCodeLoginSessionArg, 0, null, null );
-				return result;
+				return this.SendCommand( CommandCode.CancelQRCodeLoginSessionArg, 0, null, null );
 			}
 			return ErrorCode.Success;
 		}
