@@ -1496,22 +1496,22 @@ namespace GPClient
 		/// 创建数据服务器
 		/// </summary>
 		/// <param name="serverTypeID">服务器类型ID</param>
-		/// <param name="EncryptedDataLength">加密后的数据长度</param>
-		/// <param name="EncryptedData">加密后的数据(AES加密)</param>
+		/// <param name="encryptedDataLength">加密后的数据长度</param>
+		/// <param name="encryptedData">加密后的数据(AES加密)</param>
 		/// <param name="serverID">服务器ID</param>
 		/// <returns>创建结果</returns>
-		 public ErrorCode CreateDataServerInfo( long serverTypeID, ushort EncryptedDataLength, byte[] EncryptedData, out long serverID )
+		 public ErrorCode CreateDataServerInfo( long serverTypeID, ushort encryptedDataLength, byte[] encryptedData, out long serverID )
 		 { 
 			long id = 0;
 
 			ErrorCode result = this.SendCommand( CommandCode.CreateDataServerInfoArg,
-				(long)(10 + (EncryptedData==null?0:EncryptedData.Length)) ,
+				(long)(10 + (encryptedData==null?0:encryptedData.Length)) ,
 				delegate( EncryptionStream stream ) 
 				{
 					stream.Write(BitConverter.GetBytes(serverTypeID),0,8);
-					stream.Write( BitConverter.GetBytes( EncryptedDataLength ), 0, 2 );
-					if ( EncryptedDataLength != 0 )
-						stream.Write( EncryptedData, 0, EncryptedData.Length ); 
+					stream.Write( BitConverter.GetBytes( encryptedDataLength ), 0, 2 );
+					if ( encryptedDataLength != 0 )
+						stream.Write( encryptedData, 0, encryptedData.Length ); 
 				},
 				delegate( EncryptionStream stream, ErrorCode code ) 
 				{
