@@ -1009,7 +1009,7 @@ namespace GPClient
 							info.ParentFolderID = br.ReadInt64();
 							int length = (int)br.ReadByte();
 							info.EncryptedFolderNameLength = (byte)length;
-							length = ( length & 0xf ) == 0 ? length : ( ( length >> 4 ) + 1 ) * 16;
+							length = Function.GetAesDataLength( length );
 							info.EncryptedFolderName = br.ReadBytes( length );
 							list[i] = info;
 						}
