@@ -1761,14 +1761,14 @@ namespace GPClient
 
 			if ( result == ErrorCode.Success )
 			{
-				this.modifyEmail = newEmail;
+				this.m_NewEmail = newEmail;
 			}
 
 			return result;
 		}
 		#endregion
 		#region 修改绑定的邮箱
-		private string modifyEmail = null;
+		private string m_NewEmail = null;
 
 		/// <summary>
 		///  修改绑定的邮箱
@@ -1781,7 +1781,7 @@ namespace GPClient
 			byte[] oriEmailVerCodeData = Encoding.UTF8.GetBytes( oriEmailVerCode );
 			byte[] newEmailVerCodeData = Encoding.UTF8.GetBytes( newEmailVerCode );
 
-			string newEmail = this.modifyEmail;
+			string newEmail = this.m_NewEmail;
 
 			ErrorCode result = this.SendCommand( CommandCode.ModifyBindingEmailArg,
 				oriEmailVerCodeData.Length + 1 + newEmailVerCodeData.Length + 1,
