@@ -216,8 +216,8 @@ namespace GPClient
 					{
 						BinaryReader br = new BinaryReader( stream.BaseStream );
 
-						byte[] test = new byte[2];
-						this.Receive( stream.BaseStream, test );
+						byte[] skippedBytes = new byte[2];
+						this.Receive( stream.BaseStream, skippedBytes );
 						ushort type = br.ReadUInt16();
 						ushort length = br.ReadUInt16();
 						if ( length != 0 )
@@ -332,7 +332,7 @@ namespace GPClient
 						BinaryReader br = new BinaryReader( stream );
 
 						this.EncryptedPrivateKeyLength = br.ReadUInt16();
-						this.EncryptedPrivateKey = br.ReadBytes( (int)GPCommon.Function.GetRsaDataLength( this.EncryptedPrivateKeyLength ) );
+						this.EncryptedPrivateKey = br.ReadBytes( GPCommon.Function.GetRsaDataLength( this.EncryptedPrivateKeyLength ) );
 					}
 					else
 					{
@@ -470,7 +470,7 @@ namespace GPClient
 					stream.Write( pwdData, 0, pwdData.Length );
 					stream.WriteByte( (byte)hintData.Length );
 					stream.Write( hintData, 0, hintData.Length );
-					stream.WriteByte( (byte)encryptionKeyLength );
+					stream.WriteByte( encryptionKeyLength );
 					stream.Write( encryptionKey, 0, encryptionKey.Length );
 					stream.Write( BitConverter.GetBytes( encryptionPrivateKeyLength ), 0, 2 );
 					stream.Write( encryptionPrivateKey, 0, encryptionPrivateKey.Length );
@@ -615,8 +615,8 @@ namespace GPClient
 		/// <returns>成功：ErrorCode.Success;失败：返回相应的错误代码</returns>
 		public ErrorCode SubmitTransaction( long transactionID, out long completed, out long unfinished )
 		{
-			long cpted = 0;
-			long unfsd = 0;
+			long completedCount = 0;
+			long unfinishedCount = 0;
 
 			ErrorCode result = this.SendCommand( CommandCode.SubmitTransactionArg,
 				8,
@@ -630,13 +630,13 @@ namespace GPClient
 					{
 						byte[] buffer = new byte[16];
 						this.Receive( stream, buffer );
-						cpted = BitConverter.ToInt64( buffer, 0 );
-						unfsd = BitConverter.ToInt64( buffer, 8 );
+						completedCount = BitConverter.ToInt64( buffer, 0 );
+						unfinishedCount = BitConverter.ToInt64( buffer, 8 );
 					}
 				} );
 
-			completed = cpted;
-			unfinished = unfsd;
+			completed = completedCount;
+			unfinished = unfinishedCount;
 			return result;
 		}
 		#endregion
@@ -708,7 +708,7 @@ namespace GPClient
 							info.NewServerID = br.ReadInt64();
 							info.ServerTypeID = br.ReadInt64();
 							uint ut = br.ReadUInt32();
-							DateTime creationTime = new DateTime( 1970, 1, 1, 0, 0, 0, DateTimeKind.Utc ).AddTicks(ut*10000000L);
+							DateTime creationTime = new DateTime( 1970, 1, 1, 0, 0, 0, DateTimeKind.Utc ).AddTicks(ut*TimeSpan.TicksPerSecond);
 							info.CreationTime = creationTime.ToLocalTime();
 							info.EncryptedDataLength = br.ReadUInt16();
 							info.EncryptedData = br.ReadBytes( (int)Function.GetAesDataLength( info.EncryptedDataLength ) );
@@ -1004,12 +1004,12 @@ namespace GPClient
 
 							info.FolderID = br.ReadInt64();
 							uint ut = br.ReadUInt32();
-							DateTime creationTime = new DateTime( 1970, 1, 1, 0, 0, 0, DateTimeKind.Utc ).AddTicks(ut*10000000L);
+							DateTime creationTime = new DateTime( 1970, 1, 1, 0, 0, 0, DateTimeKind.Utc ).AddTicks(ut*TimeSpan.TicksPerSecond);
 							info.CreationTime = creationTime.ToLocalTime();
 							info.ParentFolderID = br.ReadInt64();
 							int length = (int)br.ReadByte();
 							info.EncryptedFolderNameLength = (byte)length;
-							length = ( length & 0xf ) == 0 ? length : ( ( length >> 4 ) + 1 ) * 16;
+							length = Function.GetAesDataLength( length );
 							info.EncryptedFolderName = br.ReadBytes( length );
 							list[i] = info;
 						}
@@ -1142,8 +1142,8 @@ namespace GPClient
 						info.Description = Encoding.UTF8.GetString( br.ReadBytes( descripLength ) );
 						info.Gender = (Gender)br.ReadByte();
 						info.Age = br.ReadByte();
-						int EMailLength = (int)br.ReadByte();
-						info.EMail = Encoding.UTF8.GetString( br.ReadBytes( EMailLength ) );
+						int emailLength = (int)br.ReadByte();
+						info.EMail = Encoding.UTF8.GetString( br.ReadBytes( emailLength ) );
 					}
 				} );
 
@@ -1212,8 +1212,7 @@ namespace GPClient
 		/// <returns>成功：ErrorCode.Success;失败：操作结果</returns>
 		public ErrorCode GetHeadPortrait( PreviewType type, out byte[] headPortrait )
 		{
-			ErrorCode result = this.GetHeadPortrait( 0, type, out headPortrait );
-			return result;
+			return this.GetHeadPortrait( 0, type, out headPortrait );
 		}
 		#endregion
 		#region 获取个人头像更改时间
@@ -1255,8 +1254,7 @@ namespace GPClient
 		/// <returns>成功：ErrorCode.Success;失败：操作结果</returns>
 		public ErrorCode GetHeadPortraitChangeTime( out DateTime dateTime )
 		{
-			ErrorCode result = this.GetHeadPortraitChangeTime( 0, out dateTime );
-			return result;
+			return this.GetHeadPortraitChangeTime( 0, out dateTime );
 		}
 		#endregion
 		#region 创建数据迁移
@@ -1498,22 +1496,22 @@ namespace GPClient
 		/// 创建数据服务器
 		/// </summary>
 		/// <param name="serverTypeID">服务器类型ID</param>
-		/// <param name="EncryptedDataLength">加密后的数据长度</param>
-		/// <param name="EncryptedData">加密后的数据(AES加密)</param>
+		/// <param name="encryptedDataLength">加密后的数据长度</param>
+		/// <param name="encryptedData">加密后的数据(AES加密)</param>
 		/// <param name="serverID">服务器ID</param>
 		/// <returns>创建结果</returns>
-		 public ErrorCode CreateDataServerInfo( long serverTypeID, ushort EncryptedDataLength, byte[] EncryptedData, out long serverID )
+		 public ErrorCode CreateDataServerInfo( long serverTypeID, ushort encryptedDataLength, byte[] encryptedData, out long serverID )
 		 { 
 			long id = 0;
 
 			ErrorCode result = this.SendCommand( CommandCode.CreateDataServerInfoArg,
-				(long)(10 + (EncryptedData==null?0:EncryptedData.Length)) ,
+				(long)(10 + (encryptedData==null?0:encryptedData.Length)) ,
 				delegate( EncryptionStream stream ) 
 				{
 					stream.Write(BitConverter.GetBytes(serverTypeID),0,8);
-					stream.Write( BitConverter.GetBytes( EncryptedDataLength ), 0, 2 );
-					if ( EncryptedDataLength != 0 )
-						stream.Write( EncryptedData, 0, EncryptedData.Length ); 
+					stream.Write( BitConverter.GetBytes( encryptedDataLength ), 0, 2 );
+					if ( encryptedDataLength != 0 )
+						stream.Write( encryptedData, 0, encryptedData.Length ); 
 				},
 				delegate( EncryptionStream stream, ErrorCode code ) 
 				{
@@ -1554,7 +1552,7 @@ namespace GPClient
 							info.NewServerID = br.ReadInt64();
 							info.ServerTypeID = br.ReadInt64();
 							uint ut = br.ReadUInt32();
-							DateTime creationTime = new DateTime( 1970, 1, 1, 0, 0, 0, DateTimeKind.Utc ).AddTicks(ut*10000000L);
+							DateTime creationTime = new DateTime( 1970, 1, 1, 0, 0, 0, DateTimeKind.Utc ).AddTicks(ut*TimeSpan.TicksPerSecond);
 							info.CreationTime = creationTime.ToLocalTime();
 							info.EncryptedDataLength = br.ReadUInt16();
 							info.EncryptedData = br.ReadBytes( (int)Function.GetAesDataLength( info.EncryptedDataLength ) );
@@ -1763,14 +1761,14 @@ namespace GPClient
 
 			if ( result == ErrorCode.Success )
 			{
-				this.modifyEmail = newEmail;
+				this.m_NewEmail = newEmail;
 			}
 
 			return result;
 		}
 		#endregion
 		#region 修改绑定的邮箱
-		private string modifyEmail = null;
+		private string m_NewEmail = null;
 
 		/// <summary>
 		///  修改绑定的邮箱
@@ -1783,7 +1781,7 @@ namespace GPClient
 			byte[] oriEmailVerCodeData = Encoding.UTF8.GetBytes( oriEmailVerCode );
 			byte[] newEmailVerCodeData = Encoding.UTF8.GetBytes( newEmailVerCode );
 
-			string temp = this.modifyEmail;
+			string newEmail = this.m_NewEmail;
 
 			ErrorCode result = this.SendCommand( CommandCode.ModifyBindingEmailArg,
 				oriEmailVerCodeData.Length + 1 + newEmailVerCodeData.Length + 1,
@@ -1797,7 +1795,7 @@ namespace GPClient
 
 			if ( result == ErrorCode.Success )
 			{
-				this.UserEmail = temp;
+				this.UserEmail = newEmail;
 			}
 
 			return result;
@@ -2097,8 +2095,7 @@ namespace GPClient
 				this.IsSessionCreated = false;
 				this.IsLogged = false;
 				this.StopKeepAlive();
-				ErrorCode result = this.SendCommand( CommandCode.CancelQRCodeLoginSessionArg, 0, null, null );
-				return result;
+				return this.SendCommand( CommandCode.CancelQRCodeLoginSessionArg, 0, null, null );
 			}
 			return ErrorCode.Success;
 		}
@@ -2758,9 +2755,9 @@ namespace GPClient
 							GPProtocol.Entity.NotificationInfo info = new NotificationInfo();
 							info.Title = Encoding.UTF8.GetString( br.ReadBytes( br.ReadByte() ) );
 							info.Message = Encoding.UTF8.GetString( br.ReadBytes( br.ReadUInt16() ) );
-							int memountOfGroup = br.ReadUInt16();
-							info.GroupList = new List<NotificationGroup>( memountOfGroup );
-							for ( int j = 0; j < memountOfGroup; j++ )
+							int amountOfGroup = br.ReadUInt16();
+							info.GroupList = new List<NotificationGroup>( amountOfGroup );
+							for ( int j = 0; j < amountOfGroup; j++ )
 							{
 								GPProtocol.Entity.NotificationGroup group = new NotificationGroup();
 								group.GroupName = Encoding.UTF8.GetString( br.ReadBytes( br.ReadByte() ) );
@@ -3148,8 +3145,8 @@ namespace GPClient
 
 			try
 			{
-				long s = 0;
-				long u = 0;
+				long totalSpace = 0;
+				long usedSpace = 0;
 
 				result = this.SendCommand( CommandCode.GetUsedSpaceArg,
 					0,
@@ -3160,13 +3157,13 @@ namespace GPClient
 						{
 							byte[] buffer = new byte[16];
 							this.Receive( stream, buffer );
-							s = BitConverter.ToInt64( buffer, 0 );
-							u = BitConverter.ToInt64( buffer, 8 );
+							totalSpace = BitConverter.ToInt64( buffer, 0 );
+							usedSpace = BitConverter.ToInt64( buffer, 8 );
 						}
 					} );
 
-				sum = s;
-				used = u;
+				sum = totalSpace;
+				used = usedSpace;
 			}
 			catch ( Exception )
 			{
@@ -3350,10 +3347,10 @@ namespace GPClient
 						key = new GPClient.Entity.ClientGroupKey();
 						key.EncryptedKeyLength = br.ReadUInt16();
 						key.EncryptedKey =
-							br.ReadBytes( (int)Function.GetRsaDataLength( key.EncryptedKeyLength ) );
+							br.ReadBytes( Function.GetRsaDataLength( key.EncryptedKeyLength ) );
 						key.EncryptedPrivateKeyLength = br.ReadUInt16();
 						key.EncryptedPrivateKey =
-							br.ReadBytes( (int)Function.GetRsaDataLength( key.EncryptedPrivateKeyLength ) );
+							br.ReadBytes( Function.GetRsaDataLength( key.EncryptedPrivateKeyLength ) );
 					}
 				} );
 
@@ -3528,7 +3525,7 @@ namespace GPClient
 				},
 				delegate( EncryptionStream stream, ErrorCode code )
 				{
-					// 只有成功时才有公告（原先对任何结果码都读，被拒绝时抛出异常）
+					// 只有成功时才有公告
 					if ( code == ErrorCode.Success )
 					{
 						BinaryReader br = new BinaryReader( stream );
