@@ -762,17 +762,17 @@ namespace GPClient
                 string md5CertPassword = MD5Convert.MD5String(certPassword, true);
                 string newPassword = System.Runtime.InteropServices.Marshal.PtrToStringBSTR(bstr_new);
                 string newMd5Password = MD5Convert.MD5String(newPassword, true);
-                byte[] keyPassHexBytes;
-                ErrorCode result = m_Client.ImportCert(certInfo.CertData, md5CertPassword, out keyPassHexBytes);
+                byte[] certData;
+                ErrorCode result = m_Client.ImportCert(certInfo.CertData, md5CertPassword, out certData);
                 if (result != ErrorCode.NoneError)
                 {
                     return result;
                 }
                 int index = 0;
-                int encryptDataLength = BitConverter.ToUInt16(keyPassHexBytes, index);
+                int encryptDataLength = BitConverter.ToUInt16(certData, index);
                 index += sizeof(ushort);
                 byte[] encryptedData = new byte[Function.GetAesDataLength(encryptDataLength)];
-                Array.Copy(keyPassHexBytes, index, encryptedData, 0, encryptedData.Length);
+                Array.Copy(certData, index, encryptedData, 0, encryptedData.Length);
                 byte[] decryptedData = DecryptData(new AesCodec(certInfo.CertEncryptionKey), encryptedData, encryptDataLength);
                 index = 0;
                 encryptDataLength = decryptedData[index];
@@ -782,10 +782,10 @@ namespace GPClient
                 index += encryptDataLength;
                 encryptDataLength = decryptedData[index];
                 index++;
-                byte[] privateKey = new byte[encryptDataLength];
-                Array.Copy(decryptedData, index, privateKey, 0, encryptDataLength);
-                byte[] encryptedPrivateKey = EncryptData(new AesCodec(newPassword), privateKey);
-                result = m_Client.ChangePassword("", newMd5Password, hint, encryptedPrivateKey, (byte)encryptDataLength);
+                byte[] key = new byte[encryptDataLength];
+                Array.Copy(decryptedData, index, key, 0, encryptDataLength);
+                byte[] encryptedKey = EncryptData(new AesCodec(newPassword), key);
+                result = m_Client.ChangePassword("", newMd5Password, hint, encryptedKey, (byte)encryptDataLength);
                 if (result != ErrorCode.NoneError)
                 {
                     return result;
@@ -1321,11 +1321,11 @@ namespace GPClient
                 result = UpdatePublicKeyClient();
                 if (result != ErrorCode.NoneError) return result;
             }
-            byte[] ansData;
+            byte[] groupPublicKey;
             byte[] encryptedAnsData = System.Text.Encoding.UTF8.GetBytes(answer);
-            result = m_PublicKeyClient.GetGroupPublicKey(groupID, out ansData);
+            result = m_PublicKeyClient.GetGroupPublicKey(groupID, out groupPublicKey);
             if (result != ErrorCode.NoneError) return result;
-            RsaCodec codec = new RsaCodec(DataCodecKeyLength.Length2048, ansData);
+            RsaCodec codec = new RsaCodec(DataCodecKeyLength.Length2048, groupPublicKey);
             ushort encryptedAnsDataLength = (ushort)encryptedAnsData.Length;
             encryptedAnsData = EncryptData(codec, encryptedAnsData);
             return m_Client.JoinGroup(groupID, encryptedAnsDataLength, encryptedAnsData);
@@ -1737,8 +1737,8 @@ namespace GPClient
                 result = m_Client.DeleteGroupFileInfo(file.GroupID, file.FileID, transactionID);
                 if (result == ErrorCode.NoneError)
                 {
-                    long unfinishedIndex, completedIndex;
-                    m_Client.SubmitTransaction(transactionID, out unfinishedIndex, out completedIndex);
+                    long completed, unfinished;
+                    m_Client.SubmitTransaction(transactionID, out completed, out unfinished);
                 }
             }
             catch
