@@ -1800,14 +1800,14 @@ namespace GPClient
                                 buffer.AddRange(BitConverter.GetBytes((long)serverList.Length));
                                 long[] handleList = new long[serverList.Length];
                                 DataClient[] clientList = new DataClient[serverList.Length];//和服务器列表进行绑定
-                                ClientFileServerInfo[] retList = new ClientFileServerInfo[serverList.Length];
+                                ClientFileServerInfo[] serverInfoList = new ClientFileServerInfo[serverList.Length];
                                 for (int i = 0; i < serverList.Length; i++)
                                 {
                                     ClientServerInfo info = serverList[i];
                                     DataClient dataClient = GetDataClientByServerTypeID(info.ServerType.TypeID);
                                     clientList[i] = dataClient;
                                     task.ErrorCode = dataClient.CreateGroupFile(groupID, info.ServerID, rand.GetPartSize(i), transactionID, out handleList[i]);
-                                    retList[i] = new ClientFileServerInfo(info, handleList[i]);
+                                    serverInfoList[i] = new ClientFileServerInfo(info, handleList[i]);
                                     if (task.ErrorCode != ErrorCode.NoneError)
                                     {
                                         task.Exception = new Exception("CreateGroupFile Error");
@@ -1842,7 +1842,7 @@ namespace GPClient
                                     Length = stream.Length,
                                     FileName = Path.GetFileName(file),
                                     Seed = seed,
-                                    ServerInfoList = retList
+                                    ServerInfoList = serverInfoList
                                 };
                                 BufferedStream bufferStream = new BufferedStream(stream, 8388608);//8 * 1024 * 1024
                                 Buffer[] bufferList = new Buffer[clientList.Length];//每个服务器一个缓冲
@@ -1860,7 +1860,7 @@ namespace GPClient
                                 int writeIndex = 0;
 
                                 int writeLength = 0;
-                                int index = clientList.Length;
+                                int count = clientList.Length;
                                 long totalLength = 0;
                                 long fileLength = stream.Length;
                                 Debugger.Log(1, "", DateTime.Now + "->开始上传文件\r\n");
@@ -1908,14 +1908,14 @@ namespace GPClient
                                                                         int sendLen = Math.Min(1024, tempBufer.Count - (i << 10));
 
                                                                         writeStream.Write(tempBufer.Data, i << 10, sendLen);
-                                                                        long SendProcess = 0;
+                                                                        long progress = 0;
                                                                         lock (Lock)
                                                                         {
                                                                             SendCount += sendLen;
-                                                                            SendProcess = SendCount * 100 / fileLength;
-                                                                            if (SendProcess > task.Progress)
+                                                                            progress = SendCount * 100 / fileLength;
+                                                                            if (progress > task.Progress)
                                                                             {
-                                                                                task.Progress = (int)SendProcess;
+                                                                                task.Progress = (int)progress;
                                                                             }
                                                                         }
                                                                         task.TransferLength = SendCount;
@@ -1952,7 +1952,7 @@ namespace GPClient
                                             bufferList[writeIndex] = new Buffer(writeIndex, 2097152 + rand.Max);
                                         }
                                     }
-                                    if (++writeIndex == index) writeIndex = 0;
+                                    if (++writeIndex == count) writeIndex = 0;
                                 }
                                 if (fileLength == 0) task.Progress = 100;//空文件没有要写的数据
                                 else if(task.TaskState==TaskState.Running)reset.WaitOne();//如果出现错误，或取消，那么不等待
