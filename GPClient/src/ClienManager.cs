@@ -606,8 +606,7 @@ namespace GPClient
             byte[] key = DecryptData(codec, m_Client.EncryptedKey, m_Client.EncryptedKeyLength);
             UnsafeAesCodec codec_new = new UnsafeAesCodec(newPwd);
             byte[] encryptedKey = EncryptData(codec_new, key);
-            ErrorCode result = m_Client.ChangePassword(MD5Convert.MD5String(pwd, true), MD5Convert.MD5String(newPwd, true), hint, encryptedKey, (byte)key.Length);
-            return result;
+            return m_Client.ChangePassword(MD5Convert.MD5String(pwd, true), MD5Convert.MD5String(newPwd, true), hint, encryptedKey, (byte)key.Length);
         }
         internal ErrorCode CreateTransaction(long sum, out long transactionID)
         {
@@ -685,13 +684,11 @@ namespace GPClient
 
         public ErrorCode GetHeadPortrait(long userId, PreviewType type, out byte[] image)
         {
-            var result = m_Client.GetHeadPortrait(userId, type, out image);
-            return result;
+            return m_Client.GetHeadPortrait(userId, type, out image);
         }
         public ErrorCode GetHeadPortrait(PreviewType type, out byte[] image)
         {
-            var result = m_Client.GetHeadPortrait(0, type, out image);
-            return result;
+            return m_Client.GetHeadPortrait(0, type, out image);
         }
 
         public ErrorCode GetHeadPortraitChangeTime(long userID, out DateTime dateTime)
@@ -982,9 +979,7 @@ namespace GPClient
 
         public ErrorCode SendGroupMessage(long groupID, ushort encryptedMessageLength, byte[] encryptedMessage, out long messageID, out uint messageTime)
         {
-            ErrorCode result = m_Client.SendGroupMessage(groupID, encryptedMessageLength, encryptedMessage, 0, null, out messageID, out messageTime);
-
-            return result;
+            return m_Client.SendGroupMessage(groupID, encryptedMessageLength, encryptedMessage, 0, null, out messageID, out messageTime);
         }
 
         public ErrorCode SendUserMessage(long userID,MessageType type, long groupID, ushort encryptedMessageLength, byte[] encryptedMessage)
@@ -1466,8 +1461,7 @@ namespace GPClient
 
         public ErrorCode GetGroupPicture(long groupID, PreviewType type, out byte[] image)
         {
-            var result = m_Client.GetGroupPicture(groupID, type, out image);
-            return result;
+            return m_Client.GetGroupPicture(groupID, type, out image);
         }
 
         public ErrorCode GetGroupPictureChangeTime(long groupID, out DateTime changeTime)
