@@ -2135,7 +2135,7 @@ namespace GPClient
                                         Array.Copy(rbuffer.Data, rbuffer.Count, rbuffer.Data, 0, remain);
                                         List<byte> cache = bufferList[readIndex];
                                         Debugger.Log(1, "", DateTime.Now + "->等待数据,索引:" + readIndex + " 当前数据量:" + cache.Count + "\r\n");
-                                        int need = (int)Math.Min((long)rbuffer.Count, rand.GetPartSize(readIndex) - readPositionList[readIndex]);
+                                        int need = (int)Math.Min(rbuffer.Count, rand.GetPartSize(readIndex) - readPositionList[readIndex]);
                                         while (cache.Count < need)
                                         {
                                             reset.WaitOne();
