@@ -606,8 +606,7 @@ namespace GPClient
             byte[] key = DecryptData(codec, m_Client.EncryptedKey, m_Client.EncryptedKeyLength);
             UnsafeAesCodec codec_new = new UnsafeAesCodec(newPwd);
             byte[] encryptedKey = EncryptData(codec_new, key);
-            ErrorCode result = m_Client.ChangePassword(MD5Convert.MD5String(pwd, true), MD5Convert.MD5String(newPwd, true), hint, encryptedKey, (byte)key.Length);
-            return result;
+            return m_Client.ChangePassword(MD5Convert.MD5String(pwd, true), MD5Convert.MD5String(newPwd, true), hint, encryptedKey, (byte)key.Length);
         }
         internal ErrorCode CreateTransaction(long sum, out long transactionID)
         {
@@ -685,13 +684,11 @@ namespace GPClient
 
         public ErrorCode GetHeadPortrait(long userId, PreviewType type, out byte[] image)
         {
-            var result = m_Client.GetHeadPortrait(userId, type, out image);
-            return result;
+            return m_Client.GetHeadPortrait(userId, type, out image);
         }
         public ErrorCode GetHeadPortrait(PreviewType type, out byte[] image)
         {
-            var result = m_Client.GetHeadPortrait(0, type, out image);
-            return result;
+            return m_Client.GetHeadPortrait(0, type, out image);
         }
 
         public ErrorCode GetHeadPortraitChangeTime(long userID, out DateTime dateTime)
@@ -762,17 +759,17 @@ namespace GPClient
                 string md5CertPassword = MD5Convert.MD5String(certPassword, true);
                 string newPassword = System.Runtime.InteropServices.Marshal.PtrToStringBSTR(bstr_new);
                 string newMd5Password = MD5Convert.MD5String(newPassword, true);
-                byte[] keyPassHexBytes;
-                ErrorCode result = m_Client.ImportCert(certInfo.CertData, md5CertPassword, out keyPassHexBytes);
+                byte[] certData;
+                ErrorCode result = m_Client.ImportCert(certInfo.CertData, md5CertPassword, out certData);
                 if (result != ErrorCode.NoneError)
                 {
                     return result;
                 }
                 int index = 0;
-                int encryptDataLength = BitConverter.ToUInt16(keyPassHexBytes, index);
+                int encryptDataLength = BitConverter.ToUInt16(certData, index);
                 index += sizeof(ushort);
                 byte[] encryptedData = new byte[Function.GetAesDataLength(encryptDataLength)];
-                Array.Copy(keyPassHexBytes, index, encryptedData, 0, encryptedData.Length);
+                Array.Copy(certData, index, encryptedData, 0, encryptedData.Length);
                 byte[] decryptedData = DecryptData(new AesCodec(certInfo.CertEncryptionKey), encryptedData, encryptDataLength);
                 index = 0;
                 encryptDataLength = decryptedData[index];
@@ -782,10 +779,10 @@ namespace GPClient
                 index += encryptDataLength;
                 encryptDataLength = decryptedData[index];
                 index++;
-                byte[] privateKey = new byte[encryptDataLength];
-                Array.Copy(decryptedData, index, privateKey, 0, encryptDataLength);
-                byte[] encryptedPrivateKey = EncryptData(new AesCodec(newPassword), privateKey);
-                result = m_Client.ChangePassword("", newMd5Password, hint, encryptedPrivateKey, (byte)encryptDataLength);
+                byte[] key = new byte[encryptDataLength];
+                Array.Copy(decryptedData, index, key, 0, encryptDataLength);
+                byte[] encryptedKey = EncryptData(new AesCodec(newPassword), key);
+                result = m_Client.ChangePassword("", newMd5Password, hint, encryptedKey, (byte)encryptDataLength);
                 if (result != ErrorCode.NoneError)
                 {
                     return result;
@@ -982,9 +979,7 @@ namespace GPClient
 
         public ErrorCode SendGroupMessage(long groupID, ushort encryptedMessageLength, byte[] encryptedMessage, out long messageID, out uint messageTime)
         {
-            ErrorCode result = m_Client.SendGroupMessage(groupID, encryptedMessageLength, encryptedMessage, 0, null, out messageID, out messageTime);
-
-            return result;
+            return m_Client.SendGroupMessage(groupID, encryptedMessageLength, encryptedMessage, 0, null, out messageID, out messageTime);
         }
 
         public ErrorCode SendUserMessage(long userID,MessageType type, long groupID, ushort encryptedMessageLength, byte[] encryptedMessage)
@@ -1321,11 +1316,11 @@ namespace GPClient
                 result = UpdatePublicKeyClient();
                 if (result != ErrorCode.NoneError) return result;
             }
-            byte[] ansData;
+            byte[] groupPublicKey;
             byte[] encryptedAnsData = System.Text.Encoding.UTF8.GetBytes(answer);
-            result = m_PublicKeyClient.GetGroupPublicKey(groupID, out ansData);
+            result = m_PublicKeyClient.GetGroupPublicKey(groupID, out groupPublicKey);
             if (result != ErrorCode.NoneError) return result;
-            RsaCodec codec = new RsaCodec(DataCodecKeyLength.Length2048, ansData);
+            RsaCodec codec = new RsaCodec(DataCodecKeyLength.Length2048, groupPublicKey);
             ushort encryptedAnsDataLength = (ushort)encryptedAnsData.Length;
             encryptedAnsData = EncryptData(codec, encryptedAnsData);
             return m_Client.JoinGroup(groupID, encryptedAnsDataLength, encryptedAnsData);
@@ -1466,8 +1461,7 @@ namespace GPClient
 
         public ErrorCode GetGroupPicture(long groupID, PreviewType type, out byte[] image)
         {
-            var result = m_Client.GetGroupPicture(groupID, type, out image);
-            return result;
+            return m_Client.GetGroupPicture(groupID, type, out image);
         }
 
         public ErrorCode GetGroupPictureChangeTime(long groupID, out DateTime changeTime)
@@ -1737,8 +1731,8 @@ namespace GPClient
                 result = m_Client.DeleteGroupFileInfo(file.GroupID, file.FileID, transactionID);
                 if (result == ErrorCode.NoneError)
                 {
-                    long unfinishedIndex, completedIndex;
-                    m_Client.SubmitTransaction(transactionID, out unfinishedIndex, out completedIndex);
+                    long completed, unfinished;
+                    m_Client.SubmitTransaction(transactionID, out completed, out unfinished);
                 }
             }
             catch
@@ -1800,14 +1794,14 @@ namespace GPClient
                                 buffer.AddRange(BitConverter.GetBytes((long)serverList.Length));
                                 long[] handleList = new long[serverList.Length];
                                 DataClient[] clientList = new DataClient[serverList.Length];//和服务器列表进行绑定
-                                ClientFileServerInfo[] retList = new ClientFileServerInfo[serverList.Length];
+                                ClientFileServerInfo[] serverInfoList = new ClientFileServerInfo[serverList.Length];
                                 for (int i = 0; i < serverList.Length; i++)
                                 {
                                     ClientServerInfo info = serverList[i];
                                     DataClient dataClient = GetDataClientByServerTypeID(info.ServerType.TypeID);
                                     clientList[i] = dataClient;
                                     task.ErrorCode = dataClient.CreateGroupFile(groupID, info.ServerID, rand.GetPartSize(i), transactionID, out handleList[i]);
-                                    retList[i] = new ClientFileServerInfo(info, handleList[i]);
+                                    serverInfoList[i] = new ClientFileServerInfo(info, handleList[i]);
                                     if (task.ErrorCode != ErrorCode.NoneError)
                                     {
                                         task.Exception = new Exception("CreateGroupFile Error");
@@ -1842,7 +1836,7 @@ namespace GPClient
                                     Length = stream.Length,
                                     FileName = Path.GetFileName(file),
                                     Seed = seed,
-                                    ServerInfoList = retList
+                                    ServerInfoList = serverInfoList
                                 };
                                 BufferedStream bufferStream = new BufferedStream(stream, 8388608);//8 * 1024 * 1024
                                 Buffer[] bufferList = new Buffer[clientList.Length];//每个服务器一个缓冲
@@ -1860,7 +1854,7 @@ namespace GPClient
                                 int writeIndex = 0;
 
                                 int writeLength = 0;
-                                int index = clientList.Length;
+                                int count = clientList.Length;
                                 long totalLength = 0;
                                 long fileLength = stream.Length;
                                 Debugger.Log(1, "", DateTime.Now + "->开始上传文件\r\n");
@@ -1908,14 +1902,14 @@ namespace GPClient
                                                                         int sendLen = Math.Min(1024, tempBufer.Count - (i << 10));
 
                                                                         writeStream.Write(tempBufer.Data, i << 10, sendLen);
-                                                                        long SendProcess = 0;
+                                                                        long progress = 0;
                                                                         lock (Lock)
                                                                         {
                                                                             SendCount += sendLen;
-                                                                            SendProcess = SendCount * 100 / fileLength;
-                                                                            if (SendProcess > task.Progress)
+                                                                            progress = SendCount * 100 / fileLength;
+                                                                            if (progress > task.Progress)
                                                                             {
-                                                                                task.Progress = (int)SendProcess;
+                                                                                task.Progress = (int)progress;
                                                                             }
                                                                         }
                                                                         task.TransferLength = SendCount;
@@ -1952,7 +1946,7 @@ namespace GPClient
                                             bufferList[writeIndex] = new Buffer(writeIndex, 2097152 + rand.Max);
                                         }
                                     }
-                                    if (++writeIndex == index) writeIndex = 0;
+                                    if (++writeIndex == count) writeIndex = 0;
                                 }
                                 if (fileLength == 0) task.Progress = 100;//空文件没有要写的数据
                                 else if(task.TaskState==TaskState.Running)reset.WaitOne();//如果出现错误，或取消，那么不等待
@@ -2141,7 +2135,7 @@ namespace GPClient
                                         Array.Copy(rbuffer.Data, rbuffer.Count, rbuffer.Data, 0, remain);
                                         List<byte> cache = bufferList[readIndex];
                                         Debugger.Log(1, "", DateTime.Now + "->等待数据,索引:" + readIndex + " 当前数据量:" + cache.Count + "\r\n");
-                                        int need = (int)Math.Min((long)rbuffer.Count, rand.GetPartSize(readIndex) - readPositionList[readIndex]);
+                                        int need = (int)Math.Min(rbuffer.Count, rand.GetPartSize(readIndex) - readPositionList[readIndex]);
                                         while (cache.Count < need)
                                         {
                                             reset.WaitOne();
