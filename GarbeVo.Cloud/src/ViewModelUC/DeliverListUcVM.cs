@@ -431,9 +431,9 @@ namespace GarbeVo.Cloud.ViewModelUC
         {
             // The selection is copied first because removing items from the queue can change the
             // bound selection during the loop. UploadSelectedItems must be non-null here.
-            IList<object> OericeSellectedItems = new List<object>(UploadSelectedItems);
+            IList<object> selectedItems = new List<object>(UploadSelectedItems);
             
-            foreach (var obj in OericeSellectedItems)
+            foreach (var obj in selectedItems)
             {
                 var upTask = obj as UploadTask;
                 if (upTask != null)
@@ -467,9 +467,9 @@ namespace GarbeVo.Cloud.ViewModelUC
             }
 
             // The queue is copied before looping because each pass removes an item from it.
-            IList<object> OericeSellectedItems = new List<object>(ServerHelper.Server.UploadQueue);
+            IList<object> queuedItems = new List<object>(ServerHelper.Server.UploadQueue);
            
-            foreach (var obj in OericeSellectedItems)
+            foreach (var obj in queuedItems)
             {
                 var upTask = obj as UploadTask;
                 if (upTask != null)
@@ -497,8 +497,8 @@ namespace GarbeVo.Cloud.ViewModelUC
             lock (ServerHelper.Server.DownloadQueue)
             {
                 // Each task is cancelled and its item state reset, as in the single-item cancel.
-                IList<object> OericeSellectedItems = new List<object>(ServerHelper.Server.DownloadQueue);
-                foreach (var obj in OericeSellectedItems)
+                IList<object> queuedItems = new List<object>(ServerHelper.Server.DownloadQueue);
+                foreach (var obj in queuedItems)
                 {
                     OnCancelDownload(obj);
                 }
@@ -514,8 +514,8 @@ namespace GarbeVo.Cloud.ViewModelUC
             {
                 // Monitor locks are re-entrant, so the lock that OnCancelDownload(obj) takes again
                 // on the same queue does not block this thread.
-                IList<object> OericeSellectedItems = new List<object>(downloadSelectedItems);
-                foreach (var obj in OericeSellectedItems)
+                IList<object> selectedItems = new List<object>(downloadSelectedItems);
+                foreach (var obj in selectedItems)
                 {
                     OnCancelDownload(obj);
                 }
@@ -529,8 +529,8 @@ namespace GarbeVo.Cloud.ViewModelUC
             {
                 // The loop walks the live queue. The break after a cancel is required, because
                 // removing an item during foreach makes the next step throw.
-                IList<object> OericeSellectedItems = ServerHelper.Server.DownloadQueue;
-                foreach (var obj in OericeSellectedItems)
+                IList<object> downloadQueue = ServerHelper.Server.DownloadQueue;
+                foreach (var obj in downloadQueue)
                 {
                     try
                     {
