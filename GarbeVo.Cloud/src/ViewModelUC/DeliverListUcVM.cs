@@ -350,7 +350,7 @@ namespace GarbeVo.Cloud.ViewModelUC
             if (upTask != null)
             {
                 // A failed task is not cancelled, only dropped from the queue below.
-                if(((FileTask)upTask).TaskState!=TaskState.Failed)
+                if(upTask.TaskState!=TaskState.Failed)
                 {
                     ((UploadTask)obj).Cancel();
                 }
@@ -378,12 +378,12 @@ namespace GarbeVo.Cloud.ViewModelUC
             var upTask = obj as UploadTask;
             if (upTask != null)
             {
-                if(((FileTask)upTask).TaskState==TaskState.Failed)
+                if(upTask.TaskState==TaskState.Failed)
                 {
                     // The file is uploaded again into the folder currently open in the cloud disk,
                     // which need not be the original target. The failed entry is then removed from
                     // the queue.
-                    MainViewVM.DoUploaadFile(new string[] { ((FileTransferTask)upTask).FilePath }, new string[] { }, MainViewVM.cloudDiskVM.CurrentFolder, true);
+                    MainViewVM.DoUploaadFile(new string[] { upTask.FilePath }, new string[] { }, MainViewVM.cloudDiskVM.CurrentFolder, true);
 
                     OnCancelUpLoad(obj);
                 }
@@ -401,13 +401,13 @@ namespace GarbeVo.Cloud.ViewModelUC
                 var downTask = obj as DownloadTask;
                 if (downTask != null)
                 {
-                    if(((FileTask)downTask).TaskState==TaskState.Failed)
+                    if(downTask.TaskState==TaskState.Failed)
                     {
                         // The download to retry is found by its local path. Only the first match
                         // is restarted, and nothing happens when there is no match.
                         foreach (var task in MainViewVM.downFileList)
                         {
-                            if (task.LocalPath == ((FileTransferTask)downTask).FilePath)
+                            if (task.LocalPath == downTask.FilePath)
                             {
                                 MainViewVM.DownloadFiles(task.LocalPath, new DownLoadFileInfo[] { task });
 
@@ -438,7 +438,7 @@ namespace GarbeVo.Cloud.ViewModelUC
                 var upTask = obj as UploadTask;
                 if (upTask != null)
                 {
-                    if (((FileTask)upTask).TaskState != TaskState.Failed)
+                    if (upTask.TaskState != TaskState.Failed)
                     {
                         ((UploadTask)obj).Cancel();
                     }
@@ -474,7 +474,7 @@ namespace GarbeVo.Cloud.ViewModelUC
                 var upTask = obj as UploadTask;
                 if (upTask != null)
                 {
-                    if (((FileTask)upTask).TaskState != TaskState.Failed)
+                    if (upTask.TaskState != TaskState.Failed)
                     {
                         ((UploadTask)obj).Cancel();
                     }
@@ -534,10 +534,10 @@ namespace GarbeVo.Cloud.ViewModelUC
                 {
                     try
                     {
-                        // An entry that is not a DownloadTask, or whose FileInfo is not a
-                        // DirectoryItem, throws here. The catch then ends the whole search, so IDs
+                        // An entry that is not a DownloadTask, or whose FileInfo is null,
+                        // throws here. The catch then ends the whole search, so IDs
                         // after it are never checked.
-                        if (((DirectoryItem)((DownloadTask)obj).FileInfo).ID == ID)
+                        if (((DownloadTask)obj).FileInfo.ID == ID)
                         {
                             OnCancelDownload(obj);
                             break;
@@ -564,10 +564,10 @@ namespace GarbeVo.Cloud.ViewModelUC
             {
                 // Only tasks that have not failed are cancelled, and their item goes back to the
                 // normal state. Failed tasks are simply dropped from the queue.
-                if(((FileTask)downTask).TaskState!=TaskState.Failed)
+                if(downTask.TaskState!=TaskState.Failed)
                 {
                     ((DownloadTask)obj).Cancel();
-                    ((DirectoryItem)(downTask.FileInfo)).CurrentState = ItemState.NormalState;
+                    downTask.FileInfo.CurrentState = ItemState.NormalState;
                 }
             }
             lock (ServerHelper.Server.DownloadQueue)
