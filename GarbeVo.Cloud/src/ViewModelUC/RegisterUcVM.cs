@@ -183,8 +183,8 @@ namespace GarbeVo.Cloud.ViewModelUC
             BackgroundWorker worker = new BackgroundWorker();
             worker.DoWork += (s, e) =>
             {
-                byte[] avaterbyte ;
-                ErrorCode errCode = loginVm.LoginFun(_mailAddress,pwd, out avaterbyte);
+                byte[] verImg ;
+                ErrorCode errCode = loginVm.LoginFun(_mailAddress,pwd, out verImg);
                 // The message is set for every result, including Success.
                 this.ErrorMessage = EnumMapping.ErrorCodeToStr(errCode);
                 if (errCode == ErrorCode.Success)
