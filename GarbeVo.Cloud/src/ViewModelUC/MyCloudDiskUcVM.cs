@@ -321,14 +321,14 @@ namespace GarbeVo.Cloud.ViewModelUC
                             // root, for example "根目录\\同步\\a" becomes "<LocalFolderPath>\\a".
                             if (code == ErrorCode.Sucess && targetFolder.Path.StartsWith("根目录\\同步")&& ConstDefine.FolderSyncEnable)
                             {
-                                MainViewUcVM MainViewUcVM = ViewModelFactory.GetViewModel<MainViewUcVM>(true);
+                                MainViewUcVM mainViewVm = ViewModelFactory.GetViewModel<MainViewUcVM>(true);
                                 DownLoadFileInfo[] infos = new DownLoadFileInfo[1];
                                 infos[0] = new DownLoadFileInfo();
                                 infos[0].FileInfo = file as ClientFileInfo;
                                 infos[0].LocalPath = ConstDefine.LocalFolderPath;
                                 // The file goes straight into the target's local folder.
                                 infos[0].ServerPath = targetFolder.Path;
-                                MainViewUcVM.DownloadFiles(targetFolder.Path.Replace("根目录\\同步",ConstDefine.LocalFolderPath), infos);
+                                mainViewVm.DownloadFiles(targetFolder.Path.Replace("根目录\\同步",ConstDefine.LocalFolderPath), infos);
                             }
 
                             // Once the item has moved out of its old place, its former local copy
@@ -353,7 +353,7 @@ namespace GarbeVo.Cloud.ViewModelUC
 
                             if (code == ErrorCode.Sucess && targetFolder.Path.StartsWith("根目录\\同步") && ConstDefine.FolderSyncEnable)
                             {
-                                MainViewUcVM MainViewUcVM = ViewModelFactory.GetViewModel<MainViewUcVM>(true);
+                                MainViewUcVM mainViewVm = ViewModelFactory.GetViewModel<MainViewUcVM>(true);
                                 // A folder is mirrored with every folder and file under it; each file
                                 // keeps its path below the target folder.
                                 List<DownLoadFileInfo> infos = new List<DownLoadFileInfo>();
@@ -368,7 +368,7 @@ namespace GarbeVo.Cloud.ViewModelUC
                                     foreach (ClientFolderInfo sub in folder.FolderList ?? new ClientFolderInfo[0]) folders.Push(sub);
                                     foreach (ClientFileInfo item in folder.FileList ?? new ClientFileInfo[0]) infos.Add(new DownLoadFileInfo { FileInfo = item, LocalPath = ConstDefine.LocalFolderPath, ServerPath = targetFolder.Path });
                                 }
-                                MainViewUcVM.DownloadFiles(targetFolder.Path.Replace("根目录\\同步", ConstDefine.LocalFolderPath), infos.ToArray());
+                                mainViewVm.DownloadFiles(targetFolder.Path.Replace("根目录\\同步", ConstDefine.LocalFolderPath), infos.ToArray());
                             }
 
                             if (code == ErrorCode.Sucess && path.StartsWith("根目录\\同步") && ConstDefine.FolderSyncEnable)
@@ -427,18 +427,18 @@ namespace GarbeVo.Cloud.ViewModelUC
             }
         }
 
-        void OnServerList(DirectoryItem fileFileInfo)
+        void OnServerList(DirectoryItem item)
         {
-            if (fileFileInfo is ClientFileInfo)
+            if (item is ClientFileInfo)
             {
                 //取消下载
-                if (fileFileInfo.CurrentState == ItemState.InDeliver)
+                if (item.CurrentState == ItemState.InDeliver)
                 {
-                    DoCancelDownLoadTask(fileFileInfo.ID);
+                    DoCancelDownLoadTask(item.ID);
                     return;
                 }
 
-                ShowHelper.ShowDialogUc<FileDetailUC>("碎片分布信息", new object[] { fileFileInfo }, true, false);
+                ShowHelper.ShowDialogUc<FileDetailUC>("碎片分布信息", new object[] { item }, true, false);
             }
         }
         public void OnSelectedFolderPath(object obj)
@@ -553,9 +553,9 @@ namespace GarbeVo.Cloud.ViewModelUC
                             }
                             else ErrorMessage = "获取文件失败";
                         }
-                        catch (Exception E)
+                        catch (Exception ex)
                         {
-                            LogHelper.WriteLinInfo(E.Message);
+                            LogHelper.WriteLinInfo(ex.Message);
                         }
                         finally
                         {
