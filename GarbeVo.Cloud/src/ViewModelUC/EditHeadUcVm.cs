@@ -129,16 +129,16 @@ namespace GarbeVo.Cloud.ViewModelUC
         /// </summary>
         private void OnUpdateHead(BitmapSource source)
         {
-            byte[] s = ImageHelper.BitmapSourceToBytes(source);
+            byte[] headBytes = ImageHelper.BitmapSourceToBytes(source);
             ErrorCode code;
             string filePath = null;
             if (isGroupHeader)//修改群头像
             {
-                code = ServerHelper.ClientManager.SetGroupPicture(groupInfo.GroupID, s);
+                code = ServerHelper.ClientManager.SetGroupPicture(groupInfo.GroupID, headBytes);
                 if (code == ErrorCode.Success)
                 {
                     filePath = ServerHelper.Server.userHeadOriginalImagePath + groupInfo.GroupID + "_group" + ".jpg";
-                    ServerHelper.sqlHelper.InsertGroupHeadImg(groupInfo.GroupID, s);
+                    ServerHelper.sqlHelper.InsertGroupHeadImg(groupInfo.GroupID, headBytes);
                 }
                 else
                 {
@@ -148,13 +148,13 @@ namespace GarbeVo.Cloud.ViewModelUC
             }
             else//修改个人头像
             {
-                code = ServerHelper.ClientManager.SetHeadPortrait(s);
+                code = ServerHelper.ClientManager.SetHeadPortrait(headBytes);
                 if (code == ErrorCode.Success)
                 {
                     CustomViewModel.SelfHead = source;
 
                     filePath = ServerHelper.Server.userHeadBigImagePath + ServerHelper.UserId + ".jpg";
-                    ServerHelper.sqlHelper.InsertHeadImg(ServerHelper.UserId, s);
+                    ServerHelper.sqlHelper.InsertHeadImg(ServerHelper.UserId, headBytes);
                 }
                 else
                 {
@@ -166,7 +166,7 @@ namespace GarbeVo.Cloud.ViewModelUC
             {
                 using (FileStream fs = new FileStream(filePath, FileMode.Create, FileAccess.Write))
                 {
-                    fs.Write(s, 0, s.Length);
+                    fs.Write(headBytes, 0, headBytes.Length);
                     fs.Flush();
                     fs.Close();
 
@@ -185,7 +185,7 @@ namespace GarbeVo.Cloud.ViewModelUC
             {
                 try
                 {
-                    HistoryHeaders.Add((BitmapSource)ImageHelper.BytesToBitmapImage(item));
+                    HistoryHeaders.Add(ImageHelper.BytesToBitmapImage(item));
                 }
                 catch (Exception ex)
                 {
