@@ -68,9 +68,9 @@ namespace GarbeVo.Cloud.ViewModelUC
         {
             // The count covers every entry in the list, whatever its type. Fewer than two clouds
             // stops creation before anything is built.
-            if (ServerTypeList.Count < 2)
+            if (ServerTypeList.Count < ConstDefine.MinCloud)
             {
-                ShowHelper.MessageBoxDialog("提示", "请至少选择" + 2 + "个云", MsgBoxBtn.Ok, false, false);
+                ShowHelper.MessageBoxDialog("提示", "请至少选择" + ConstDefine.MinCloud + "个云", MsgBoxBtn.Ok, false, false);
                 return;
             }
             // A missing, empty or blank name is rejected here.

@@ -116,7 +116,7 @@ namespace GarbeVo.Cloud.ViewModelUC
         private ClientServerInfo[] GetServers(bool ask)
         {
             List<ClientServerInfo> list = ServerHelper.Server.LSClientSErverInfos;
-            if (ask && list.Count(x => x != null) < 2)
+            if (ask && list.Count(x => x != null) < ConstDefine.MinCloud)
             {
                 object data;
                 ShowHelper.ShowOkCancleUC<ServerTypeUC>("选择多云环境", MsgBoxBtn.OkCancel, out data);
@@ -147,7 +147,7 @@ namespace GarbeVo.Cloud.ViewModelUC
         /// </summary>
         public void DoUploaadFile(string[] files, string[] folders, ClientFolderInfo folder, bool showList)
         {
-            if (GetServers(true).Length < 2)
+            if (GetServers(true).Length < ConstDefine.MinCloud)
             {
                 return;
             }

@@ -235,7 +235,7 @@ namespace GarbeVo.Cloud.ViewModelUC
         protected override void OnUnLoaded()
         {
             // Assumes the view still holds non-null lists here; the constructor sets them.
-            if ((this.selectedPublicList.Count + this.selectedPrivateList.Count) >= 2)
+            if ((this.selectedPublicList.Count + this.selectedPrivateList.Count) >= ConstDefine.MinCloud)
             {
                 List<DataServerType> seletedList = new List<DataServerType>();
                 foreach (ClientServerInfo info in this.SelectedPublicList)
@@ -265,9 +265,9 @@ namespace GarbeVo.Cloud.ViewModelUC
         private void OnSelectedOk()
         {
             // Same two-server minimum as OnUnLoaded; closing is refused below it.
-            if ((this.SelectedPublicList.Count + this.SelectedPrivateList.Count) < 2)
+            if ((this.SelectedPublicList.Count + this.SelectedPrivateList.Count) < ConstDefine.MinCloud)
             {
-                ShowHelper.MessageBoxDialog("提示", "最少选择" + 2 + "个云", MsgBoxBtn.OkCancel,false,false);
+                ShowHelper.MessageBoxDialog("提示", "最少选择" + ConstDefine.MinCloud + "个云", MsgBoxBtn.OkCancel,false,false);
             }
             else
             {
