@@ -142,8 +142,8 @@ namespace GarbeVo.Cloud.ViewModelUC
                 try
                 {
                     Debugger.Log(1, "", "ServerTypeUcVM DoWork\r\n");
-                    DataServerTypeInfo[] temp = ServerHelper.ClientManager.ServerTypeList;
-                    foreach (DataServerTypeInfo item in temp)
+                    DataServerTypeInfo[] serverTypes = ServerHelper.ClientManager.ServerTypeList;
+                    foreach (DataServerTypeInfo item in serverTypes)
                     {
                         ClientServerInfo tempServerInfo = ServerHelper.ClientManager.DataServerList.FirstOrDefault(x => x.ServerType.TypeID == item.TypeID);
                         if (tempServerInfo == null)
