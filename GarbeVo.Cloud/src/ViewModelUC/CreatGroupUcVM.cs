@@ -93,12 +93,12 @@ namespace GarbeVo.Cloud.ViewModelUC
             // Only BindClientServerInfo entries become servers, and each carries only its
             // ServerType. Entries of any other type are skipped, so this list can be shorter than
             // ServerTypeList.
-            foreach (var t in ServerTypeList)
+            foreach (var entry in ServerTypeList)
             {
-                if (t is BindClientServerInfo)
+                if (entry is BindClientServerInfo)
                 {
                     var server = new ClientServerInfo();
-                    server.ServerType = ((BindClientServerInfo)(t)).ServerType;
+                    server.ServerType = ((BindClientServerInfo)(entry)).ServerType;
                     servers.Add(server);
                 }
             }
