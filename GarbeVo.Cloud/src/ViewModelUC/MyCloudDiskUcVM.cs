@@ -539,9 +539,9 @@ namespace GarbeVo.Cloud.ViewModelUC
                     {
                         try
                         {
-                            ErrorCode code = clientFolderInfo.UpdateFileList();
-                            ErrorCode code1 = clientFolderInfo.UpdateFolderList();
-                            if (code == ErrorCode.Sucess && code1 == ErrorCode.Sucess)
+                            ErrorCode fileListCode = clientFolderInfo.UpdateFileList();
+                            ErrorCode folderListCode = clientFolderInfo.UpdateFolderList();
+                            if (fileListCode == ErrorCode.Sucess && folderListCode == ErrorCode.Sucess)
                             {
                                 Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                                 {
