@@ -140,7 +140,7 @@ namespace GarbeVo.Cloud.ViewModelUC
                     }
 
                     GroupDownloadTask task = ServerHelper.ClientManager.CreateGroupDownloadFileTask(file,path, userState);
-                    task.PropertyChanged += task_PropertyChanged;
+                    task.PropertyChanged += downloadTask_PropertyChanged;
                     ViewModelFactory.GetViewModel<GroupFileTransferUcVM>(true).GroupDownLoades.Add(task);
                 }
             }
@@ -236,7 +236,7 @@ namespace GarbeVo.Cloud.ViewModelUC
             }
         }
 
-        void task_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        void downloadTask_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             GroupDownloadTask task = sender as GroupDownloadTask;
             if (task == null)
