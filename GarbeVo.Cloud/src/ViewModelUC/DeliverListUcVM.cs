@@ -350,7 +350,7 @@ namespace GarbeVo.Cloud.ViewModelUC
             if (upTask != null)
             {
                 // A failed task is not cancelled, only dropped from the queue below.
-                if(((FileTask)upTask).TaskState!=TaskState.Failed)
+                if(upTask.TaskState!=TaskState.Failed)
                 {
                     ((UploadTask)obj).Cancel();
                 }
@@ -378,12 +378,12 @@ namespace GarbeVo.Cloud.ViewModelUC
             var upTask = obj as UploadTask;
             if (upTask != null)
             {
-                if(((FileTask)upTask).TaskState==TaskState.Failed)
+                if(upTask.TaskState==TaskState.Failed)
                 {
                     // The file is uploaded again into the folder currently open in the cloud disk,
                     // which need not be the original target. The failed entry is then removed from
                     // the queue.
-                    MainViewVM.DoUploaadFile(new string[] { ((FileTransferTask)upTask).FilePath }, new string[] { }, MainViewVM.cloudDiskVM.CurrentFolder, true);
+                    MainViewVM.DoUploaadFile(new string[] { upTask.FilePath }, new string[] { }, MainViewVM.cloudDiskVM.CurrentFolder, true);
 
                     OnCancelUpLoad(obj);
                 }
@@ -401,13 +401,13 @@ namespace GarbeVo.Cloud.ViewModelUC
                 var downTask = obj as DownloadTask;
                 if (downTask != null)
                 {
-                    if(((FileTask)downTask).TaskState==TaskState.Failed)
+                    if(downTask.TaskState==TaskState.Failed)
                     {
                         // The download to retry is found by its local path. Only the first match
                         // is restarted, and nothing happens when there is no match.
                         foreach (var task in MainViewVM.downFileList)
                         {
-                            if (task.LocalPath == ((FileTransferTask)downTask).FilePath)
+                            if (task.LocalPath == downTask.FilePath)
                             {
                                 MainViewVM.DownloadFiles(task.LocalPath, new DownLoadFileInfo[] { task });
 
@@ -431,14 +431,14 @@ namespace GarbeVo.Cloud.ViewModelUC
         {
             // The selection is copied first because removing items from the queue can change the
             // bound selection during the loop. UploadSelectedItems must be non-null here.
-            IList<object> OericeSellectedItems = new List<object>(UploadSelectedItems);
+            IList<object> selectedItems = new List<object>(UploadSelectedItems);
             
-            foreach (var obj in OericeSellectedItems)
+            foreach (var obj in selectedItems)
             {
                 var upTask = obj as UploadTask;
                 if (upTask != null)
                 {
-                    if (((FileTask)upTask).TaskState != TaskState.Failed)
+                    if (upTask.TaskState != TaskState.Failed)
                     {
                         ((UploadTask)obj).Cancel();
                     }
@@ -467,14 +467,14 @@ namespace GarbeVo.Cloud.ViewModelUC
             }
 
             // The queue is copied before looping because each pass removes an item from it.
-            IList<object> OericeSellectedItems = new List<object>(ServerHelper.Server.UploadQueue);
+            IList<object> queuedItems = new List<object>(ServerHelper.Server.UploadQueue);
            
-            foreach (var obj in OericeSellectedItems)
+            foreach (var obj in queuedItems)
             {
                 var upTask = obj as UploadTask;
                 if (upTask != null)
                 {
-                    if (((FileTask)upTask).TaskState != TaskState.Failed)
+                    if (upTask.TaskState != TaskState.Failed)
                     {
                         ((UploadTask)obj).Cancel();
                     }
@@ -497,8 +497,8 @@ namespace GarbeVo.Cloud.ViewModelUC
             lock (ServerHelper.Server.DownloadQueue)
             {
                 // Each task is cancelled and its item state reset, as in the single-item cancel.
-                IList<object> OericeSellectedItems = new List<object>(ServerHelper.Server.DownloadQueue);
-                foreach (var obj in OericeSellectedItems)
+                IList<object> queuedItems = new List<object>(ServerHelper.Server.DownloadQueue);
+                foreach (var obj in queuedItems)
                 {
                     OnCancelDownload(obj);
                 }
@@ -514,8 +514,8 @@ namespace GarbeVo.Cloud.ViewModelUC
             {
                 // Monitor locks are re-entrant, so the lock that OnCancelDownload(obj) takes again
                 // on the same queue does not block this thread.
-                IList<object> OericeSellectedItems = new List<object>(downloadSelectedItems);
-                foreach (var obj in OericeSellectedItems)
+                IList<object> selectedItems = new List<object>(downloadSelectedItems);
+                foreach (var obj in selectedItems)
                 {
                     OnCancelDownload(obj);
                 }
@@ -529,15 +529,15 @@ namespace GarbeVo.Cloud.ViewModelUC
             {
                 // The loop walks the live queue. The break after a cancel is required, because
                 // removing an item during foreach makes the next step throw.
-                IList<object> OericeSellectedItems = ServerHelper.Server.DownloadQueue;
-                foreach (var obj in OericeSellectedItems)
+                IList<object> downloadQueue = ServerHelper.Server.DownloadQueue;
+                foreach (var obj in downloadQueue)
                 {
                     try
                     {
-                        // An entry that is not a DownloadTask, or whose FileInfo is not a
-                        // DirectoryItem, throws here. The catch then ends the whole search, so IDs
+                        // An entry that is not a DownloadTask, or whose FileInfo is null,
+                        // throws here. The catch then ends the whole search, so IDs
                         // after it are never checked.
-                        if (((DirectoryItem)((DownloadTask)obj).FileInfo).ID == ID)
+                        if (((DownloadTask)obj).FileInfo.ID == ID)
                         {
                             OnCancelDownload(obj);
                             break;
@@ -564,10 +564,10 @@ namespace GarbeVo.Cloud.ViewModelUC
             {
                 // Only tasks that have not failed are cancelled, and their item goes back to the
                 // normal state. Failed tasks are simply dropped from the queue.
-                if(((FileTask)downTask).TaskState!=TaskState.Failed)
+                if(downTask.TaskState!=TaskState.Failed)
                 {
                     ((DownloadTask)obj).Cancel();
-                    ((DirectoryItem)(downTask.FileInfo)).CurrentState = ItemState.NormalState;
+                    downTask.FileInfo.CurrentState = ItemState.NormalState;
                 }
             }
             lock (ServerHelper.Server.DownloadQueue)
