@@ -502,7 +502,7 @@ namespace GarbeVo.Cloud.Common
                     MainViewUcVM mainVM = ViewModelFactory.GetViewModel<MainViewUcVM>(true);
                     MyCloudDiskUcVM cloudDiskVM = ViewModelFactory.GetViewModel<MyCloudDiskUcVM>(true);
                     var downLoadFIleInfo = new GarbeVo.Cloud.Model.DownLoadFileInfo();
-                    downLoadFIleInfo.FileInfo = file as ClientFileInfo;
+                    downLoadFIleInfo.FileInfo = file;
                     downLoadFIleInfo.LocalPath = ConstDefine.LocalFolderPath;
                     // The server path is the sync folder itself, so the file lands at its path below
                     // the local sync folder, whatever folder the cloud view shows.
@@ -549,9 +549,9 @@ namespace GarbeVo.Cloud.Common
             // This stays empty when no server entry has the mapped path. In that case the
             // downloadList check below only matches an entry that is itself empty.
             string item = "";
-            if ((folder as ClientFolderInfo).FileList != null)
+            if (folder.FileList != null)
             {
-                foreach (ClientFileInfo info in (folder as ClientFolderInfo).FileList)
+                foreach (ClientFileInfo info in folder.FileList)
                 {
                     if (ffinfo == info.Path)
                     {
@@ -609,26 +609,26 @@ namespace GarbeVo.Cloud.Common
                 MainViewUcVM mainVM = ViewModelFactory.GetViewModel<MainViewUcVM>(true);
 
                 string path = file.Replace(ConstDefine.LocalFolderPath, "根目录\\同步");
-                if ((folder as ClientFolderInfo).FileList != null)
+                if (folder.FileList != null)
                 {
                     // If the server already holds a file at this path, it is deleted first and the
                     // local copy is uploaded in its place. If the delete fails, the loop carries
                     // on and the upload after the loop still runs.
-                    foreach (ClientFileInfo info in (folder as ClientFolderInfo).FileList)
+                    foreach (ClientFileInfo info in folder.FileList)
                     {
                         if (info.Path == path)
                         {
                             MyCloudDiskUcVM cloudDiskVM = ViewModelFactory.GetViewModel<MyCloudDiskUcVM>(true);
-                            var error = cloudDiskVM.RootManager.DeleteFile(info as ClientFileInfo);
+                            var error = cloudDiskVM.RootManager.DeleteFile(info);
                             if (error == ErrorCode.执行成功)
                             {
-                                mainVM.DoUploaadFile(new string[] { file }, new string[] { }, folder as ClientFolderInfo, false);
+                                mainVM.DoUploaadFile(new string[] { file }, new string[] { }, folder, false);
                                 return;
                             }
                         }
                     }
                 }
-                mainVM.DoUploaadFile(new string[] { file }, new string[] { }, folder as ClientFolderInfo, false);
+                mainVM.DoUploaadFile(new string[] { file }, new string[] { }, folder, false);
             }));
         }
 
