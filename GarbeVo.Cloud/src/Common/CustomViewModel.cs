@@ -545,17 +545,17 @@ namespace GarbeVo.Cloud.Common
             // Maps the local sync path onto the server path by text replacement. It only matches
             // when the file path contains ConstDefine.LocalFolderPath with the same spelling and
             // case.
-            string ffinfo = file.Replace(ConstDefine.LocalFolderPath, "根目录\\同步");
+            string serverPath = file.Replace(ConstDefine.LocalFolderPath, "根目录\\同步");
             // This stays empty when no server entry has the mapped path. In that case the
             // downloadList check below only matches an entry that is itself empty.
-            string item = "";
+            string downloadKey = "";
             if (folder.FileList != null)
             {
                 foreach (ClientFileInfo info in folder.FileList)
                 {
-                    if (ffinfo == info.Path)
+                    if (serverPath == info.Path)
                     {
-                        item = info.Path + info.Length;
+                        downloadKey = info.Path + info.Length;
                     }
                 }
             }
@@ -567,15 +567,15 @@ namespace GarbeVo.Cloud.Common
             {
                 foreach (var it in downloadList)
                 {
-                    if (it == item)
+                    if (it == downloadKey)
                     {
                         // Once the download has written the whole file (the local length equals the
                         // server length and the file can be read), its key gives way to the upload
                         // key of that content, so a later edit of the file is uploaded.
                         FileInfo local = new FileInfo(file);
-                        if (md5 != "" && local.Exists && item == ffinfo + local.Length)
+                        if (md5 != "" && local.Exists && downloadKey == serverPath + local.Length)
                         {
-                            downloadList.RemoveAll(x => x == item);
+                            downloadList.RemoveAll(x => x == downloadKey);
                             if (!uploadList.Contains(file + md5))
                             {
                                 uploadList.Add(file + md5);
