@@ -577,9 +577,9 @@ namespace GarbeVo.Cloud.Common
                 LogHelper.WriteLinInfo("更新服务类型列表");
                 ClientManager.UpdateDataServerList();
                 LogHelper.WriteLinInfo("更新数据服务器列表");
-                ((ClientFolderInfo)ClientManager.RootDirectory).UpdateFileList();
+                ClientManager.RootDirectory.UpdateFileList();
                 LogHelper.WriteLinInfo("更新根目录文件");
-                ((ClientFolderInfo)ClientManager.RootDirectory).UpdateFolderList();
+                ClientManager.RootDirectory.UpdateFolderList();
                 LogHelper.WriteLinInfo("更新根目录文件夹");
                 // On failure this can replace CurrentUser with whatever the client returns through
                 // the out parameter.
