@@ -227,8 +227,8 @@ namespace GarbeVo.Cloud.Common
             downLoadFilePath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\GarbevoData\\" + UserId + "\\DownloadFile";
             FileTool.CheckFolder(downLoadFilePath);
 
-            // CheckDirectory receives a file path here, so it presumably creates only the
-            // containing Disk folder. The history file itself is written later by SaveConfig.
+            // CheckDirectory receives a file path here, so it creates only the containing
+            // Disk folder. The history file itself is written later by SaveConfig.
             userDiskOperateHistory = dataPath + "\\GarbevoData\\" + UserId + "\\Disk\\OperateHistory.bin";
             FileTool.CheckDirectory(userDiskOperateHistory);
             //默认配置多云共存
