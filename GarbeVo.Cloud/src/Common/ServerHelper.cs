@@ -262,8 +262,7 @@ namespace GarbeVo.Cloud.Common
             {
                 string str = File.ReadAllText(isDefaultMultiCloudPath);
                 bool value = false;
-                bool result = bool.TryParse(str, out value);
-                if (result)
+                if (bool.TryParse(str, out value))
                 {
                     isDefaultMultiCloud = value;
                 }
@@ -744,8 +743,7 @@ namespace GarbeVo.Cloud.Common
             ErrorCode error = ClientManager.GetHeadPortrait(PreviewType.PreviewOriginalSize, out bytes);
             if (error == ErrorCode.Successed && bytes != null && bytes.Length != 0)
             {
-                var result = ImageHelper.BytesToBitmapImage(bytes);
-                return result;
+                return ImageHelper.BytesToBitmapImage(bytes);
             }
             else
             {
