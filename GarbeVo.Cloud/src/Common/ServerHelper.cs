@@ -618,7 +618,7 @@ namespace GarbeVo.Cloud.Common
 
                 if (se != null)
                 {
-                    if (se.SocketErrorCode != 0)
+                    if (se.SocketErrorCode != SocketError.Success)
                     {
                         CustomViewModel.NetworkState = false;
                     }
