@@ -532,8 +532,8 @@ namespace GarbeVo.Cloud.Common
             // The action class is found by naming convention, e.g. type GroupMessageType maps to
             // ...MessageAction.GroupMessageTypeMessageAction. A type with no matching class is
             // silently ignored.
-            string temp = "GarbeVo.Cloud.ViewModelUC.MessageAction." + type.ToString() + "MessageAction";
-            Type actionType = Type.GetType(temp);
+            string typeName = "GarbeVo.Cloud.ViewModelUC.MessageAction." + type.ToString() + "MessageAction";
+            Type actionType = Type.GetType(typeName);
             if (actionType != null)
             {
                 object[] constructs = new object[] { message };
