@@ -559,7 +559,7 @@ namespace GarbeVo.Cloud.Common
             Lock.EnterReadLock();
             try
             {
-                List<byte[]> dict = new List<byte[]>();
+                List<byte[]> headers = new List<byte[]>();
                 SQLiteCommand sql_cmd = new SQLiteCommand(connection);
                 // Newest first, at most count rows. A negative count means no limit in SQLite. The
                 // trailing ", id" never changes the order because id is unique.
@@ -573,9 +573,9 @@ namespace GarbeVo.Cloud.Common
                     DataRow drow = dt.Rows[i];
                     // The list stays in newest-first order, so element 0 is the latest avatar. A
                     // NULL img becomes a null entry.
-                    dict.Add(drow["img"] as byte[]);
+                    headers.Add(drow["img"] as byte[]);
                 }
-                return dict;
+                return headers;
             }
             finally
             {
@@ -593,7 +593,7 @@ namespace GarbeVo.Cloud.Common
             Lock.EnterReadLock();
             try
             {
-                List<byte[]> dict = new List<byte[]>();
+                List<byte[]> headers = new List<byte[]>();
                 SQLiteCommand sql_cmd = new SQLiteCommand(connection);
                 // Newest first, at most count rows, with the same ordering rules as GetHeader.
                 string sql = "select * from groupHeadTable where groupId=" + id + " order by id desc, id limit 0," + count;
@@ -604,9 +604,9 @@ namespace GarbeVo.Cloud.Common
                 for (int i = 0; i < dt.Rows.Count; i++)
                 {
                     DataRow drow = dt.Rows[i];
-                    dict.Add(drow["img"] as byte[]);
+                    headers.Add(drow["img"] as byte[]);
                 }
-                return dict;
+                return headers;
             }
             finally
             {
@@ -624,7 +624,7 @@ namespace GarbeVo.Cloud.Common
             Lock.EnterReadLock();
             try
             {
-                List<GarbeVo.Cloud.Model.GroupMessageInfo> dict = new List<Model.GroupMessageInfo>();
+                List<GarbeVo.Cloud.Model.GroupMessageInfo> messages = new List<Model.GroupMessageInfo>();
                 SQLiteCommand sql_cmd = new SQLiteCommand(connection);
                 // This takes the newest count rows of the group, so 10 rows with count 3 yields
                 // ids 10, 9 and 8.
@@ -656,13 +656,13 @@ namespace GarbeVo.Cloud.Common
                             ServerHelper.ClientManager.DecryptGroupAesData(info.GroupID, drow["data"] as byte[], (int)datalen, out datas);
                             string str = System.Text.Encoding.UTF8.GetString(datas);
                             info.MessageStr = str;
-                            dict.Add(info);
+                            messages.Add(info);
 
                         }
                     }
                     catch (Exception ex) { Console.WriteLine(ex.Message + "\n" + ex.StackTrace); }
                 }
-                return dict;
+                return messages;
             }
             finally
             {
@@ -679,7 +679,7 @@ namespace GarbeVo.Cloud.Common
             Lock.EnterReadLock();
             try
             {
-                List<GarbeVo.Cloud.Model.GroupMessageInfo> dict = new List<Model.GroupMessageInfo>();
+                List<GarbeVo.Cloud.Model.GroupMessageInfo> messages = new List<Model.GroupMessageInfo>();
                 SQLiteCommand sql_cmd = new SQLiteCommand(connection);
                 // This is not filtered by group, so it returns join requests from every group,
                 // newest count rows, oldest first.
@@ -708,13 +708,13 @@ namespace GarbeVo.Cloud.Common
                             ServerHelper.ClientManager.DecryptGroupRsaData(info.GroupID, drow["data"] as byte[], (int)datalen, out datas);
                             string str = System.Text.Encoding.UTF8.GetString(datas);
                             info.MessageStr = str;
-                            dict.Add(info);
+                            messages.Add(info);
 
                         }
                     }
                     catch (Exception ex) { Console.WriteLine(ex.Message + "\n" + ex.StackTrace); }
                 }
-                return dict;
+                return messages;
             }
             finally
             {
@@ -733,7 +733,7 @@ namespace GarbeVo.Cloud.Common
             Lock.EnterReadLock();
             try
             {
-                List<GarbeVo.Cloud.Model.GroupMessageInfo> dict = new List<Model.GroupMessageInfo>();
+                List<GarbeVo.Cloud.Model.GroupMessageInfo> messages = new List<Model.GroupMessageInfo>();
                 SQLiteCommand sql_cmd = new SQLiteCommand(connection);
                 // startIndex is an offset from the newest row. startIndex 20 with count 10 reads
                 // the 21st to 30th newest rows of the group.
@@ -764,12 +764,12 @@ namespace GarbeVo.Cloud.Common
                             ServerHelper.ClientManager.DecryptGroupAesData(info.GroupID, drow["data"] as byte[], (int)datalen, out datas);
                             string str = System.Text.Encoding.UTF8.GetString(datas);
                             info.MessageStr = str;
-                            dict.Add(info);
+                            messages.Add(info);
                         }
                         catch (Exception ex) { Console.WriteLine(ex.Message + "\n" + ex.StackTrace); }
                     }
                 }
-                return dict;
+                return messages;
             }
             finally
             {
