@@ -218,15 +218,15 @@ namespace GarbeVo.Cloud.Common
             Bitmap img = null;
             if (hp < hp2)
             {
-                img = new Bitmap(image, (int)width, (int)(iheigth * hp));
+                img = new Bitmap(image, width, (int)(iheigth * hp));
             }
             else if (hp > hp2)
             {
-                img = new Bitmap(image, (int)(iwidth * hp2), (int)height);
+                img = new Bitmap(image, (int)(iwidth * hp2), height);
             }
             else
             {
-                img = new Bitmap(image, (int)width, (int)height);
+                img = new Bitmap(image, width, height);
             }
             return img;
         }
