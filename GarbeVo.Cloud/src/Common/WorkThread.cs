@@ -133,7 +133,7 @@ namespace GarbeVo.Cloud.Common
                                     if (WorkDict.Count > 0)
                                     {
                                         var f = WorkDict.First();
-                                        work = (IWork)f.Value;
+                                        work = f.Value;
                                         WorkDict.Remove(f.Key);
                                     }
                                 }
