@@ -82,10 +82,10 @@ namespace GarbeVo.Cloud.Common
 
                 if (Content.DataContext is CustomViewModel)
                 {
-                    CustomViewModel temp = Content.DataContext as CustomViewModel;
+                    CustomViewModel viewModel = Content.DataContext as CustomViewModel;
                     // The viewmodel can close its own window by raising CloseEvent with itself.
                     // Events from other viewmodels are ignored.
-                    temp.CloseEvent += delegate (object obj)
+                    viewModel.CloseEvent += delegate (object obj)
                     {//事件绑定
                         if (Content.DataContext.Equals(obj))
                         {
