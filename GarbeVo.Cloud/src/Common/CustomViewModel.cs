@@ -160,7 +160,7 @@ namespace GarbeVo.Cloud.Common
                     ServerHelper.SaveConfig();
                     Application.Current.Dispatcher.Invoke(new Action(() =>
                     {
-                        CustomDialogResult result = ShowHelper.MessageBoxDialog("提示：", "非常抱歉！您的账号已在另一电脑登录,您已被强迫下线", MsgBoxBtn.Ok, false, false);
+                        ShowHelper.MessageBoxDialog("提示：", "非常抱歉！您的账号已在另一电脑登录,您已被强迫下线", MsgBoxBtn.Ok, false, false);
                         Environment.Exit(0);
                     }));
                     break;
@@ -271,7 +271,7 @@ namespace GarbeVo.Cloud.Common
                         ServerHelper.SaveConfig();
                         Application.Current.Dispatcher.Invoke(new Action(() =>
                         {
-                            CustomDialogResult result = ShowHelper.MessageBoxDialog("提示：", "与服务器中断连接请重新登录", MsgBoxBtn.Ok, false, false);
+                            ShowHelper.MessageBoxDialog("提示：", "与服务器中断连接请重新登录", MsgBoxBtn.Ok, false, false);
                         }));
                         Environment.Exit(0);
                         break;
