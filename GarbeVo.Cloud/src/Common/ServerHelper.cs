@@ -656,15 +656,15 @@ namespace GarbeVo.Cloud.Common
                     default:
                         break;
                 }
-                byte[] temp;
-                ErrorCode headPortraitError = ClientManager.GetHeadPortrait(id, type, out temp);
+                byte[] headBytes;
+                ErrorCode headPortraitError = ClientManager.GetHeadPortrait(id, type, out headBytes);
                 // The ErrorCode is ignored; a file is written, overwriting any old one, whenever
                 // any bytes came back.
-                if (temp != null && temp.Length != 0)
+                if (headBytes != null && headBytes.Length != 0)
                 {
                     using (FileStream fs = new FileStream(path, FileMode.Create, FileAccess.Write))
                     {
-                        fs.Write(temp, 0, temp.Length);
+                        fs.Write(headBytes, 0, headBytes.Length);
                         fs.Flush();
                         fs.Close();
                     }
@@ -707,13 +707,13 @@ namespace GarbeVo.Cloud.Common
                     default:
                         break;
                 }
-                byte[] temp;
-                ErrorCode headPortraitError = ClientManager.GetGroupPicture(id, type, out temp);
-                if (temp != null && temp.Length != 0)
+                byte[] headBytes;
+                ErrorCode headPortraitError = ClientManager.GetGroupPicture(id, type, out headBytes);
+                if (headBytes != null && headBytes.Length != 0)
                 {
                     using (FileStream fs = new FileStream(path, FileMode.Create, FileAccess.Write))
                     {
-                        fs.Write(temp, 0, temp.Length);
+                        fs.Write(headBytes, 0, headBytes.Length);
                         fs.Flush();
                         fs.Close();
                     }
