@@ -132,9 +132,9 @@ namespace GarbeVo.Cloud.Common
                                 {
                                     if (WorkDict.Count > 0)
                                     {
-                                        var f = WorkDict.First();
-                                        work = f.Value;
-                                        WorkDict.Remove(f.Key);
+                                        var first = WorkDict.First();
+                                        work = first.Value;
+                                        WorkDict.Remove(first.Key);
                                     }
                                 }
                                 // A failing job is only logged to an attached debugger, so one bad
