@@ -160,7 +160,7 @@ namespace GarbeVo.Cloud.Common
                     ServerHelper.SaveConfig();
                     Application.Current.Dispatcher.Invoke(new Action(() =>
                     {
-                        CustomDialogResult result = ShowHelper.MessageBoxDialog("提示：", "非常抱歉！您的账号已在另一电脑登录,您已被强迫下线", MsgBoxBtn.Ok, false, false);
+                        ShowHelper.MessageBoxDialog("提示：", "非常抱歉！您的账号已在另一电脑登录,您已被强迫下线", MsgBoxBtn.Ok, false, false);
                         Environment.Exit(0);
                     }));
                     break;
@@ -271,7 +271,7 @@ namespace GarbeVo.Cloud.Common
                         ServerHelper.SaveConfig();
                         Application.Current.Dispatcher.Invoke(new Action(() =>
                         {
-                            CustomDialogResult result = ShowHelper.MessageBoxDialog("提示：", "与服务器中断连接请重新登录", MsgBoxBtn.Ok, false, false);
+                            ShowHelper.MessageBoxDialog("提示：", "与服务器中断连接请重新登录", MsgBoxBtn.Ok, false, false);
                         }));
                         Environment.Exit(0);
                         break;
@@ -502,7 +502,7 @@ namespace GarbeVo.Cloud.Common
                     MainViewUcVM mainVM = ViewModelFactory.GetViewModel<MainViewUcVM>(true);
                     MyCloudDiskUcVM cloudDiskVM = ViewModelFactory.GetViewModel<MyCloudDiskUcVM>(true);
                     var downLoadFIleInfo = new GarbeVo.Cloud.Model.DownLoadFileInfo();
-                    downLoadFIleInfo.FileInfo = file as ClientFileInfo;
+                    downLoadFIleInfo.FileInfo = file;
                     downLoadFIleInfo.LocalPath = ConstDefine.LocalFolderPath;
                     // The server path is the sync folder itself, so the file lands at its path below
                     // the local sync folder, whatever folder the cloud view shows.
@@ -545,17 +545,17 @@ namespace GarbeVo.Cloud.Common
             // Maps the local sync path onto the server path by text replacement. It only matches
             // when the file path contains ConstDefine.LocalFolderPath with the same spelling and
             // case.
-            string ffinfo = file.Replace(ConstDefine.LocalFolderPath, "根目录\\同步");
+            string serverPath = file.Replace(ConstDefine.LocalFolderPath, "根目录\\同步");
             // This stays empty when no server entry has the mapped path. In that case the
             // downloadList check below only matches an entry that is itself empty.
-            string item = "";
-            if ((folder as ClientFolderInfo).FileList != null)
+            string downloadKey = "";
+            if (folder.FileList != null)
             {
-                foreach (ClientFileInfo info in (folder as ClientFolderInfo).FileList)
+                foreach (ClientFileInfo info in folder.FileList)
                 {
-                    if (ffinfo == info.Path)
+                    if (serverPath == info.Path)
                     {
-                        item = info.Path + info.Length;
+                        downloadKey = info.Path + info.Length;
                     }
                 }
             }
@@ -567,15 +567,15 @@ namespace GarbeVo.Cloud.Common
             {
                 foreach (var it in downloadList)
                 {
-                    if (it == item)
+                    if (it == downloadKey)
                     {
                         // Once the download has written the whole file (the local length equals the
                         // server length and the file can be read), its key gives way to the upload
                         // key of that content, so a later edit of the file is uploaded.
                         FileInfo local = new FileInfo(file);
-                        if (md5 != "" && local.Exists && item == ffinfo + local.Length)
+                        if (md5 != "" && local.Exists && downloadKey == serverPath + local.Length)
                         {
-                            downloadList.RemoveAll(x => x == item);
+                            downloadList.RemoveAll(x => x == downloadKey);
                             if (!uploadList.Contains(file + md5))
                             {
                                 uploadList.Add(file + md5);
@@ -609,26 +609,26 @@ namespace GarbeVo.Cloud.Common
                 MainViewUcVM mainVM = ViewModelFactory.GetViewModel<MainViewUcVM>(true);
 
                 string path = file.Replace(ConstDefine.LocalFolderPath, "根目录\\同步");
-                if ((folder as ClientFolderInfo).FileList != null)
+                if (folder.FileList != null)
                 {
                     // If the server already holds a file at this path, it is deleted first and the
                     // local copy is uploaded in its place. If the delete fails, the loop carries
                     // on and the upload after the loop still runs.
-                    foreach (ClientFileInfo info in (folder as ClientFolderInfo).FileList)
+                    foreach (ClientFileInfo info in folder.FileList)
                     {
                         if (info.Path == path)
                         {
                             MyCloudDiskUcVM cloudDiskVM = ViewModelFactory.GetViewModel<MyCloudDiskUcVM>(true);
-                            var error = cloudDiskVM.RootManager.DeleteFile(info as ClientFileInfo);
+                            var error = cloudDiskVM.RootManager.DeleteFile(info);
                             if (error == ErrorCode.执行成功)
                             {
-                                mainVM.DoUploaadFile(new string[] { file }, new string[] { }, folder as ClientFolderInfo, false);
+                                mainVM.DoUploaadFile(new string[] { file }, new string[] { }, folder, false);
                                 return;
                             }
                         }
                     }
                 }
-                mainVM.DoUploaadFile(new string[] { file }, new string[] { }, folder as ClientFolderInfo, false);
+                mainVM.DoUploaadFile(new string[] { file }, new string[] { }, folder, false);
             }));
         }
 

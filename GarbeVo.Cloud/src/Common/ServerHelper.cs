@@ -227,8 +227,8 @@ namespace GarbeVo.Cloud.Common
             downLoadFilePath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\GarbevoData\\" + UserId + "\\DownloadFile";
             FileTool.CheckFolder(downLoadFilePath);
 
-            // CheckDirectory receives a file path here, so it presumably creates only the
-            // containing Disk folder. The history file itself is written later by SaveConfig.
+            // CheckDirectory receives a file path here, so it creates only the containing
+            // Disk folder. The history file itself is written later by SaveConfig.
             userDiskOperateHistory = dataPath + "\\GarbevoData\\" + UserId + "\\Disk\\OperateHistory.bin";
             FileTool.CheckDirectory(userDiskOperateHistory);
             //默认配置多云共存
@@ -262,8 +262,7 @@ namespace GarbeVo.Cloud.Common
             {
                 string str = File.ReadAllText(isDefaultMultiCloudPath);
                 bool value = false;
-                bool result = bool.TryParse(str, out value);
-                if (result)
+                if (bool.TryParse(str, out value))
                 {
                     isDefaultMultiCloud = value;
                 }
@@ -533,8 +532,8 @@ namespace GarbeVo.Cloud.Common
             // The action class is found by naming convention, e.g. type GroupMessageType maps to
             // ...MessageAction.GroupMessageTypeMessageAction. A type with no matching class is
             // silently ignored.
-            string temp = "GarbeVo.Cloud.ViewModelUC.MessageAction." + type.ToString() + "MessageAction";
-            Type actionType = Type.GetType(temp);
+            string typeName = "GarbeVo.Cloud.ViewModelUC.MessageAction." + type.ToString() + "MessageAction";
+            Type actionType = Type.GetType(typeName);
             if (actionType != null)
             {
                 object[] constructs = new object[] { message };
@@ -577,9 +576,9 @@ namespace GarbeVo.Cloud.Common
                 LogHelper.WriteLinInfo("更新服务类型列表");
                 ClientManager.UpdateDataServerList();
                 LogHelper.WriteLinInfo("更新数据服务器列表");
-                ((ClientFolderInfo)ClientManager.RootDirectory).UpdateFileList();
+                ClientManager.RootDirectory.UpdateFileList();
                 LogHelper.WriteLinInfo("更新根目录文件");
-                ((ClientFolderInfo)ClientManager.RootDirectory).UpdateFolderList();
+                ClientManager.RootDirectory.UpdateFolderList();
                 LogHelper.WriteLinInfo("更新根目录文件夹");
                 // On failure this can replace CurrentUser with whatever the client returns through
                 // the out parameter.
@@ -619,7 +618,7 @@ namespace GarbeVo.Cloud.Common
 
                 if (se != null)
                 {
-                    if (se.SocketErrorCode != 0)
+                    if (se.SocketErrorCode != SocketError.Success)
                     {
                         CustomViewModel.NetworkState = false;
                     }
@@ -657,15 +656,15 @@ namespace GarbeVo.Cloud.Common
                     default:
                         break;
                 }
-                byte[] temp;
-                ErrorCode headPortraitError = ClientManager.GetHeadPortrait(id, type, out temp);
+                byte[] headBytes;
+                ErrorCode headPortraitError = ClientManager.GetHeadPortrait(id, type, out headBytes);
                 // The ErrorCode is ignored; a file is written, overwriting any old one, whenever
                 // any bytes came back.
-                if (temp != null && temp.Length != 0)
+                if (headBytes != null && headBytes.Length != 0)
                 {
                     using (FileStream fs = new FileStream(path, FileMode.Create, FileAccess.Write))
                     {
-                        fs.Write(temp, 0, temp.Length);
+                        fs.Write(headBytes, 0, headBytes.Length);
                         fs.Flush();
                         fs.Close();
                     }
@@ -708,13 +707,13 @@ namespace GarbeVo.Cloud.Common
                     default:
                         break;
                 }
-                byte[] temp;
-                ErrorCode headPortraitError = ClientManager.GetGroupPicture(id, type, out temp);
-                if (temp != null && temp.Length != 0)
+                byte[] headBytes;
+                ErrorCode headPortraitError = ClientManager.GetGroupPicture(id, type, out headBytes);
+                if (headBytes != null && headBytes.Length != 0)
                 {
                     using (FileStream fs = new FileStream(path, FileMode.Create, FileAccess.Write))
                     {
-                        fs.Write(temp, 0, temp.Length);
+                        fs.Write(headBytes, 0, headBytes.Length);
                         fs.Flush();
                         fs.Close();
                     }
@@ -744,8 +743,7 @@ namespace GarbeVo.Cloud.Common
             ErrorCode error = ClientManager.GetHeadPortrait(PreviewType.PreviewOriginalSize, out bytes);
             if (error == ErrorCode.Successed && bytes != null && bytes.Length != 0)
             {
-                var result = ImageHelper.BytesToBitmapImage(bytes);
-                return result;
+                return ImageHelper.BytesToBitmapImage(bytes);
             }
             else
             {
