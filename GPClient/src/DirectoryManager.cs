@@ -577,23 +577,23 @@ namespace GPClient {
 													// handle; a fresh Buffer is allocated below so the
 													// queued one is not overwritten.
 													ThreadPool.QueueUserWorkItem(obj => {
-														Buffer buffer2 = obj as Buffer;
-														lock (LockList[buffer2.Index]) {
+														Buffer queuedBuffer = obj as Buffer;
+														lock (LockList[queuedBuffer.Index]) {
 															try {
-																DataClient dataClient = clientList[buffer2.Index];
-																ClientServerInfo serverInfo = serverList[buffer2.Index];
+																DataClient dataClient = clientList[queuedBuffer.Index];
+																ClientServerInfo serverInfo = serverList[queuedBuffer.Index];
 
 																//发送写入数据包
-																Debugger.Log(1, "", "开始写入文件数据,服务器ID:" + serverInfo.ServerID + " 句柄:" + handleList[buffer2.Index] + " 位置:" + buffer2.Position + " 长度:" + buffer2.Count + "\r\n");
+																Debugger.Log(1, "", "开始写入文件数据,服务器ID:" + serverInfo.ServerID + " 句柄:" + handleList[queuedBuffer.Index] + " 位置:" + queuedBuffer.Position + " 长度:" + queuedBuffer.Count + "\r\n");
 
-																task.ErrorCode = dataClient.WriteFile("WP", serverInfo.ServerID, handleList[buffer2.Index], buffer2.Position, buffer2.Count, stream => {
+																task.ErrorCode = dataClient.WriteFile("WP", serverInfo.ServerID, handleList[queuedBuffer.Index], queuedBuffer.Position, queuedBuffer.Count, stream => {
 																	//发送缓存区的数据
-																	for (int j = 0; j << 10 < buffer2.Count; j++) {
+																	for (int j = 0; j << 10 < queuedBuffer.Count; j++) {
 																		if (task.TaskState == TaskState.Canceled) {
 																			throw new OperationCanceledException();
 																		}
-																		int bufferSize = Math.Min(1024, buffer2.Count - (j << 10));
-																		stream.Write(buffer2.Data, j << 10, bufferSize);
+																		int bufferSize = Math.Min(1024, queuedBuffer.Count - (j << 10));
+																		stream.Write(queuedBuffer.Data, j << 10, bufferSize);
 																		long percent = 0;
 																		lock (Lock) {
 																			SendCount += bufferSize;
@@ -613,7 +613,7 @@ namespace GPClient {
 																	throw new Exception("WriteFile Error");
 																}
 																lock (Lock) {
-																	SendCompletedCount += buffer2.Count;
+																	SendCompletedCount += queuedBuffer.Count;
 																}
 
 															}
@@ -756,13 +756,13 @@ namespace GPClient {
 								bufferList[i2] = new List<byte>(8 * 1024 * 1024);
 							}
 
-							Buffer[] bf = new Buffer[file.ServerInfoList.Length];
+							Buffer[] arrBuffer = new Buffer[file.ServerInfoList.Length];
 
 							for (int i2 = 0; i2 < file.ServerInfoList.Length; i2++) {
-								bf[i2] = new Buffer(i2, 2 * 1024 * 1024);
+								arrBuffer[i2] = new Buffer(i2, 2 * 1024 * 1024);
 								// Count equal to capacity marks the buffer as empty of unread
 								// data, so the first Next forces a refill.
-								bf[i2].Count = 2 * 1024 * 1024;//从开始下载时不阻塞
+								arrBuffer[i2].Count = 2 * 1024 * 1024;//从开始下载时不阻塞
 							}
 							long ReadCount = 0;
 							object Lock = new object();
@@ -868,7 +868,7 @@ namespace GPClient {
 									random = rand.Next(currentIndex);
 
 									if (random != 0) {
-										Buffer buffer = bf[currentIndex];
+										Buffer buffer = arrBuffer[currentIndex];
 										//获取当前流缓存区
 										List<byte> currentStreamBuffer = bufferList[currentIndex];
 
