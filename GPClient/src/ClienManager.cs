@@ -41,12 +41,12 @@ namespace GPClient
         public ClienManager(string serverIP,ushort port)
         {
             m_Client = new UserClient(serverIP,port);
-            m_Client.CommandResultEvent += new CommandResultSubscription(m_CommandResultEvent);
+            m_Client.CommandResultEvent += new CommandResultSubscription(Client_CommandResultEvent);
         }
 
         public event CommandResultSubscription CommandResultEvent;
 
-        private void m_CommandResultEvent(object sender, CommandCode cmd, ErrorCode code)
+        private void Client_CommandResultEvent(object sender, CommandCode cmd, ErrorCode code)
         {
             if (this.CommandResultEvent != null) this.CommandResultEvent(this, cmd, code);
         }
@@ -349,7 +349,7 @@ namespace GPClient
             if (result == ErrorCode.NoneError)
             {
                 m_PublicKeyClient = new PublicKeyClient(m_Client, ip, port);
-                m_PublicKeyClient.CommandResultEvent += new CommandResultSubscription(m_CommandResultEvent);
+                m_PublicKeyClient.CommandResultEvent += new CommandResultSubscription(Client_CommandResultEvent);
             }
             return result;
         }
@@ -437,7 +437,7 @@ namespace GPClient
                 if (dataClient == null)
                 {
                     dataClient = new DataClient(m_Client, info.ServerType);
-                    dataClient.CommandResultEvent += new CommandResultSubscription(m_CommandResultEvent);
+                    dataClient.CommandResultEvent += new CommandResultSubscription(Client_CommandResultEvent);
                     AllDataClient[info.ServerType.TypeID] = dataClient;
                 }
                 if (!dataClient.IsLogged)
@@ -1882,26 +1882,26 @@ namespace GPClient
                                             ThreadPool.QueueUserWorkItem(new WaitCallback(
                                                 delegate(object obj)
                                                 {
-                                                    Buffer tempBufer = obj as Buffer;
-                                                    lock (LockList[tempBufer.Index])
+                                                    Buffer queuedBuffer = obj as Buffer;
+                                                    lock (LockList[queuedBuffer.Index])
                                                     {
                                                         try
                                                         {
-                                                            DataClient client = clientList[tempBufer.Index];
-                                                            ClientServerInfo info = serverList[tempBufer.Index];
-                                                            Debugger.Log(1, "", "开始写入文件数据,服务器ID:" + info.ServerID + " 句柄:" + handleList[tempBufer.Index] + " 位置:" + tempBufer.Position + " 长度:" + tempBufer.Count + "\r\n");
-                                                            task.ErrorCode = client.WriteGroupFile(groupID, info.ServerID, handleList[tempBufer.Index], tempBufer.Position,tempBufer.Count,
+                                                            DataClient client = clientList[queuedBuffer.Index];
+                                                            ClientServerInfo info = serverList[queuedBuffer.Index];
+                                                            Debugger.Log(1, "", "开始写入文件数据,服务器ID:" + info.ServerID + " 句柄:" + handleList[queuedBuffer.Index] + " 位置:" + queuedBuffer.Position + " 长度:" + queuedBuffer.Count + "\r\n");
+                                                            task.ErrorCode = client.WriteGroupFile(groupID, info.ServerID, handleList[queuedBuffer.Index], queuedBuffer.Position,queuedBuffer.Count,
                                                                 delegate(GPCommon.EncryptionStream writeStream)
                                                                 {
-                                                                    for (int i = 0; ((i << 10) < tempBufer.Count); i++)
+                                                                    for (int i = 0; ((i << 10) < queuedBuffer.Count); i++)
                                                                     {
                                                                         if (task.TaskState == TaskState.Canceled)
                                                                         {
                                                                             throw new OperationCanceledException();
                                                                         }
-                                                                        int sendLen = Math.Min(1024, tempBufer.Count - (i << 10));
+                                                                        int sendLen = Math.Min(1024, queuedBuffer.Count - (i << 10));
 
-                                                                        writeStream.Write(tempBufer.Data, i << 10, sendLen);
+                                                                        writeStream.Write(queuedBuffer.Data, i << 10, sendLen);
                                                                         long progress = 0;
                                                                         lock (Lock)
                                                                         {
@@ -1922,7 +1922,7 @@ namespace GPClient
                                                             }
                                                             lock (Lock)
                                                             {
-                                                                SendCompletedCount += tempBufer.Count;
+                                                                SendCompletedCount += queuedBuffer.Count;
                                                             }
                                                         }
                                                         catch(Exception ex)
