@@ -70,18 +70,18 @@ namespace GarbeVo.Cloud.ViewModelUC
                     #region 数组里的ClientGroupFileInfo转Observation对象的CustomClientGroupFileInfo
                     foreach (ClientGroupFileInfo item in files)
                     {
-                        CustomClientGroupFileInfo cs = new CustomClientGroupFileInfo();
-                        cs.UserID = item.UserID;
-                        cs.ServerInfoList = item.ServerInfoList;
-                        cs.Seed = item.Seed;
+                        CustomClientGroupFileInfo groupFile = new CustomClientGroupFileInfo();
+                        groupFile.UserID = item.UserID;
+                        groupFile.ServerInfoList = item.ServerInfoList;
+                        groupFile.Seed = item.Seed;
 
-                        cs.Length = item.Length;
-                        cs.GroupID = item.GroupID;
-                        cs.FileName = item.FileName;
-                        cs.FileID = item.FileID;
-                        cs.EncryptionKey = item.EncryptionKey;
-                        cs.CreationTime = item.CreationTime;
-                        GroupFiles.Add(cs);
+                        groupFile.Length = item.Length;
+                        groupFile.GroupID = item.GroupID;
+                        groupFile.FileName = item.FileName;
+                        groupFile.FileID = item.FileID;
+                        groupFile.EncryptionKey = item.EncryptionKey;
+                        groupFile.CreationTime = item.CreationTime;
+                        GroupFiles.Add(groupFile);
                     }
                     #endregion
 
@@ -126,11 +126,11 @@ namespace GarbeVo.Cloud.ViewModelUC
         {
             if (file != null)
             {
-                System.Windows.Forms.FolderBrowserDialog save = new System.Windows.Forms.FolderBrowserDialog();
-                if (save.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                System.Windows.Forms.FolderBrowserDialog folderDialog = new System.Windows.Forms.FolderBrowserDialog();
+                if (folderDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                 {
                     Object userState = new Object();
-                    string path = save.SelectedPath + "\\" + Path.GetFileName(file.FileName);
+                    string path = folderDialog.SelectedPath + "\\" + Path.GetFileName(file.FileName);
 
                     if (File.Exists(path))
                     {

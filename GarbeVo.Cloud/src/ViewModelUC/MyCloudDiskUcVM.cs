@@ -246,8 +246,8 @@ namespace GarbeVo.Cloud.ViewModelUC
 
         void OnDeleteFile()
         {
-            MainViewUcVM mainDialogViewModel = ViewModelFactory.GetViewModel<MainViewUcVM>(true);
-            mainDialogViewModel.DeleteFileCommand.Execute(null);
+            MainViewUcVM mainViewVm = ViewModelFactory.GetViewModel<MainViewUcVM>(true);
+            mainViewVm.DeleteFileCommand.Execute(null);
         }
         void OnRefresh()
         {
@@ -466,8 +466,8 @@ namespace GarbeVo.Cloud.ViewModelUC
         }
         private void OnSelectionChanged()
         {
-            MainViewUcVM mainDialogViewModel = ViewModelFactory.GetViewModel<MainViewUcVM>(true);
-            mainDialogViewModel.SetEnabled(SelectedFiles.Count);
+            MainViewUcVM mainViewVm = ViewModelFactory.GetViewModel<MainViewUcVM>(true);
+            mainViewVm.SetEnabled(SelectedFiles.Count);
         }
         void OnGoFolder(MouseButtonEventArgs e)
         {
@@ -490,8 +490,8 @@ namespace GarbeVo.Cloud.ViewModelUC
                         ClientFileInfo file = ((ListViewItem)item).DataContext as ClientFileInfo;
                         if (file != null)
                         {
-                            MainViewUcVM mainDialogViewModel = ViewModelFactory.GetViewModel<MainViewUcVM>(true);
-                            mainDialogViewModel.DownLoadFileToPersonalFolder();
+                            MainViewUcVM mainViewVm = ViewModelFactory.GetViewModel<MainViewUcVM>(true);
+                            mainViewVm.DownLoadFileToPersonalFolder();
                         }
                     }
                 }
