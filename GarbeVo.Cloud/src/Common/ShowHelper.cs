@@ -24,10 +24,10 @@ namespace GarbeVo.Cloud.Common
         {
             Type type = typeof(T);
             Control Content = null;
-            string typeName;
+            string windowKey;
             if (constructors == null)
             {
-                typeName = type.FullName;
+                windowKey = type.FullName;
             }
             else
             {
@@ -36,18 +36,18 @@ namespace GarbeVo.Cloud.Common
                 // windows apart.
                 if (constructors.Length >=2 && constructors[1] is string)
                 {
-                    typeName = type.FullName + constructors[1].ToString();
+                    windowKey = type.FullName + constructors[1].ToString();
                 }
                 else
                 {
-                    typeName = type.FullName;
+                    windowKey = type.FullName;
                 }
             }
-            if (windowManager.ContainsKey(typeName))
+            if (windowManager.ContainsKey(windowKey))
             {
                 // An already open window is only brought to front; the title and arguments of this
                 // call are ignored.
-                windowManager[typeName].Activate();
+                windowManager[windowKey].Activate();
             }
             else
             {
@@ -73,10 +73,10 @@ namespace GarbeVo.Cloud.Common
                 baseWindow.Title = title;
                 // The key is registered before showing, and removed on Closed, so the same dialog
                 // can be opened again.
-                windowManager.Add(typeName, baseWindow);
+                windowManager.Add(windowKey, baseWindow);
                 baseWindow.Closed += delegate (object sen, EventArgs cloE)
                 {
-                    windowManager.Remove(typeName);
+                    windowManager.Remove(windowKey);
                 };
 
 
