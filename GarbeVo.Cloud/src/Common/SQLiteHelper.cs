@@ -157,7 +157,7 @@ namespace GarbeVo.Cloud.Common
                 sql_cmd.Parameters.Add("MessageType", DbType.String).Value = messgae.MessageType.ToString();
                 sql_cmd.Parameters.Add("DataBytes", DbType.Binary).Value = messgae.EncryptedMessage;
                 sql_cmd.Parameters.Add("DataLength", DbType.UInt32).Value = messgae.EncryptedMessageLength;
-                int result = sql_cmd.ExecuteNonQuery();
+                sql_cmd.ExecuteNonQuery();
             }
             finally
             {
@@ -187,7 +187,7 @@ namespace GarbeVo.Cloud.Common
                 // is later decrypted like any other group message.
                 sql_cmd.Parameters.Add("DataBytes", DbType.Binary).Value = messgae.EncryptedAnswer;
                 sql_cmd.Parameters.Add("DataLength", DbType.UInt32).Value = messgae.EncryptedAnswerLength;
-                int result = sql_cmd.ExecuteNonQuery();
+                sql_cmd.ExecuteNonQuery();
             }
             finally
             {
@@ -216,7 +216,7 @@ namespace GarbeVo.Cloud.Common
                 // For an approval the stored payload is the encrypted key and its length.
                 sql_cmd.Parameters.Add("DataBytes", DbType.Binary).Value = messgae.EncryptedKey;
                 sql_cmd.Parameters.Add("DataLength", DbType.UInt32).Value = messgae.EncryptedKeyLength;
-                int result = sql_cmd.ExecuteNonQuery();
+                sql_cmd.ExecuteNonQuery();
             }
             finally
             {
@@ -245,7 +245,7 @@ namespace GarbeVo.Cloud.Common
                 // For a refusal the stored payload is the encrypted grounds and its length.
                 sql_cmd.Parameters.Add("DataBytes", DbType.Binary).Value = messgae.EncryptedGrounds;
                 sql_cmd.Parameters.Add("DataLength", DbType.UInt32).Value = messgae.EncryptedGroundsLength;
-                int result = sql_cmd.ExecuteNonQuery();
+                sql_cmd.ExecuteNonQuery();
             }
             finally
             {
@@ -274,7 +274,7 @@ namespace GarbeVo.Cloud.Common
                 // Removal notices carry no payload: data is NULL and dataLength is 0.
                 sql_cmd.Parameters.Add("DataBytes", DbType.Binary).Value = null;
                 sql_cmd.Parameters.Add("DataLength", DbType.UInt32).Value = 0;
-                int result = sql_cmd.ExecuteNonQuery();
+                sql_cmd.ExecuteNonQuery();
             }
             finally
             {
@@ -303,7 +303,7 @@ namespace GarbeVo.Cloud.Common
                 // Leave notices carry no payload either: data is NULL and dataLength is 0.
                 sql_cmd.Parameters.Add("DataBytes", DbType.Binary).Value = null;
                 sql_cmd.Parameters.Add("DataLength", DbType.UInt32).Value = 0;
-                int result = sql_cmd.ExecuteNonQuery();
+                sql_cmd.ExecuteNonQuery();
             }
             finally
             {
@@ -332,7 +332,7 @@ namespace GarbeVo.Cloud.Common
                 sql_cmd.Parameters.Add("MessageType", DbType.String).Value = messageType;
                 sql_cmd.Parameters.Add("DataBytes", DbType.Binary).Value = encryptedMessage;
                 sql_cmd.Parameters.Add("DataLength", DbType.UInt32).Value = encryptedMessageLength;
-                int result = sql_cmd.ExecuteNonQuery();
+                sql_cmd.ExecuteNonQuery();
             }
             finally
             {
@@ -354,7 +354,7 @@ namespace GarbeVo.Cloud.Common
                 sql_cmd.CommandText = sql;
                 sql_cmd.Parameters.Add("ID", DbType.UInt64).Value = id;
                 sql_cmd.Parameters.Add("imgBytes", DbType.Binary).Value = bytes;
-                int result = sql_cmd.ExecuteNonQuery();
+                sql_cmd.ExecuteNonQuery();
             }
             finally
             {
@@ -378,7 +378,7 @@ namespace GarbeVo.Cloud.Common
                 sql_cmd.Parameters.Add("fileId", DbType.UInt64).Value = fileId;
                 sql_cmd.Parameters.Add("len", DbType.Int32).Value = len;
                 sql_cmd.Parameters.Add("imgBytes", DbType.Binary).Value = bytes;
-                int result = sql_cmd.ExecuteNonQuery();
+                sql_cmd.ExecuteNonQuery();
             }
             finally
             {
@@ -402,7 +402,7 @@ namespace GarbeVo.Cloud.Common
                 sql_cmd.Parameters.Add("len", DbType.Int32).Value = len;
                 sql_cmd.Parameters.Add("imgBytes", DbType.Binary).Value = bytes;
                 sql_cmd.Parameters.Add("fileId", DbType.UInt64).Value = fileId;
-                int result = sql_cmd.ExecuteNonQuery();
+                sql_cmd.ExecuteNonQuery();
             }
             finally
             {
@@ -541,7 +541,7 @@ namespace GarbeVo.Cloud.Common
                 sql_cmd.CommandText = sql;
                 sql_cmd.Parameters.Add("ID", DbType.UInt64).Value = id;
                 sql_cmd.Parameters.Add("imgBytes", DbType.Binary).Value = bytes;
-                int result = sql_cmd.ExecuteNonQuery();
+                sql_cmd.ExecuteNonQuery();
             }
             finally
             {
@@ -654,8 +654,7 @@ namespace GarbeVo.Cloud.Common
                             // The payload is decrypted per group id. The bytes are then read as
                             // UTF-8.
                             ServerHelper.ClientManager.DecryptGroupAesData(info.GroupID, drow["data"] as byte[], (int)datalen, out datas);
-                            string str = System.Text.Encoding.UTF8.GetString(datas);
-                            info.MessageStr = str;
+                            info.MessageStr = System.Text.Encoding.UTF8.GetString(datas);
                             messages.Add(info);
 
                         }
@@ -706,8 +705,7 @@ namespace GarbeVo.Cloud.Common
                             byte[] datas;
                             // The answer of a join request is encrypted with the group's RSA public key.
                             ServerHelper.ClientManager.DecryptGroupRsaData(info.GroupID, drow["data"] as byte[], (int)datalen, out datas);
-                            string str = System.Text.Encoding.UTF8.GetString(datas);
-                            info.MessageStr = str;
+                            info.MessageStr = System.Text.Encoding.UTF8.GetString(datas);
                             messages.Add(info);
 
                         }
@@ -762,8 +760,7 @@ namespace GarbeVo.Cloud.Common
                             long datalen = (long)drow["dataLength"];
                             byte[] datas;
                             ServerHelper.ClientManager.DecryptGroupAesData(info.GroupID, drow["data"] as byte[], (int)datalen, out datas);
-                            string str = System.Text.Encoding.UTF8.GetString(datas);
-                            info.MessageStr = str;
+                            info.MessageStr = System.Text.Encoding.UTF8.GetString(datas);
                             messages.Add(info);
                         }
                         catch (Exception ex) { Console.WriteLine(ex.Message + "\n" + ex.StackTrace); }
