@@ -45,7 +45,7 @@ namespace GarbeVo.Cloud.ViewModelUC
 
         public LinkManListUcVM()
         {
-            FriendGroups = new ObservableCollection<User>(); ;
+            FriendGroups = new ObservableCollection<User>();
             StarTalkCommand = new RelayCommand<object>(OnStarTalk);
 
             // The out argument writes the field directly, bypassing the setter, so no property

@@ -256,8 +256,8 @@ namespace GarbeVo.Cloud.ViewModelUC
             ThreadPool.QueueUserWorkItem(obj => 
             {
                 IsLoading = true;
-                ErrorCode code = currentFolder.UpdateFileList();
-                ErrorCode code1 = currentFolder.UpdateFolderList();
+                ErrorCode fileListCode = currentFolder.UpdateFileList();
+                ErrorCode folderListCode = currentFolder.UpdateFolderList();
                 BindData(currentFolder);
                 IsLoading = false;
             });
